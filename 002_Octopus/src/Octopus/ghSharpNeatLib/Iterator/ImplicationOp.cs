@@ -1,0 +1,51 @@
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Attributes;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Special;
+using Grasshopper.Kernel.Types;
+using Rhino.Geometry;
+
+namespace Octopus.ghSharpNeatLib.Iterator
+{
+    namespace constraint
+    {
+
+        /// <summary>
+        /// Implication is false only when the first operand is true and the second is false.
+        /// </summary>
+        public class ImplicationOp : BinaryOperator
+        {
+
+            public ImplicationOp(Expression op1, Expression op2) : base(op1, op2)
+            {
+            }
+
+            override public Expression evaluate(ConstraintContext ctx)
+            {
+                Expression e1 = operand1.evaluate(ctx);
+                Expression e2 = operand2.evaluate(ctx);
+                if (!(e1 is Constant))
+                {
+                    return null;
+                }
+                if (!(e2 is Constant))
+                {
+                    return null;
+                }
+                Constant c1 = (Constant)e1;
+                Constant c2 = (Constant)e2;
+                if (!c1.isBoolean() || !c2.isBoolean())
+                {
+                    return null;
+                }
+                // Computed as !a || b: (true, false) gives false; (false, false), (false, true)
+                // and (true, true) give true.
+                return new Constant(!(bool)c1.value || (bool)c2.value);
+            }
+
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace Octopus.ghSharpNeatLib.Iterator.cil
+{
+    public class PhiNode
+    {
+        public PhiNode()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace iterator.Iterator.Gui
+{
+    /// <summary>
+    /// Adds nothing beyond its base Interaction.
+    /// </summary>
+    public class CanvasZoomInteraction : Interaction
+    {
+        public CanvasZoomInteraction()
+        {
+        }
+    }
+}

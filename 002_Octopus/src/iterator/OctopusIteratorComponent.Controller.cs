@@ -1,0 +1,14 @@
+namespace iterator
+{
+    /// <summary>
+    /// Placeholder with no state or behaviour.
+    /// </summary>
+    public class Controller
+    {
+        public Controller()
+        {
+
+        }
+    }
+
+}

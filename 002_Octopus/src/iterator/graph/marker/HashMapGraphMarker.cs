@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+
+namespace iterator.graph.marker
+{
+    /// <summary>
+    /// Stores marks in a dictionary keyed by node Id, so distinct nodes sharing an Id share a mark.
+    /// </summary>
+    public class HashMapGraphMarker<TAGTYPE> : GraphMarker<TAGTYPE>
+    {
+        /// <summary>
+        /// Node-Tag map
+        /// </summary>
+        private Dictionary<long, TAGTYPE> map;
+
+        #region constructor
+        public HashMapGraphMarker(TAGTYPE not_marked_tag)
+            :base(not_marked_tag)
+        {
+            map = new Dictionary<long, TAGTYPE>();
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Replaces an existing mark instead of throwing on a repeated key.
+        /// </summary>
+        public override void mark(INode n, TAGTYPE tag)
+        {
+            if (map.ContainsKey(n.Id))
+            {
+                map[n.Id] = tag;
+                return;
+            }
+            map.Add(n.Id, tag);
+        }
+
+        public override TAGTYPE getMark(INode n)
+        {
+            if (map.ContainsKey(n.Id) == false)
+            {
+                return NOT_MARKED;
+            }
+            return map[n.Id];
+        }
+
+        public override bool isMarked(INode n)
+        {
+            // Uses Equals on the sentinel, so a null NOT_MARKED makes this throw for unmarked
+            // nodes.
+            return !(getMark(n).Equals(NOT_MARKED)); 
+        }
+
+    }
+
+}
