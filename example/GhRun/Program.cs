@@ -1,0 +1,251 @@
+// GhRun: the host's part, nothing more. It loads the plug-in parts the way the host does (each part's
+// GH_AssemblyInfo and every component with a public parameterless constructor), and reads, solves and prints a
+// plain definition: one statement a line (see PLAN.md and README.md).
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Types;
+using Rhino.Geometry;
+
+namespace GhRun
+{
+  public static class Program
+  {
+    public static int Main(string[] args)
+    {
+      if (args.Length == 0) { Console.Error.WriteLine("usage: GhRun --list | GhRun <definition file>"); return 2; }
+      var parts = PluginLoader.Load();
+      if (args[0] == "--list") { Console.Write(parts.Describe()); return 0; }
+      var definition = new Definition(parts, Path.GetFullPath(args[0]), Console.Out);
+      try { definition.Run(File.ReadAllLines(args[0])); }
+      catch (DefinitionException e) { Console.Error.WriteLine(e.Message); return 1; }
+      return 0;
+    }
+  }
+
+  public class DefinitionException : Exception { public DefinitionException(string message) : base(message) { } }
+
+  /// <summary>The plug-in parts, loaded from the folder of this program as the host loads its plug-in folder.</summary>
+  public class PluginLoader
+  {
+    public static readonly string[] PartNames = { "SharedResources", "UrbanFabricSynthesis", "Octopus" };
+    public List<Assembly> Parts { get; } = new List<Assembly>();
+    /// <summary>Component types and the proxy instance the host made of each.</summary>
+    public List<KeyValuePair<Type, IGH_DocumentObject>> Components { get; } = new List<KeyValuePair<Type, IGH_DocumentObject>>();
+    public List<string> Failures { get; } = new List<string>();
+
+    public static PluginLoader Load()
+    {
+      var loader = new PluginLoader();
+      string folder = Path.GetDirectoryName(typeof(PluginLoader).Assembly.Location);
+      foreach (var name in PartNames)
+      {
+        var assembly = Assembly.LoadFrom(Path.Combine(folder, name + ".dll"));
+        loader.Parts.Add(assembly);
+        foreach (var type in assembly.GetTypes().Where(t => typeof(IGH_DocumentObject).IsAssignableFrom(t) && t.IsPublic
+                   && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
+        {
+          try { loader.Components.Add(new KeyValuePair<Type, IGH_DocumentObject>(type, (IGH_DocumentObject)Activator.CreateInstance(type))); }
+          catch (TargetInvocationException e) { loader.Failures.Add($"{type.FullName}: {e.InnerException?.Message}"); }
+        }
+      }
+      return loader;
+    }
+
+    public IGH_DocumentObject Create(string nameOrNickName)
+    {
+      var match = Components.FirstOrDefault(c => c.Value.Name == nameOrNickName);
+      if (match.Key == null) match = Components.FirstOrDefault(c => c.Value.NickName == nameOrNickName);
+      if (match.Key == null) throw new DefinitionException($"no component named '{nameOrNickName}'");
+      return (IGH_DocumentObject)Activator.CreateInstance(match.Key);
+    }
+
+    public string Describe()
+    {
+      var text = new StringBuilder();
+      foreach (var part in Parts)
+      {
+        text.AppendLine($"part {part.GetName().Name} {part.GetName().Version}");
+        var infos = part.GetTypes().Where(t => typeof(GH_AssemblyInfo).IsAssignableFrom(t) && !t.IsAbstract).ToList();
+        if (infos.Count == 0) text.AppendLine("  (no GH_AssemblyInfo)");
+        foreach (var infoType in infos)
+        {
+          var info = (GH_AssemblyInfo)Activator.CreateInstance(infoType);
+          text.AppendLine($"  info {infoType.FullName}: name={info.Name}; version={info.Version}; authors={info.AuthorName}; id={info.Id}");
+        }
+        foreach (var c in Components.Where(c => c.Key.Assembly == part).Select(c => c.Value))
+          text.AppendLine($"  component {c.Name} [{c.NickName}] {c.Category}/{c.SubCategory} {c.Exposure}");
+      }
+      foreach (var f in Failures) text.AppendLine("failed: " + f);
+      return text.ToString();
+    }
+  }
+
+  /// <summary>Reads a plain definition: place, set, wire, solve and print statements.</summary>
+  public class Definition
+  {
+    readonly PluginLoader parts;
+    readonly TextWriter output;
+    public GH_Document Document { get; } = new GH_Document();
+    public Dictionary<string, IGH_DocumentObject> Objects { get; } = new Dictionary<string, IGH_DocumentObject>();
+
+    public Definition(PluginLoader parts, string filePath, TextWriter output)
+    {
+      this.parts = parts; this.output = output;
+      Document.FilePath = filePath;
+    }
+
+    public void Run(IEnumerable<string> lines)
+    {
+      int number = 0;
+      foreach (var raw in lines)
+      {
+        number++;
+        string line = raw.Trim();
+        if (line.Length == 0 || line.StartsWith("#")) continue;
+        try { Execute(line); }
+        catch (DefinitionException e) { throw new DefinitionException($"line {number}: {e.Message}"); }
+      }
+    }
+
+    void Execute(string line)
+    {
+      Match m;
+      if (line == "solve") { Solve(); return; }
+      if ((m = Regex.Match(line, @"^print\s+(\w+)(?:\.(\S+))?$")).Success) { Print(m.Groups[1].Value, m.Groups[2].Value); return; }
+      if ((m = Regex.Match(line, @"^(\w+)\.(\S+)\s*<-\s*(\w+)\.(\S+)$")).Success)
+      {
+        Input(m.Groups[1].Value, m.Groups[2].Value).AddSource(Output(m.Groups[3].Value, m.Groups[4].Value));
+        return;
+      }
+      if ((m = Regex.Match(line, @"^(\w+)\.(\S+)\s*=\s*(.*)$")).Success)
+      {
+        if (!(Input(m.Groups[1].Value, m.Groups[2].Value) is IGH_PersistentParam param))
+          throw new DefinitionException($"input {m.Groups[2].Value} takes no persistent data");
+        param.SetPersistentData(Values.ParseTree(m.Groups[3].Value));
+        return;
+      }
+      if ((m = Regex.Match(line, @"^(\w+)\s*=\s*(.+)$")).Success)
+      {
+        var obj = parts.Create(m.Groups[2].Value.Trim());
+        Objects[m.Groups[1].Value] = obj;
+        Document.AddObject(obj, false);
+        return;
+      }
+      throw new DefinitionException($"cannot read '{line}'");
+    }
+
+    IGH_Component Component(string name) =>
+      Objects.TryGetValue(name, out var o) && o is IGH_Component c ? c : throw new DefinitionException($"no component '{name}' placed");
+
+    static IGH_Param Find(IEnumerable<IGH_Param> list, string name, string what) =>
+      list.FirstOrDefault(p => p.NickName == name) ?? list.FirstOrDefault(p => p.Name == name)
+      ?? throw new DefinitionException($"no {what} '{name}'");
+
+    IGH_Param Input(string component, string name) => Find(Component(component).Params.Input, name, "input");
+    IGH_Param Output(string component, string name) => Find(Component(component).Params.Output, name, "output");
+
+    string NameOf(IGH_DocumentObject obj) => Objects.FirstOrDefault(p => p.Value == obj).Key ?? obj.NickName;
+
+    void Solve()
+    {
+      Document.NewSolution(false);
+      output.WriteLine("solved: " + string.Join(", ", Document.SolvedObjects.Select(NameOf)));
+      foreach (var obj in Document.SolvedObjects.OfType<IGH_Component>())
+        foreach (var source in new IGH_ActiveObject[] { obj }.Concat(obj.Params.Input).Concat(obj.Params.Output))
+          foreach (var level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
+            foreach (var text in source.RuntimeMessages(level))
+              output.WriteLine($"{NameOf(obj)} {level.ToString().ToLowerInvariant()}: {text}");
+    }
+
+    void Print(string name, string outputName)
+    {
+      var component = Component(name);
+      var outputs = outputName.Length > 0 ? new[] { Output(name, outputName) } : component.Params.Output.ToArray();
+      foreach (var param in outputs)
+      {
+        output.WriteLine($"{name}.{param.NickName}:");
+        var tree = param.VolatileData;
+        foreach (var path in tree.Paths)
+          output.WriteLine($"  {path} {string.Join("; ", tree.get_Branch(path).Cast<IGH_Goo>().Select(Values.Format))}");
+      }
+    }
+  }
+
+  /// <summary>The value forms of a definition: numbers, integers, booleans, text, points, vectors, lines,
+  /// polylines, intervals and colours; ';' between items and '|' between branches.</summary>
+  public static class Values
+  {
+    static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
+
+    public static GH_Structure<IGH_Goo> ParseTree(string text)
+    {
+      var tree = new GH_Structure<IGH_Goo>();
+      var branches = Split(text, '|');
+      for (int b = 0; b < branches.Count; b++)
+      {
+        var path = new GH_Path(b);
+        tree.EnsurePath(path);
+        foreach (var item in Split(branches[b], ';').Where(i => i.Length > 0))
+          tree.Append(GH_Convert.ToGoo(Parse(item)), path);
+      }
+      return tree;
+    }
+
+    /// <summary>Splits on a separator outside quotes, trimming each piece.</summary>
+    static List<string> Split(string text, char separator)
+    {
+      var pieces = new List<string>();
+      var current = new StringBuilder();
+      bool quoted = false;
+      foreach (char c in text)
+      {
+        if (c == '"') quoted = !quoted;
+        if (c == separator && !quoted) { pieces.Add(current.ToString().Trim()); current.Clear(); }
+        else current.Append(c);
+      }
+      pieces.Add(current.ToString().Trim());
+      return pieces;
+    }
+
+    public static object Parse(string item)
+    {
+      Match m;
+      if (item.Length > 1 && item.StartsWith("\"") && item.EndsWith("\"")) return item.Substring(1, item.Length - 2);
+      if (item == "true" || item == "false") return item == "true";
+      if (int.TryParse(item, NumberStyles.Integer, Invariant, out int i)) return i;
+      if (double.TryParse(item, NumberStyles.Float, Invariant, out double d)) return d;
+      if ((m = Regex.Match(item, @"^(\S+)\s+To\s+(\S+)$")).Success) return new Interval(Number(m.Groups[1].Value), Number(m.Groups[2].Value));
+      if (Regex.IsMatch(item, "^#[0-9a-fA-F]{6}$")) return ColorTranslator.FromHtml(item);
+      if ((m = Regex.Match(item, @"^<([^>]*)>$")).Success) return new Vector3d(Point(m.Groups[1].Value));
+      if (item.StartsWith("{"))
+      {
+        var points = item.Split('>').Select(p => Point(p.Trim().TrimStart('{').TrimEnd('}'))).ToList();
+        if (points.Count == 1) return points[0];
+        if (points.Count == 2) return new Line(points[0], points[1]);
+        return new PolylineCurve(points);
+      }
+      return item;
+    }
+
+    static double Number(string text) =>
+      double.TryParse(text, NumberStyles.Float, Invariant, out double d) ? d : throw new DefinitionException($"not a number: '{text}'");
+
+    static Point3d Point(string text)
+    {
+      var c = text.Split(',').Select(Number).ToArray();
+      if (c.Length < 2 || c.Length > 3) throw new DefinitionException($"not a point: '{text}'");
+      return new Point3d(c[0], c[1], c.Length > 2 ? c[2] : 0);
+    }
+
+    public static string Format(IGH_Goo goo) => goo == null ? "<null>" : goo is GH_String s ? "\"" + s.Value + "\"" : goo.ToString();
+  }
+}

@@ -1,0 +1,81 @@
+// Stand-in for the host's data trees (Grasshopper.Kernel.Data): paths and structures of goo, as the plug-ins call them.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper.Kernel.Types;
+
+namespace Grasshopper.Kernel.Data
+{
+  public sealed class GH_Path : IComparable<GH_Path>, IEquatable<GH_Path>
+  {
+    readonly int[] indices;
+    public GH_Path() : this(0) { }
+    public GH_Path(params int[] indices) { this.indices = (int[])indices.Clone(); }
+    public GH_Path(GH_Path other) : this(other.indices) { }
+    public int[] Indices => (int[])indices.Clone();
+    public int Length => indices.Length;
+    public int this[int index] => indices[index];
+    public GH_Path AppendElement(int element) => new GH_Path(indices.Concat(new[] { element }).ToArray());
+    public int CompareTo(GH_Path other)
+    {
+      for (int i = 0; i < Math.Min(indices.Length, other.indices.Length); i++)
+        if (indices[i] != other.indices[i]) return indices[i].CompareTo(other.indices[i]);
+      return indices.Length.CompareTo(other.indices.Length);
+    }
+    public bool Equals(GH_Path other) => other != null && indices.SequenceEqual(other.indices);
+    public override bool Equals(object obj) => Equals(obj as GH_Path);
+    public override int GetHashCode() => indices.Aggregate(17, (h, i) => h * 31 + i);
+    public override string ToString() => "{" + string.Join(";", indices) + "}";
+  }
+
+  public interface IGH_Structure
+  {
+    IList<GH_Path> Paths { get; }
+    int PathCount { get; }
+    int DataCount { get; }
+    IList get_Branch(GH_Path path);
+    IEnumerable<IGH_Goo> AllGoo { get; }
+    void Clear();
+  }
+
+  public class GH_Structure<T> : IGH_Structure, IEnumerable<T> where T : IGH_Goo
+  {
+    readonly SortedList<GH_Path, List<T>> data = new SortedList<GH_Path, List<T>>();
+    public GH_Structure() { }
+    public GH_Structure(GH_Structure<T> other, bool shallowCopy)
+    {
+      foreach (var pair in other.data)
+        data.Add(pair.Key, pair.Value.Select(g => shallowCopy || g == null ? g : (T)g.Duplicate()).ToList());
+    }
+    public IList<GH_Path> Paths => data.Keys;
+    public IList<List<T>> Branches => data.Values;
+    public int PathCount => data.Count;
+    public int DataCount => data.Values.Sum(b => b.Count);
+    public bool IsEmpty => DataCount == 0;
+    public List<T> get_Branch(GH_Path path) => data.TryGetValue(path, out var b) ? b : null;
+    public List<T> get_Branch(int index) => data.Values[index];
+    public GH_Path get_Path(int index) => data.Keys[index];
+    public T get_FirstItem(bool skipNulls) => AllData(skipNulls).FirstOrDefault();
+    IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);
+    public bool PathExists(GH_Path path) => data.ContainsKey(path);
+    public List<T> EnsurePath(GH_Path path)
+    {
+      if (!data.TryGetValue(path, out var b)) data.Add(path, b = new List<T>());
+      return b;
+    }
+    public List<T> EnsurePath(params int[] path) => EnsurePath(new GH_Path(path));
+    public void Append(T item) => Append(item, data.Count == 0 ? new GH_Path(0) : data.Keys[data.Count - 1]);
+    public void Append(T item, GH_Path path) => EnsurePath(path).Add(item);
+    public void AppendRange(IEnumerable<T> items, GH_Path path) => EnsurePath(path).AddRange(items);
+    public void AppendRange(IEnumerable<T> items) => AppendRange(items, new GH_Path(0));
+    public IEnumerable<T> AllData(bool skipNulls) => data.Values.SelectMany(b => b).Where(g => !skipNulls || g != null);
+    public IEnumerable<IGH_Goo> AllGoo => AllData(false).Cast<IGH_Goo>();
+    public GH_Structure<T> Duplicate() => new GH_Structure<T>(this, false);
+    public GH_Structure<T> ShallowDuplicate() => new GH_Structure<T>(this, true);
+    public void Clear() => data.Clear();
+    public IEnumerator<T> GetEnumerator() => AllData(false).GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    public override string ToString() => $"Tree ({PathCount} branches, {DataCount} items)";
+  }
+}

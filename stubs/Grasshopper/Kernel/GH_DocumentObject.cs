@@ -1,0 +1,116 @@
+// Stand-in for the host's document objects (Grasshopper.Kernel): names, expiry, runtime messages and the plug-in
+// description. Not the host's code; written from the project's calls.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+
+namespace Grasshopper.Kernel
+{
+  public enum GH_ParamAccess { item, list, tree }
+  public enum GH_RuntimeMessageLevel { Blank, Remark, Warning, Error }
+  public enum GH_Exposure { hidden = -1, primary = 2, secondary = 4, tertiary = 8, quarternary = 16, quinary = 32, senary = 64, septenary = 128, obscure = 256 }
+  public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed, Failed }
+  public enum GH_DocumentContext { None, Loaded, Unloaded, Open, Close, Lock, Unlock }
+  public enum GH_ParamKind { unknown, floating, input, output }
+
+  public interface IGH_DocumentObject
+  {
+    string Name { get; set; }
+    string NickName { get; set; }
+    string Description { get; set; }
+    string Category { get; set; }
+    string SubCategory { get; set; }
+    Guid ComponentGuid { get; }
+    Guid InstanceGuid { get; }
+    GH_Exposure Exposure { get; }
+    Bitmap Icon_24x24 { get; }
+    GH_Document OnPingDocument();
+    void ExpireSolution(bool recompute);
+  }
+
+  public interface IGH_ActiveObject : IGH_DocumentObject
+  {
+    GH_SolutionPhase Phase { get; set; }
+    bool Locked { get; set; }
+    GH_RuntimeMessageLevel RuntimeMessageLevel { get; }
+    IList<string> RuntimeMessages(GH_RuntimeMessageLevel level);
+    void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text);
+    void ClearData();
+  }
+
+  public abstract class GH_DocumentObject : IGH_DocumentObject
+  {
+    protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
+    {
+      Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
+    }
+    public string Name { get; set; }
+    public string NickName { get; set; }
+    public string Description { get; set; }
+    public string Category { get; set; }
+    public string SubCategory { get; set; }
+    public Guid InstanceGuid { get; internal set; } = Guid.NewGuid();
+    public abstract Guid ComponentGuid { get; }
+    public virtual GH_Exposure Exposure => GH_Exposure.primary;
+    protected virtual Bitmap Icon => null;
+    public Bitmap Icon_24x24 => Icon;
+    internal GH_Document document;
+    public virtual GH_Document OnPingDocument() => document;
+    public abstract void ExpireSolution(bool recompute);
+    /// <summary>Called by the document when this object is added to it or the document changes state.</summary>
+    public virtual void DocumentContextChanged(GH_Document document, GH_DocumentContext context) { }
+    public override string ToString() => NickName;
+  }
+
+  public abstract class GH_ActiveObject : GH_DocumentObject, IGH_ActiveObject
+  {
+    readonly List<KeyValuePair<GH_RuntimeMessageLevel, string>> messages = new List<KeyValuePair<GH_RuntimeMessageLevel, string>>();
+    protected GH_ActiveObject(string name, string nickname, string description, string category, string subCategory)
+      : base(name, nickname, description, category, subCategory) { }
+    public GH_SolutionPhase Phase { get; set; } = GH_SolutionPhase.Blank;
+    public bool Locked { get; set; }
+    public GH_RuntimeMessageLevel RuntimeMessageLevel =>
+      messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : messages.Max(m => m.Key);
+    public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level) =>
+      messages.Where(m => m.Key == level).Select(m => m.Value).ToList();
+    public void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text) =>
+      messages.Add(new KeyValuePair<GH_RuntimeMessageLevel, string>(level, text));
+    public void ClearRuntimeMessages() => messages.Clear();
+    public virtual void ClearData() => ClearRuntimeMessages();
+
+    /// <summary>True until the document has solved the object again.</summary>
+    internal bool Expired = true;
+
+    /// <summary>
+    /// Clears the data and expires what depends on it. While the object is itself computing, its data stays and
+    /// only the objects downstream are expired; recompute then asks the document for another pass.
+    /// </summary>
+    public override void ExpireSolution(bool recompute)
+    {
+      if (Phase == GH_SolutionPhase.Computing)
+        ExpireDownStreamObjects();
+      else if (!Expired)
+      {
+        ClearData();
+        Expired = true;
+        Phase = GH_SolutionPhase.Blank;
+        ExpireDownStreamObjects();
+      }
+      if (recompute) OnPingDocument()?.NewSolution(false);
+    }
+    protected virtual void ExpireDownStreamObjects() { }
+    internal void ExpireDownStream() => ExpireDownStreamObjects();
+  }
+
+  public abstract class GH_AssemblyInfo
+  {
+    public virtual string Name => GetType().Assembly.GetName().Name;
+    public virtual Bitmap Icon => null;
+    public virtual string Description => "";
+    public virtual Guid Id => Guid.Empty;
+    public virtual string AuthorName => "";
+    public virtual string AuthorContact => "";
+    public virtual string Version => GetType().Assembly.GetName().Version.ToString();
+  }
+}

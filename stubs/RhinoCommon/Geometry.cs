@@ -1,0 +1,171 @@
+// Stand-in for the Rhino host's RhinoCommon geometry (Rhino.Geometry): the plain value types and curves that the
+// plug-ins and the host's part (GhRun) call. Not the host's code; written from the project's calls.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace Rhino.Geometry
+{
+  public struct Point3d : IEquatable<Point3d>
+  {
+    public double X, Y, Z;
+    public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+    public static Point3d Origin => new Point3d(0, 0, 0);
+    public static Point3d Unset => new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
+    public bool IsValid => X != RhinoMath.UnsetValue && !double.IsNaN(X) && !double.IsNaN(Y) && !double.IsNaN(Z);
+    public double DistanceTo(Point3d other) => (this - other).Length;
+    public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+    public static Point3d operator +(Point3d a, Vector3d v) => new Point3d(a.X + v.X, a.Y + v.Y, a.Z + v.Z);
+    public static Point3d operator -(Point3d a, Vector3d v) => new Point3d(a.X - v.X, a.Y - v.Y, a.Z - v.Z);
+    public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+    public static Point3d operator *(Point3d a, double f) => new Point3d(a.X * f, a.Y * f, a.Z * f);
+    public static Point3d operator /(Point3d a, double f) => new Point3d(a.X / f, a.Y / f, a.Z / f);
+    public static bool operator ==(Point3d a, Point3d b) => a.Equals(b);
+    public static bool operator !=(Point3d a, Point3d b) => !a.Equals(b);
+    public bool Equals(Point3d o) => X == o.X && Y == o.Y && Z == o.Z;
+    public override bool Equals(object obj) => obj is Point3d p && Equals(p);
+    public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919);
+    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
+  }
+
+  public struct Vector3d : IEquatable<Vector3d>
+  {
+    public double X, Y, Z;
+    public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+    public Vector3d(Point3d p) : this(p.X, p.Y, p.Z) { }
+    public static Vector3d XAxis => new Vector3d(1, 0, 0);
+    public static Vector3d YAxis => new Vector3d(0, 1, 0);
+    public static Vector3d ZAxis => new Vector3d(0, 0, 1);
+    public static Vector3d Zero => new Vector3d(0, 0, 0);
+    public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+    public bool Unitize()
+    {
+      double l = Length;
+      if (l <= 0) return false;
+      X /= l; Y /= l; Z /= l;
+      return true;
+    }
+    public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+    public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+    public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);
+    public static Vector3d operator *(Vector3d a, double f) => new Vector3d(a.X * f, a.Y * f, a.Z * f);
+    public static Vector3d operator *(double f, Vector3d a) => a * f;
+    public static double operator *(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
+    public static Vector3d operator /(Vector3d a, double f) => new Vector3d(a.X / f, a.Y / f, a.Z / f);
+    public static Vector3d CrossProduct(Vector3d a, Vector3d b) =>
+      new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
+    public static bool operator ==(Vector3d a, Vector3d b) => a.Equals(b);
+    public static bool operator !=(Vector3d a, Vector3d b) => !a.Equals(b);
+    public bool Equals(Vector3d o) => X == o.X && Y == o.Y && Z == o.Z;
+    public override bool Equals(object obj) => obj is Vector3d v && Equals(v);
+    public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919);
+    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
+  }
+
+  public struct Interval
+  {
+    public double T0, T1;
+    public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
+    public double Min => Math.Min(T0, T1);
+    public double Max => Math.Max(T0, T1);
+    public double Length => T1 - T0;
+    public double Mid => (T0 + T1) / 2.0;
+    public bool IsValid => !double.IsNaN(T0) && !double.IsNaN(T1);
+    public double ParameterAt(double normalized) => T0 + normalized * (T1 - T0);
+    public double NormalizedParameterAt(double t) => T1 == T0 ? 0 : (t - T0) / (T1 - T0);
+    public bool IncludesParameter(double t) => t >= Min && t <= Max;
+    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} To {1}", T0, T1);
+  }
+
+  public struct Line
+  {
+    public Point3d From, To;
+    public Line(Point3d from, Point3d to) { From = from; To = to; }
+    public Line(double x0, double y0, double z0, double x1, double y1, double z1)
+      : this(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)) { }
+    public double Length => From.DistanceTo(To);
+    public Vector3d Direction => To - From;
+    public bool IsValid => From.IsValid && To.IsValid;
+    public Point3d PointAt(double t) => From + (To - From) * t;
+    public LineCurve ToNurbsCurve() => new LineCurve(this);
+    public override string ToString() => "{" + From + "} > {" + To + "}";
+  }
+
+  public static class RhinoMath
+  {
+    public const double UnsetValue = -1.23432101234321E+308;
+    public const double ZeroTolerance = 1.0e-12;
+    public static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
+    public static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
+  }
+
+  public class Polyline : List<Point3d>
+  {
+    public Polyline() { }
+    public Polyline(IEnumerable<Point3d> points) : base(points) { }
+    public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= RhinoMath.ZeroTolerance;
+    public bool IsValid => Count > 1;
+    public int SegmentCount => Math.Max(0, Count - 1);
+    public double Length
+    {
+      get { double l = 0; for (int i = 1; i < Count; i++) l += this[i - 1].DistanceTo(this[i]); return l; }
+    }
+    public Line[] GetSegments() => Enumerable.Range(1, SegmentCount).Select(i => new Line(this[i - 1], this[i])).ToArray();
+    public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
+    public Polyline Duplicate() => new Polyline(this);
+  }
+
+  /// <summary>Base of all geometry: only what the project calls.</summary>
+  public abstract class GeometryBase
+  {
+    public virtual bool IsValid => true;
+    public abstract GeometryBase Duplicate();
+  }
+
+  /// <summary>A curve; the stand-in's curves are polylines (a line is a two-point polyline).</summary>
+  public abstract class Curve : GeometryBase
+  {
+    /// <summary>The curve's points; parameter t runs over the domain, segment i covers [i, i+1] scaled to it.</summary>
+    internal abstract Polyline Points { get; }
+    public Interval Domain { get; set; }
+    public Point3d PointAtStart => Points[0];
+    public Point3d PointAtEnd => Points[Points.Count - 1];
+    public bool IsClosed => Points.IsClosed;
+    public Point3d PointAt(double t)
+    {
+      var pts = Points;
+      if (pts.Count == 1) return pts[0];
+      double s = Domain.NormalizedParameterAt(t) * (pts.Count - 1);
+      int i = Math.Max(0, Math.Min(pts.Count - 2, (int)Math.Floor(s)));
+      return new Line(pts[i], pts[i + 1]).PointAt(s - i);
+    }
+    public double GetLength() => Points.Length;
+    public bool TryGetPolyline(out Polyline polyline) { polyline = Points.Duplicate(); return true; }
+    public Curve DuplicateCurve() => (Curve)Duplicate();
+    public override string ToString() => string.Join(" > ", Points.Select(p => "{" + p + "}"));
+  }
+
+  public class PolylineCurve : Curve
+  {
+    readonly Polyline points;
+    public PolylineCurve(IEnumerable<Point3d> points)
+    {
+      this.points = new Polyline(points);
+      Domain = new Interval(0, Math.Max(1, this.points.Count - 1));
+    }
+    internal override Polyline Points => points;
+    public int PointCount => points.Count;
+    public Point3d Point(int index) => points[index];
+    public override GeometryBase Duplicate() => new PolylineCurve(points) { Domain = Domain };
+  }
+
+  public class LineCurve : Curve
+  {
+    public Line Line { get; }
+    public LineCurve(Line line) { Line = line; Domain = new Interval(0, line.Length); }
+    public LineCurve(Point3d from, Point3d to) : this(new Line(from, to)) { }
+    internal override Polyline Points => new Polyline { Line.From, Line.To };
+    public override GeometryBase Duplicate() => new LineCurve(Line) { Domain = Domain };
+  }
+}
