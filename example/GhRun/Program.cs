@@ -45,7 +45,7 @@ namespace GhRun
     public static PluginLoader Load()
     {
       var loader = new PluginLoader();
-      string folder = Path.GetDirectoryName(typeof(PluginLoader).Assembly.Location);
+      string folder = AppDomain.CurrentDomain.BaseDirectory;
       foreach (var name in PartNames)
       {
         var assembly = Assembly.LoadFrom(Path.Combine(folder, name + ".dll"));
