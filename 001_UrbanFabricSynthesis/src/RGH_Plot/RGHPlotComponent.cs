@@ -227,9 +227,8 @@ namespace RGH_Plot
 
             if (dcPdf)
             {
-                // This PDF is written under the title alone, relative to R's working directory,
-                // and ignores rPath.
-                engine.Evaluate("pdf(file = paste(mTitle, \".pdf\", sep = \"\"), width = 10, height = 6)");
+                engine.SetSymbol("pdfPath", engine.CreateCharacter(rPath));
+                engine.Evaluate("pdf(file = paste(pdfPath, mTitle, \".pdf\", sep = \"\"), width = 10, height = 6)");
             }
 
             if (dc)

@@ -68,6 +68,13 @@ namespace Grasshopper.Kernel.Data
     public void Append(T item) => Append(item, data.Count == 0 ? new GH_Path(0) : data.Keys[data.Count - 1]);
     public void Append(T item, GH_Path path) => EnsurePath(path).Add(item);
     public void AppendRange(IEnumerable<T> items, GH_Path path) => EnsurePath(path).AddRange(items);
+    /// <summary>Puts an item at an index of a branch, filling the branch with nulls up to it.</summary>
+    public void Insert(T item, GH_Path path, int index)
+    {
+      var branch = EnsurePath(path);
+      while (branch.Count <= index) branch.Add(default(T));
+      branch[index] = item;
+    }
     public void AppendRange(IEnumerable<T> items) => AppendRange(items, new GH_Path(0));
     public IEnumerable<T> AllData(bool skipNulls) => data.Values.SelectMany(b => b).Where(g => !skipNulls || g != null);
     public IEnumerable<IGH_Goo> AllGoo => AllData(false).Cast<IGH_Goo>();
