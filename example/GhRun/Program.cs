@@ -181,7 +181,8 @@ namespace GhRun
   }
 
   /// <summary>The value forms of a definition: numbers, integers, booleans, text, points, vectors, lines,
-  /// polylines, intervals and colours; ';' between items and '|' between branches.</summary>
+  /// polylines, intervals, colours and surfaces through rows of points ('/' between rows); ';' between items and '|'
+  /// between branches.</summary>
   public static class Values
   {
     static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
@@ -226,6 +227,8 @@ namespace GhRun
       if ((m = Regex.Match(item, @"^(\S+)\s+To\s+(\S+)$")).Success) return new Interval(Number(m.Groups[1].Value), Number(m.Groups[2].Value));
       if (Regex.IsMatch(item, "^#[0-9a-fA-F]{6}$")) return ColorTranslator.FromHtml(item);
       if ((m = Regex.Match(item, @"^<([^>]*)>$")).Success) return new Vector3d(Point(m.Groups[1].Value));
+      if (item.StartsWith("{") && item.Contains("/"))
+        return new Surface(item.Split('/').Select(row => row.Split('>').Select(p => Point(p.Trim().TrimStart('{').TrimEnd('}')))));
       if (item.StartsWith("{"))
       {
         var points = item.Split('>').Select(p => Point(p.Trim().TrimStart('{').TrimEnd('}'))).ToList();

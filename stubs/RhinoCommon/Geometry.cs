@@ -34,6 +34,14 @@ namespace Rhino.Geometry
     public double X, Y, Z;
     public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
     public Vector3d(Point3d p) : this(p.X, p.Y, p.Z) { }
+    public Vector3d(Vector3d v) : this(v.X, v.Y, v.Z) { }
+    /// <summary>The angle between two vectors in radians (0 to pi).</summary>
+    public static double VectorAngle(Vector3d a, Vector3d b)
+    {
+      double l = a.Length * b.Length;
+      if (l <= 0) return RhinoMath.UnsetValue;
+      return Math.Acos(Math.Max(-1, Math.Min(1, (a * b) / l)));
+    }
     public static Vector3d XAxis => new Vector3d(1, 0, 0);
     public static Vector3d YAxis => new Vector3d(0, 1, 0);
     public static Vector3d ZAxis => new Vector3d(0, 0, 1);
@@ -84,6 +92,10 @@ namespace Rhino.Geometry
     public Line(Point3d from, Point3d to) { From = from; To = to; }
     public Line(double x0, double y0, double z0, double x1, double y1, double z1)
       : this(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)) { }
+    public double FromX => From.X;
+    public double FromY => From.Y;
+    public double ToX => To.X;
+    public double ToY => To.Y;
     public double Length => From.DistanceTo(To);
     public Vector3d Direction => To - From;
     public bool IsValid => From.IsValid && To.IsValid;
@@ -113,6 +125,7 @@ namespace Rhino.Geometry
     }
     public Line[] GetSegments() => Enumerable.Range(1, SegmentCount).Select(i => new Line(this[i - 1], this[i])).ToArray();
     public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
+    public NurbsCurve ToNurbsCurve() => new NurbsCurve(this);
     public Polyline Duplicate() => new Polyline(this);
   }
 
@@ -143,6 +156,66 @@ namespace Rhino.Geometry
     public double GetLength() => Points.Length;
     public bool TryGetPolyline(out Polyline polyline) { polyline = Points.Duplicate(); return true; }
     public Curve DuplicateCurve() => (Curve)Duplicate();
+
+    /// <summary>The stand-in's interpolated curve is the polyline through the points, whatever the degree.</summary>
+    public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree) => new PolylineCurve(points);
+
+    /// <summary>The parameter of the point on the curve closest to a test point.</summary>
+    public bool ClosestPoint(Point3d testPoint, out double t)
+    {
+      var pts = Points;
+      double best = double.MaxValue, s = 0;
+      for (int i = 0; i + 1 < pts.Count; i++)
+      {
+        var d = pts[i + 1] - pts[i];
+        double len2 = d * d, f = len2 > 0 ? Math.Max(0, Math.Min(1, ((testPoint - pts[i]) * d) / len2)) : 0;
+        double dist = testPoint.DistanceTo(pts[i] + d * f);
+        if (dist < best) { best = dist; s = i + f; }
+      }
+      t = Domain.ParameterAt(pts.Count > 1 ? s / (pts.Count - 1) : 0);
+      return pts.Count > 0;
+    }
+
+    /// <summary>The part of the curve between two parameters (null when empty).</summary>
+    public Curve Trim(double t0, double t1)
+    {
+      var pts = Points;
+      if (pts.Count < 2 || t1 <= t0) return null;
+      double s0 = Domain.NormalizedParameterAt(t0) * (pts.Count - 1), s1 = Domain.NormalizedParameterAt(t1) * (pts.Count - 1);
+      var part = new Polyline { PointAt(t0) };
+      for (int i = (int)Math.Floor(s0) + 1; i < s1; i++) part.Add(pts[i]);
+      part.Add(PointAt(t1));
+      return part[0].DistanceTo(part[part.Count - 1]) > 0 || part.Count > 2 ? new PolylineCurve(part) : null;
+    }
+
+    /// <summary>Joins curves whose ends meet (within a small tolerance) into as few curves as possible.</summary>
+    public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves)
+    {
+      const double tolerance = 1e-6;
+      var open = inputCurves.Where(c => c != null).Select(c => c.Points.Duplicate()).ToList();
+      var joined = new List<Polyline>();
+      while (open.Count > 0)
+      {
+        var current = open[0];
+        open.RemoveAt(0);
+        bool grown = true;
+        while (grown)
+        {
+          grown = false;
+          for (int i = 0; i < open.Count && !grown; i++)
+          {
+            var o = open[i];
+            if (current[current.Count - 1].DistanceTo(o[0]) < tolerance) { current.AddRange(o.Skip(1)); grown = true; }
+            else if (current[current.Count - 1].DistanceTo(o[o.Count - 1]) < tolerance) { o.Reverse(); current.AddRange(o.Skip(1)); grown = true; }
+            else if (current[0].DistanceTo(o[o.Count - 1]) < tolerance) { current.InsertRange(0, o.Take(o.Count - 1)); grown = true; }
+            else if (current[0].DistanceTo(o[0]) < tolerance) { o.Reverse(); current.InsertRange(0, o.Take(o.Count - 1)); grown = true; }
+            if (grown) open.RemoveAt(i);
+          }
+        }
+        joined.Add(current);
+      }
+      return joined.Select(p => (Curve)new PolylineCurve(p)).ToArray();
+    }
     public override string ToString() => string.Join(" > ", Points.Select(p => "{" + p + "}"));
   }
 
@@ -160,6 +233,13 @@ namespace Rhino.Geometry
     public override GeometryBase Duplicate() => new PolylineCurve(points) { Domain = Domain };
   }
 
+  /// <summary>The stand-in's NURBS curve: degree 1 through its points.</summary>
+  public class NurbsCurve : PolylineCurve
+  {
+    public NurbsCurve(IEnumerable<Point3d> points) : base(points) { }
+    public override GeometryBase Duplicate() => new NurbsCurve(Points) { Domain = Domain };
+  }
+
   public class LineCurve : Curve
   {
     public Line Line { get; }
@@ -168,4 +248,88 @@ namespace Rhino.Geometry
     internal override Polyline Points => new Polyline { Line.From, Line.To };
     public override GeometryBase Duplicate() => new LineCurve(Line) { Domain = Domain };
   }
+}
+
+namespace Rhino.Geometry
+{
+  /// <summary>
+  /// A surface through a grid of points (rows of points), evaluated bilinearly between them: a plain stand-in for the
+  /// host's NURBS surfaces.
+  /// </summary>
+  public class Surface : GeometryBase
+  {
+    readonly Point3d[][] rows;
+    readonly Interval[] domains = { new Interval(0, 1), new Interval(0, 1) };
+    public Surface(IEnumerable<IEnumerable<Point3d>> rows)
+    {
+      this.rows = rows.Select(r => r.ToArray()).ToArray();
+    }
+    public int RowCount => rows.Length;
+    public int ColumnCount => rows.Length == 0 ? 0 : rows[0].Length;
+    public override bool IsValid => RowCount > 1 && ColumnCount > 1 && rows.All(r => r.Length == ColumnCount);
+    /// <summary>Direction 0 runs along the rows (u), direction 1 along the columns (v).</summary>
+    public int Degree(int direction) => 1;
+    public int SpanCount(int direction) => (direction == 0 ? RowCount : ColumnCount) - 1;
+    public Interval Domain(int direction) => domains[direction];
+    public bool SetDomain(int direction, Interval domain) { domains[direction] = domain; return true; }
+    public Point3d PointAt(double u, double v)
+    {
+      double su = Math.Max(0, Math.Min(1, domains[0].NormalizedParameterAt(u))) * (RowCount - 1);
+      double sv = Math.Max(0, Math.Min(1, domains[1].NormalizedParameterAt(v))) * (ColumnCount - 1);
+      int i = Math.Min(RowCount - 2, (int)Math.Floor(su)), j = Math.Min(ColumnCount - 2, (int)Math.Floor(sv));
+      double fu = su - i, fv = sv - j;
+      Point3d a = rows[i][j] * ((1 - fu) * (1 - fv)), b = rows[i + 1][j] * (fu * (1 - fv));
+      Point3d c = rows[i][j + 1] * ((1 - fu) * fv), d = rows[i + 1][j + 1] * (fu * fv);
+      return a + b + c + d;
+    }
+    /// <summary>Resamples the surface on a grid of the given point counts (the degrees stay 1).</summary>
+    public Surface Rebuild(int uDegree, int vDegree, int uPointCount, int vPointCount)
+    {
+      int nu = Math.Max(2, uPointCount), nv = Math.Max(2, vPointCount);
+      return new Surface(Enumerable.Range(0, nu).Select(i => Enumerable.Range(0, nv).Select(j =>
+        PointAt(domains[0].ParameterAt(i / (nu - 1.0)), domains[1].ParameterAt(j / (nv - 1.0))))));
+    }
+    public override GeometryBase Duplicate()
+    {
+      var s = new Surface(rows);
+      s.domains[0] = domains[0]; s.domains[1] = domains[1];
+      return s;
+    }
+    public override string ToString() => $"Surface ({RowCount} x {ColumnCount} points)";
+  }
+
+  /// <summary>A boundary representation: in the stand-in a single face, either a surface or a planar region bounded by
+  /// closed curves.</summary>
+  public class Brep : GeometryBase
+  {
+    public Surface Surface { get; private set; }
+    public List<Curve> Boundaries { get; } = new List<Curve>();
+    public override bool IsValid => Surface != null ? Surface.IsValid : Boundaries.Count > 0;
+    public static Brep CreateFromSurface(Surface surface) => new Brep { Surface = surface };
+    /// <summary>One planar brep per closed planar curve.</summary>
+    public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops)
+    {
+      var breps = new List<Brep>();
+      foreach (var loop in inputLoops)
+        if (loop != null && loop.IsClosed)
+        {
+          var b = new Brep();
+          b.Boundaries.Add(loop.DuplicateCurve());
+          breps.Add(b);
+        }
+      return breps.ToArray();
+    }
+    public override GeometryBase Duplicate()
+    {
+      var b = new Brep { Surface = (Surface)Surface?.Duplicate() };
+      b.Boundaries.AddRange(Boundaries.Select(c => c.DuplicateCurve()));
+      return b;
+    }
+    public override string ToString() => Surface != null ? "Brep on " + Surface : "Planar Brep " + string.Join(" | ", Boundaries);
+  }
+}
+
+namespace Rhino.Collections
+{
+  public class CurveList : List<Rhino.Geometry.Curve> { }
 }

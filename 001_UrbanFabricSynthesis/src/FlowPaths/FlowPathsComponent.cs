@@ -207,7 +207,7 @@ namespace FlowPaths
                     int nextContour = idxToDownStream[lastPointMain];
                     // Joining only happens when this path ends on an interior point claimed by an
                     // earlier path.
-                    if (nextContour < i && trimmedCrvs.Count > 1 && lastPointMain % w != 0 && lastPointMain % w != w - 1 && lastPointMain < pts.Count - w && lastPointMain > w)
+                    if (nextContour < i && trimmedCrvs.Count > nextContour && lastPointMain % w != 0 && lastPointMain % w != w - 1 && lastPointMain < pts.Count - w && lastPointMain > w)
                     {
                         // Add Trimmed Curve //
                         // Trim pt from contour case//

@@ -166,6 +166,8 @@ namespace Grasshopper.Kernel
         Add(new Param_Interval(), name, nickname, description, access, new object[] { @default });
       public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) =>
         Add(new Param_Colour(), name, nickname, description, access, null);
+      public int AddSurfaceParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+        Add(new Param_Surface(), name, nickname, description, access, null);
     }
 
     public class GH_OutputParamManager
@@ -203,6 +205,10 @@ namespace Grasshopper.Kernel
         AddParameter(new Param_Interval(), name, nickname, description, access);
       public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) =>
         AddParameter(new Param_Colour(), name, nickname, description, access);
+      public int AddSurfaceParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+        AddParameter(new Param_Surface(), name, nickname, description, access);
+      public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+        AddParameter(new Param_Brep(), name, nickname, description, access);
     }
 
     static void Attach(IGH_Param param, GH_Component owner, bool output)

@@ -248,6 +248,16 @@ namespace Grasshopper.Kernel.Parameters
     public Param_Line() : base("Line", "Ln", "Contains a collection of line segments", "Params", "Geometry") { }
     public override Guid ComponentGuid => new Guid("e9517d1b-5225-46b6-9e9e-07d0638b2a0d");
   }
+  public class Param_Surface : GH_PersistentParam<GH_Surface>
+  {
+    public Param_Surface() : base("Surface", "Srf", "Contains a collection of generic surfaces", "Params", "Geometry") { }
+    public override Guid ComponentGuid => new Guid("5b6f3c2e-8d41-4a7e-9f0a-2c9e6d1b7a43");
+  }
+  public class Param_Brep : GH_PersistentParam<GH_Brep>
+  {
+    public Param_Brep() : base("Brep", "Brep", "Contains a collection of breps", "Params", "Geometry") { }
+    public override Guid ComponentGuid => new Guid("c3a0e7d5-1f6b-4b82-a4d9-7e2f05b8c916");
+  }
   public class Param_Curve : GH_PersistentParam<GH_Curve>
   {
     public Param_Curve() : base("Curve", "Crv", "Contains a collection of generic curves", "Params", "Geometry") { }

@@ -302,6 +302,52 @@ namespace Grasshopper.Kernel.Types
     }
   }
 
+  /// <summary>A surface: as in the host, held as a single-face brep.</summary>
+  public class GH_Surface : GH_GeometricGoo<Brep>
+  {
+    public GH_Surface() { }
+    public GH_Surface(Brep value) : base(value) { }
+    public GH_Surface(Surface value) : base(Brep.CreateFromSurface(value)) { }
+    public override bool IsValid => m_value != null && m_value.IsValid;
+    public override string TypeName => "Surface";
+    public override string TypeDescription => "A surface";
+    public override IGH_Goo Duplicate() => new GH_Surface((Brep)m_value?.Duplicate());
+    public override bool CastFrom(object source)
+    {
+      source = Unwrap(source);
+      if (source is Brep b) { m_value = b; return true; }
+      if (source is Surface s) { m_value = Brep.CreateFromSurface(s); return true; }
+      return false;
+    }
+    public override bool CastTo<Q>(ref Q target)
+    {
+      if (typeof(Q) == typeof(Surface) && m_value?.Surface != null) { target = (Q)(object)m_value.Surface; return true; }
+      return base.CastTo(ref target);
+    }
+  }
+
+  public class GH_Brep : GH_GeometricGoo<Brep>
+  {
+    public GH_Brep() { }
+    public GH_Brep(Brep value) : base(value) { }
+    public override bool IsValid => m_value != null && m_value.IsValid;
+    public override string TypeName => "Brep";
+    public override string TypeDescription => "A boundary representation";
+    public override IGH_Goo Duplicate() => new GH_Brep((Brep)m_value?.Duplicate());
+    public override bool CastFrom(object source)
+    {
+      source = Unwrap(source);
+      if (source is Brep b) { m_value = b; return true; }
+      if (source is Surface s) { m_value = Brep.CreateFromSurface(s); return true; }
+      return false;
+    }
+    public override bool CastTo<Q>(ref Q target)
+    {
+      if (typeof(Q) == typeof(Surface) && m_value?.Surface != null) { target = (Q)(object)m_value.Surface; return true; }
+      return base.CastTo(ref target);
+    }
+  }
+
   /// <summary>Wraps any object that has no goo of its own.</summary>
   public class GH_ObjectWrapper : GH_Goo<object>
   {
@@ -335,6 +381,8 @@ namespace Grasshopper.Kernel.Types
         case Interval n: return new GH_Interval(n);
         case Polyline pl: return new GH_Curve(new PolylineCurve(pl));
         case Curve c: return new GH_Curve(c);
+        case Surface sf: return new GH_Surface(sf);
+        case Brep b: return new GH_Brep(b);
       }
       return new GH_ObjectWrapper(value);
     }
