@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
@@ -94,7 +95,7 @@ namespace GhRun
   {
     readonly PluginLoader parts;
     readonly TextWriter output;
-    public GH_Document Document { get; } = new GH_Document();
+    public GH_Document Document { get; private set; } = new GH_Document();
     public Dictionary<string, IGH_DocumentObject> Objects { get; } = new Dictionary<string, IGH_DocumentObject>();
 
     public Definition(PluginLoader parts, string filePath, TextWriter output)
@@ -120,6 +121,20 @@ namespace GhRun
     {
       Match m;
       if (line == "solve") { Solve(); return; }
+      if ((m = Regex.Match(line, @"^(flatten|graft)\s+(\w+)\.(\S+)$")).Success)
+      {
+        var input = Input(m.Groups[2].Value, m.Groups[3].Value);
+        input.DataMapping = m.Groups[1].Value == "flatten" ? GH_DataMapping.Flatten : GH_DataMapping.Graft;
+        input.ExpireSolution(false);
+        return;
+      }
+      if ((m = Regex.Match(line, @"^menu\s+(\w+)\s+""([^""]+)""$")).Success) { Menu(m.Groups[1].Value, m.Groups[2].Value); return; }
+      if ((m = Regex.Match(line, @"^(save|load)\s+(.+)$")).Success)
+      {
+        string file = Path.Combine(Path.GetDirectoryName(Document.FilePath), m.Groups[2].Value.Trim().Trim('"'));
+        if (m.Groups[1].Value == "save") Save(file); else Load(file);
+        return;
+      }
       if ((m = Regex.Match(line, @"^print\s+(\w+)(?:\.(\S+))?$")).Success) { Print(m.Groups[1].Value, m.Groups[2].Value); return; }
       if ((m = Regex.Match(line, @"^(\w+)\.(\S+)\s*<-\s*(\w+)\.(\S+)$")).Success)
       {
@@ -146,18 +161,27 @@ namespace GhRun
     IGH_Component Component(string name) =>
       Objects.TryGetValue(name, out var o) && o is IGH_Component c ? c : throw new DefinitionException($"no component '{name}' placed");
 
+    /// <summary>A placed parameter that stands alone (not on a component): its input and output are itself.</summary>
+    IGH_Param Floating(string name) => Objects.TryGetValue(name, out var o) ? o as IGH_Param : null;
+
     static IGH_Param Find(IEnumerable<IGH_Param> list, string name, string what) =>
       list.FirstOrDefault(p => p.NickName == name) ?? list.FirstOrDefault(p => p.Name == name)
       ?? throw new DefinitionException($"no {what} '{name}'");
 
-    IGH_Param Input(string component, string name) => Find(Component(component).Params.Input, name, "input");
-    IGH_Param Output(string component, string name) => Find(Component(component).Params.Output, name, "output");
+    IGH_Param Input(string component, string name) => Floating(component) ?? Find(Component(component).Params.Input, name, "input");
+    IGH_Param Output(string component, string name) => Floating(component) ?? Find(Component(component).Params.Output, name, "output");
 
     string NameOf(IGH_DocumentObject obj) => Objects.FirstOrDefault(p => p.Value == obj).Key ?? obj.NickName;
 
     void Solve()
     {
       Document.NewSolution(false);
+      Report();
+    }
+
+    /// <summary>Prints which objects the last solution computed and their runtime messages.</summary>
+    void Report()
+    {
       output.WriteLine("solved: " + string.Join(", ", Document.SolvedObjects.Select(NameOf)));
       foreach (var obj in Document.SolvedObjects.OfType<IGH_Component>())
         foreach (var source in new IGH_ActiveObject[] { obj }.Concat(obj.Params.Input).Concat(obj.Params.Output))
@@ -166,10 +190,50 @@ namespace GhRun
               output.WriteLine($"{NameOf(obj)} {level.ToString().ToLowerInvariant()}: {text}");
     }
 
+    /// <summary>Clicks an item of a component's context menu, as a user of the host does.</summary>
+    void Menu(string name, string item)
+    {
+      IGH_DocumentObject obj = Floating(name) ?? (IGH_DocumentObject)Component(name);
+      Document.SolvedObjects.Clear();
+      using (var menu = new System.Windows.Forms.ToolStripDropDown())
+      {
+        obj.AppendMenuItems(menu);
+        var entry = menu.Items.OfType<System.Windows.Forms.ToolStripItem>().FirstOrDefault(i => i.Text == item)
+          ?? throw new DefinitionException($"no menu item '{item}' on {name}");
+        entry.PerformClick();
+      }
+      output.WriteLine($"menu {name}: {item}" + (obj is GH_Component c ? "; message: " + c.Message : ""));
+      if (Document.SolvedObjects.Count > 0) Report();
+    }
+
+    /// <summary>Writes the document into the host's archive file.</summary>
+    void Save(string file)
+    {
+      var archive = new GH_Archive();
+      archive.AppendObject(Document, "Definition");
+      archive.WriteToFile(file, true, false);
+      output.WriteLine($"saved {Document.ObjectCount} objects");
+    }
+
+    /// <summary>Replaces the document with the one in an archive file; the objects keep their names by order
+    /// (or take their nicknames when the file holds other objects).</summary>
+    void Load(string file)
+    {
+      var archive = new GH_Archive();
+      archive.ReadFromFile(file);
+      var loaded = new GH_Document { FilePath = Document.FilePath };
+      archive.ExtractObject(loaded, "Definition");
+      var names = Objects.Keys.ToList();
+      bool same = names.Count == loaded.ObjectCount && names.Select((n, i) => Objects[n].GetType() == loaded.Objects[i].GetType()).All(b => b);
+      Objects.Clear();
+      for (int i = 0; i < loaded.ObjectCount; i++) Objects[same ? names[i] : loaded.Objects[i].NickName] = loaded.Objects[i];
+      Document = loaded;
+      output.WriteLine($"loaded {loaded.ObjectCount} objects");
+    }
+
     void Print(string name, string outputName)
     {
-      var component = Component(name);
-      var outputs = outputName.Length > 0 ? new[] { Output(name, outputName) } : component.Params.Output.ToArray();
+      var outputs = outputName.Length > 0 || Floating(name) != null ? new[] { Output(name, outputName) } : Component(name).Params.Output.ToArray();
       foreach (var param in outputs)
       {
         output.WriteLine($"{name}.{param.NickName}:");

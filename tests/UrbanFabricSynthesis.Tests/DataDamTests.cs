@@ -3,6 +3,8 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Xunit;
 
+using PluginTests;
+
 namespace UrbanFabricSynthesis.Tests
 {
   public class DataDamTests

@@ -1,5 +1,7 @@
 using Xunit;
 
+using PluginTests;
+
 namespace UrbanFabricSynthesis.Tests
 {
   public class LoadingTests

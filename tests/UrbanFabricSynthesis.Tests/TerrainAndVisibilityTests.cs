@@ -3,16 +3,14 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Xunit;
 
+using PluginTests;
+
 namespace UrbanFabricSynthesis.Tests
 {
   public class TerrainAndVisibilityTests
   {
-    static string[] Out(GhRun.Definition d, string component, string output) =>
-      ((IGH_Component)d.Objects[component]).Params.Output.First(p => p.NickName == output)
-        .VolatileData.AllGoo.Select(g => g?.ToString()).ToArray();
-
     static double[] Numbers(GhRun.Definition d, string component, string output) =>
-      Out(d, component, output).Select(double.Parse).ToArray();
+      Host.Out(d, component, output).Select(double.Parse).ToArray();
 
     const string Valley = "{0,0,9}>{0,5,8}>{0,10,9} / {5,0,7}>{5,5,5}>{5,10,7} / {10,0,5}>{10,5,2}>{10,10,5}";
 
@@ -20,8 +18,8 @@ namespace UrbanFabricSynthesis.Tests
     public void FlowPathsRunDownhillAndJoinWhereTheyMeet()
     {
       var d = Host.Run("f = FlowP", "f.S = " + Valley, "f.H = 5", "f.W = 5", "solve");
-      var raw = Out(d, "f", "P");
-      var joined = Out(d, "f", "JP");
+      var raw = Host.Out(d, "f", "P");
+      var joined = Host.Out(d, "f", "JP");
       Assert.Equal("{0,0,9} > {2.5,2.5,7.25} > {5,5,5} > {7.5,5,3.5} > {10,5,2}", raw[0]);
       // The second path runs into the first at the valley's middle and is joined to its lower part.
       Assert.Equal("{0,10,9} > {2.5,7.5,7.25} > {5,5,5}", raw[1]);
@@ -32,7 +30,7 @@ namespace UrbanFabricSynthesis.Tests
     public void IsovistOfTwoObserversGivesSeventeenMeasuresEach()
     {
       var d = Host.Run("i = Iso2D", "i.O = {0,0,0}; {20,0,0}", "i.Obs = {-1,3,0}>{1,3,0}", "i.R = 10", "i.A = 180", "solve");
-      Assert.Equal(2, Out(d, "i", "I").Length);
+      Assert.Equal(2, Host.Out(d, "i", "I").Length);
       var first = ((IGH_Component)d.Objects["i"]).Params.Output[3].VolatileData.get_Branch(new Grasshopper.Kernel.Data.GH_Path(0));
       var second = ((IGH_Component)d.Objects["i"]).Params.Output[3].VolatileData.get_Branch(new Grasshopper.Kernel.Data.GH_Path(1));
       Assert.Equal(17, first.Count);

@@ -1,4 +1,5 @@
 using System;
+using Octopus.OctopusOriginal.approx;
 using System.Collections.Generic;
 
 namespace approx {

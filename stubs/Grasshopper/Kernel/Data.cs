@@ -55,6 +55,7 @@ namespace Grasshopper.Kernel.Data
     public bool IsEmpty => DataCount == 0;
     public List<T> get_Branch(GH_Path path) => data.TryGetValue(path, out var b) ? b : null;
     public List<T> get_Branch(int index) => data.Values[index];
+    public List<T> this[int index] => data.Values[index];
     public GH_Path get_Path(int index) => data.Keys[index];
     public T get_FirstItem(bool skipNulls) => AllData(skipNulls).FirstOrDefault();
     IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);

@@ -5,6 +5,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
+using GH_IO.Serialization;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
@@ -54,6 +56,27 @@ namespace Grasshopper.Kernel
     protected abstract void SolveInstance(IGH_DataAccess DA);
     protected virtual void BeforeSolveInstance() { }
     protected virtual void AfterSolveInstance() { }
+
+    protected override void AppendAdditionalMenuItems(ToolStripDropDown menu) => AppendAdditionalComponentMenuItems(menu);
+    protected virtual void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { }
+
+    /// <summary>Writes the component with its input and output parameters.</summary>
+    public override bool Write(GH_IWriter writer)
+    {
+      base.Write(writer);
+      for (int i = 0; i < Params.Input.Count; i++) Params.Input[i].Write(writer.CreateChunk("param_input", i));
+      for (int i = 0; i < Params.Output.Count; i++) Params.Output[i].Write(writer.CreateChunk("param_output", i));
+      return true;
+    }
+    public override bool Read(GH_IReader reader)
+    {
+      base.Read(reader);
+      for (int i = 0; i < Params.Input.Count; i++)
+        if (reader.ChunkExists("param_input", i)) Params.Input[i].Read(reader.FindChunk("param_input", i));
+      for (int i = 0; i < Params.Output.Count; i++)
+        if (reader.ChunkExists("param_output", i)) Params.Output[i].Read(reader.FindChunk("param_output", i));
+      return true;
+    }
 
     public override void ClearData()
     {
@@ -209,6 +232,22 @@ namespace Grasshopper.Kernel
         AddParameter(new Param_Surface(), name, nickname, description, access);
       public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) =>
         AddParameter(new Param_Brep(), name, nickname, description, access);
+      public void RegisterParam(IGH_Param param, string name, string nickname, string description) =>
+        AddParameter(param, name, nickname, description, GH_ParamAccess.item);
+      public void Register_GenericParam(string name, string nickname, string description) =>
+        AddGenericParameter(name, nickname, description, GH_ParamAccess.item);
+      public void Register_GenericParam(string name, string nickname, string description, GH_ParamAccess access) =>
+        AddGenericParameter(name, nickname, description, access);
+      public void Register_DoubleParam(string name, string nickname, string description) =>
+        AddNumberParameter(name, nickname, description, GH_ParamAccess.item);
+      public void Register_IntegerParam(string name, string nickname, string description) =>
+        AddIntegerParameter(name, nickname, description, GH_ParamAccess.item);
+      public void Register_IntegerParam(string name, string nickname, string description, GH_ParamAccess access) =>
+        AddIntegerParameter(name, nickname, description, access);
+      public void Register_BooleanParam(string name, string nickname, string description) =>
+        AddBooleanParameter(name, nickname, description, GH_ParamAccess.item);
+      public void Register_StringParam(string name, string nickname, string description) =>
+        AddTextParameter(name, nickname, description, GH_ParamAccess.item);
     }
 
     static void Attach(IGH_Param param, GH_Component owner, bool output)

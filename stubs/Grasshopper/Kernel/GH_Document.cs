@@ -3,12 +3,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GH_IO.Serialization;
 
 namespace Grasshopper.Kernel
 {
   public enum GH_ProcessStep { PreProcess, Process, PostProcess }
 
-  public class GH_Document
+  public class GH_Document : GH_ISerializable
   {
     readonly List<IGH_DocumentObject> objects = new List<IGH_DocumentObject>();
     bool solving, again;
@@ -33,6 +34,43 @@ namespace Grasshopper.Kernel
         d.DocumentContextChanged(this, GH_DocumentContext.Loaded);
       }
       if (update) NewSolution(false);
+      return true;
+    }
+
+    /// <summary>A type of any loaded assembly by its full name (the plug-ins are loaded from files).</summary>
+    public static Type FindType(string fullName) =>
+      AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName, false)).FirstOrDefault(t => t != null);
+
+    /// <summary>Writes every object (its type and its own chunk); the parameters write their sources.</summary>
+    public bool Write(GH_IWriter writer)
+    {
+      writer.SetInt32("ObjectCount", objects.Count);
+      for (int i = 0; i < objects.Count; i++)
+      {
+        var chunk = writer.CreateChunk("Object", i);
+        chunk.SetString("TypeName", objects[i].GetType().FullName);
+        objects[i].Write(chunk.CreateChunk("Container"));
+      }
+      return true;
+    }
+
+    /// <summary>Creates the objects of an archive, lets each read its chunk, then wires the sources.</summary>
+    public bool Read(GH_IReader reader)
+    {
+      for (int i = 0; i < reader.GetInt32("ObjectCount"); i++)
+      {
+        var chunk = reader.FindChunk("Object", i);
+        var type = FindType(chunk.GetString("TypeName")) ?? throw new InvalidOperationException("unknown object type " + chunk.GetString("TypeName"));
+        var obj = (IGH_DocumentObject)Activator.CreateInstance(type);
+        obj.Read(chunk.FindChunk("Container"));
+        AddObject(obj, false);
+      }
+      var parameters = objects.SelectMany(o => o is IGH_Component c ? c.Params.Input.Concat(c.Params.Output) : new[] { o as IGH_Param })
+        .Where(p => p != null).ToList();
+      foreach (var p in parameters)
+        if (p is IGH_ParamInternal target)
+          foreach (var id in target.SourceIds)
+            p.AddSource(parameters.First(s => s.InstanceGuid == id));
       return true;
     }
 

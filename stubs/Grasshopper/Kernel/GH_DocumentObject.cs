@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Windows.Forms;
+using GH_IO.Serialization;
 
 namespace Grasshopper.Kernel
 {
@@ -13,8 +15,33 @@ namespace Grasshopper.Kernel
   public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed, Failed }
   public enum GH_DocumentContext { None, Loaded, Unloaded, Open, Close, Lock, Unlock }
   public enum GH_ParamKind { unknown, floating, input, output }
+  public enum GH_GetterResult { success, cancel, accept }
+  /// <summary>How an input reshapes the data it collects: as is, all in one branch, or each item in a branch of its own.</summary>
+  public enum GH_DataMapping { None, Flatten, Graft }
 
-  public interface IGH_DocumentObject
+  public interface IGH_InstanceDescription
+  {
+    string Name { get; set; }
+    string NickName { get; set; }
+    string Description { get; set; }
+    string Category { get; set; }
+    string SubCategory { get; set; }
+  }
+
+  public class GH_InstanceDescription : IGH_InstanceDescription
+  {
+    public GH_InstanceDescription(string name, string nickname, string description, string category, string subCategory)
+    {
+      Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
+    }
+    public string Name { get; set; }
+    public string NickName { get; set; }
+    public string Description { get; set; }
+    public string Category { get; set; }
+    public string SubCategory { get; set; }
+  }
+
+  public interface IGH_DocumentObject : IGH_InstanceDescription, GH_ISerializable
   {
     string Name { get; set; }
     string NickName { get; set; }
@@ -27,6 +54,7 @@ namespace Grasshopper.Kernel
     Bitmap Icon_24x24 { get; }
     GH_Document OnPingDocument();
     void ExpireSolution(bool recompute);
+    bool AppendMenuItems(ToolStripDropDown menu);
   }
 
   public interface IGH_ActiveObject : IGH_DocumentObject
@@ -60,6 +88,40 @@ namespace Grasshopper.Kernel
     public abstract void ExpireSolution(bool recompute);
     /// <summary>Called by the document when this object is added to it or the document changes state.</summary>
     public virtual void DocumentContextChanged(GH_Document document, GH_DocumentContext context) { }
+    /// <summary>Asks the canvas to redraw the object; the stand-in has no canvas.</summary>
+    public virtual void OnDisplayExpired(bool redraw) { }
+
+    /// <summary>Fills the object's context menu (the host's right click).</summary>
+    public virtual bool AppendMenuItems(ToolStripDropDown menu)
+    {
+      AppendAdditionalMenuItems(menu);
+      return true;
+    }
+    protected virtual void AppendAdditionalMenuItems(ToolStripDropDown menu) { }
+    public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled, bool @checked)
+    {
+      var item = new ToolStripMenuItem(text, null, click) { Enabled = enabled, Checked = @checked };
+      menu.Items.Add(item);
+      return item;
+    }
+    public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click) => Menu_AppendItem(menu, text, click, true, false);
+    public static void Menu_AppendSeparator(ToolStrip menu) => menu.Items.Add(new ToolStripSeparator());
+
+    /// <summary>Writes the object into its chunk of the document's archive.</summary>
+    public virtual bool Write(GH_IWriter writer)
+    {
+      writer.SetString("Name", Name);
+      writer.SetString("NickName", NickName);
+      writer.SetString("InstanceGuid", InstanceGuid.ToString());
+      return true;
+    }
+    public virtual bool Read(GH_IReader reader)
+    {
+      string text = null;
+      if (reader.TryGetString("NickName", ref text)) NickName = text;
+      if (reader.TryGetString("InstanceGuid", ref text)) InstanceGuid = new Guid(text);
+      return true;
+    }
     public override string ToString() => NickName;
   }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using GH_IO.Serialization;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 
@@ -13,6 +14,7 @@ namespace Grasshopper.Kernel
   {
     GH_ParamAccess Access { get; set; }
     bool Optional { get; set; }
+    GH_DataMapping DataMapping { get; set; }
     GH_ParamKind Kind { get; }
     Type Type { get; }
     string TypeName { get; }
@@ -38,6 +40,7 @@ namespace Grasshopper.Kernel
   {
     GH_Component Owner { get; set; }
     bool IsOutput { get; set; }
+    List<Guid> SourceIds { get; }
     void AppendOutput(GH_Path path, IEnumerable<object> values);
   }
 
@@ -91,13 +94,42 @@ namespace Grasshopper.Kernel
 
     protected GH_Param(string name, string nickname, string description, string category, string subCategory, GH_ParamAccess access)
       : base(name, nickname, description, category, subCategory) { Access = access; }
+    protected GH_Param(GH_InstanceDescription tag, GH_ParamAccess access)
+      : this(tag.Name, tag.NickName, tag.Description, tag.Category, tag.SubCategory, access) { }
+
+    /// <summary>The ids of the sources, read from an archive; the document wires them once all objects exist.</summary>
+    internal List<Guid> SourceIds = new List<Guid>();
+
+    public override bool Write(GH_IWriter writer)
+    {
+      base.Write(writer);
+      writer.SetBoolean("Optional", Optional);
+      writer.SetInt32("Mapping", (int)DataMapping);
+      writer.SetInt32("SourceCount", sources.Count);
+      for (int i = 0; i < sources.Count; i++) writer.SetString("Source", i, sources[i].InstanceGuid.ToString());
+      return true;
+    }
+    public override bool Read(GH_IReader reader)
+    {
+      base.Read(reader);
+      bool optional = Optional;
+      if (reader.TryGetBoolean("Optional", ref optional)) Optional = optional;
+      int mapping = 0;
+      if (reader.TryGetInt32("Mapping", ref mapping)) DataMapping = (GH_DataMapping)mapping;
+      int count = 0;
+      reader.TryGetInt32("SourceCount", ref count);
+      SourceIds = Enumerable.Range(0, count).Select(i => new Guid(reader.GetString("Source", i))).ToList();
+      return true;
+    }
 
     public GH_ParamAccess Access { get; set; }
     public bool Optional { get; set; }
+    public GH_DataMapping DataMapping { get; set; }
     internal GH_Component Owner;
     internal bool IsOutput;
     GH_Component IGH_ParamInternal.Owner { get => Owner; set => Owner = value; }
     bool IGH_ParamInternal.IsOutput { get => IsOutput; set => IsOutput = value; }
+    List<Guid> IGH_ParamInternal.SourceIds => SourceIds;
     void IGH_ParamInternal.AppendOutput(GH_Path path, IEnumerable<object> values)
     {
       var branch = m_data.EnsurePath(path);
@@ -142,7 +174,7 @@ namespace Grasshopper.Kernel
     public virtual void CollectData()
     {
       ClearData();
-      if (sources.Count == 0) { CollectPersistentData(); return; }
+      if (sources.Count == 0) CollectPersistentData();
       foreach (var source in sources)
       {
         var tree = source.VolatileData;
@@ -152,6 +184,15 @@ namespace Grasshopper.Kernel
           foreach (var item in tree.get_Branch(path))
             target.Add(Convert(item));
         }
+      }
+      if (DataMapping == GH_DataMapping.None) return;
+      var collected = m_data;
+      m_data = new GH_Structure<T>();
+      foreach (var path in collected.Paths)
+      {
+        var items = collected.get_Branch(path);
+        if (DataMapping == GH_DataMapping.Flatten) m_data.AppendRange(items, new GH_Path(0));
+        else for (int i = 0; i < items.Count; i++) m_data.Append(items[i], path.AppendElement(i));
       }
     }
     protected virtual void CollectPersistentData() { }
@@ -168,6 +209,60 @@ namespace Grasshopper.Kernel
   {
     protected GH_PersistentParam(string name, string nickname, string description, string category, string subCategory)
       : base(name, nickname, description, category, subCategory, GH_ParamAccess.item) { }
+    protected GH_PersistentParam(GH_InstanceDescription tag) : base(tag, GH_ParamAccess.item) { }
+
+    /// <summary>Help page, a blank instance of T, and the prompts the host shows to set persistent data by hand.</summary>
+    protected virtual string HtmlHelp_Source() => Description;
+    protected virtual T InstantiateT() => (T)Activator.CreateInstance(typeof(T));
+    protected virtual GH_GetterResult Prompt_Singular(ref T value) => GH_GetterResult.cancel;
+    protected virtual GH_GetterResult Prompt_Plural(ref List<T> values) => GH_GetterResult.cancel;
+
+    /// <summary>Writes the persistent (internalised) data: per branch its path and each item's type and content.</summary>
+    public override bool Write(GH_IWriter writer)
+    {
+      base.Write(writer);
+      var data = writer.CreateChunk("PersistentData");
+      data.SetInt32("BranchCount", PersistentData.PathCount);
+      for (int b = 0; b < PersistentData.PathCount; b++)
+      {
+        var branch = data.CreateChunk("Branch", b);
+        branch.SetString("Path", string.Join(";", PersistentData.get_Path(b).Indices));
+        var items = PersistentData.get_Branch(b);
+        branch.SetInt32("ItemCount", items.Count);
+        for (int i = 0; i < items.Count; i++)
+        {
+          var item = branch.CreateChunk("Item", i);
+          if (items[i] == null) continue;
+          item.SetString("TypeName", items[i].GetType().FullName);
+          items[i].Write(item);
+        }
+      }
+      return true;
+    }
+    public override bool Read(GH_IReader reader)
+    {
+      base.Read(reader);
+      var data = reader.FindChunk("PersistentData");
+      if (data == null) return true;
+      var tree = new GH_Structure<T>();
+      for (int b = 0; b < data.GetInt32("BranchCount"); b++)
+      {
+        var branch = data.FindChunk("Branch", b);
+        var items = tree.EnsurePath(new GH_Path(branch.GetString("Path").Split(';').Select(int.Parse).ToArray()));
+        for (int i = 0; i < branch.GetInt32("ItemCount"); i++)
+        {
+          var item = branch.FindChunk("Item", i);
+          string typeName = null;
+          if (!item.TryGetString("TypeName", ref typeName)) { items.Add(null); continue; }
+          var type = GH_Document.FindType(typeName);
+          var goo = type != null && typeof(T).IsAssignableFrom(type) ? (T)Activator.CreateInstance(type) : InstantiateT();
+          goo.Read(item);
+          items.Add(goo);
+        }
+      }
+      PersistentData = tree;
+      return true;
+    }
     public GH_Structure<T> PersistentData { get; private set; } = new GH_Structure<T>();
     public void SetPersistentData(params object[] values)
     {
@@ -185,6 +280,19 @@ namespace Grasshopper.Kernel
       }
       ExpireSolution(false);
     }
+    /// <summary>The host's parameter menu: "Internalise data" copies the collected data into the persistent data and
+    /// drops the sources.</summary>
+    protected override void AppendAdditionalMenuItems(System.Windows.Forms.ToolStripDropDown menu)
+    {
+      Menu_AppendItem(menu, "Internalise data", (s, e) =>
+      {
+        var data = VolatileData.Duplicate();
+        RemoveAllSources();
+        PersistentData = data;
+        ExpireSolution(true);
+      }, SourceCount > 0, false);
+    }
+
     protected override void CollectPersistentData()
     {
       foreach (var path in PersistentData.Paths)

@@ -3,11 +3,12 @@
 using System;
 using System.Drawing;
 using System.Globalization;
+using GH_IO.Serialization;
 using Rhino.Geometry;
 
 namespace Grasshopper.Kernel.Types
 {
-  public interface IGH_Goo
+  public interface IGH_Goo : GH_ISerializable
   {
     bool IsValid { get; }
     string TypeName { get; }
@@ -17,6 +18,20 @@ namespace Grasshopper.Kernel.Types
     bool CastTo<Q>(out Q target);
     object ScriptVariable();
     string ToString();
+    IGH_GooProxy EmitProxy();
+  }
+
+  /// <summary>An editable view of a goo (the host shows it in its data viewers).</summary>
+  public interface IGH_GooProxy
+  {
+    IGH_Goo ProxyOwner { get; }
+  }
+
+  public abstract class GH_GooProxy<T> : IGH_GooProxy where T : IGH_Goo
+  {
+    protected GH_GooProxy(T owner) { Owner = owner; }
+    public T Owner { get; }
+    public IGH_Goo ProxyOwner => Owner;
   }
 
   public abstract class GH_Goo<T> : IGH_Goo
@@ -37,6 +52,10 @@ namespace Grasshopper.Kernel.Types
     }
     bool IGH_Goo.CastTo<Q>(out Q target) { target = default(Q); return CastTo(ref target); }
     public virtual object ScriptVariable() => m_value;
+    public virtual IGH_GooProxy EmitProxy() => null;
+    /// <summary>Writes the value into a chunk of the document's archive; the base writes nothing.</summary>
+    public virtual bool Write(GH_IWriter writer) => true;
+    public virtual bool Read(GH_IReader reader) => true;
     public override string ToString() => m_value == null ? "Null" : m_value.ToString();
 
     /// <summary>The plain value inside a goo (or the object itself), for CastFrom.</summary>
@@ -76,6 +95,8 @@ namespace Grasshopper.Kernel.Types
       return base.CastTo(ref target);
     }
     public override string ToString() => m_value.ToString(CultureInfo.InvariantCulture);
+    public override bool Write(GH_IWriter writer) { writer.SetDouble("number", m_value); return true; }
+    public override bool Read(GH_IReader reader) { m_value = reader.GetDouble("number"); return true; }
   }
 
   public class GH_Integer : GH_Goo<int>
@@ -86,6 +107,8 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Integer";
     public override string TypeDescription => "A 32-bit signed integer";
     public override IGH_Goo Duplicate() => new GH_Integer(m_value);
+    public override bool Write(GH_IWriter writer) { writer.SetInt32("number", m_value); return true; }
+    public override bool Read(GH_IReader reader) { m_value = reader.GetInt32("number"); return true; }
     public override bool CastFrom(object source)
     {
       source = Unwrap(source);
@@ -117,6 +140,8 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Boolean";
     public override string TypeDescription => "A boolean value (True or False)";
     public override IGH_Goo Duplicate() => new GH_Boolean(m_value);
+    public override bool Write(GH_IWriter writer) { writer.SetBoolean("boolean", m_value); return true; }
+    public override bool Read(GH_IReader reader) { m_value = reader.GetBoolean("boolean"); return true; }
     public override bool CastFrom(object source)
     {
       source = Unwrap(source);
@@ -143,6 +168,8 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Text";
     public override string TypeDescription => "A string of characters";
     public override IGH_Goo Duplicate() => new GH_String(m_value);
+    public override bool Write(GH_IWriter writer) { writer.SetString("string", m_value); return true; }
+    public override bool Read(GH_IReader reader) { m_value = reader.GetString("string"); return true; }
     public override bool CastFrom(object source)
     {
       source = Unwrap(source);

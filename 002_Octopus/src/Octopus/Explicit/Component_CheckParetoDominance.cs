@@ -52,7 +52,7 @@ namespace Octopus.Explicit
 
 
 
-            Octopus.Helper h = new Octopus.Helper();
+            Helper h = new Helper();
             
             DA.SetData(0,  h.ParetoDominates(solutionA.Value.Objectives, solutionB.Value.Objectives ));
 

@@ -96,7 +96,20 @@ namespace Octopus.Explicit
 
 		public override bool Write(GH_IWriter writer)
 		{
-			return false;
+			if (Value == null)
+				return base.Write(writer);
+			// The phenotype is written only when the solution asks for it (serializePhenotype).
+			OctoSolution solution = Value;
+			if (!solution.serializePhenotype)
+			{
+				solution = (OctoSolution)solution.Clone();
+				solution.Phenotype = new System.Collections.Generic.List<object>();
+			}
+			IFormatter formatter = new BinaryFormatter();
+			MemoryStream stream = new MemoryStream();
+			formatter.Serialize(stream, solution);
+			writer.SetString("OctoSolution_bin", System.Convert.ToBase64String(stream.ToArray()));
+			return base.Write(writer);
 		}
 
 

@@ -1,7 +1,9 @@
 using System.IO;
+using System.Linq;
 using GhRun;
+using Grasshopper.Kernel;
 
-namespace UrbanFabricSynthesis.Tests
+namespace PluginTests
 {
   /// <summary>Runs definitions the way GhRun does: the parts loaded once, each definition in a document of its own.</summary>
   public static class Host
@@ -14,5 +16,10 @@ namespace UrbanFabricSynthesis.Tests
       definition.Run(lines);
       return definition;
     }
+
+    /// <summary>The items of an output (by nickname) of a placed component, as text.</summary>
+    public static string[] Out(Definition d, string component, string output) =>
+      ((IGH_Component)d.Objects[component]).Params.Output.First(p => p.NickName == output)
+        .VolatileData.AllGoo.Select(g => g?.ToString()).ToArray();
   }
 }

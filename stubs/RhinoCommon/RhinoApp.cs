@@ -1,0 +1,12 @@
+// Stand-in for the Rhino host's application object (Rhino.RhinoApp): the command line the plug-ins write to is the
+// standard error stream here.
+using System;
+
+namespace Rhino
+{
+  public static class RhinoApp
+  {
+    public static void WriteLine(string message) => Console.Error.WriteLine(message);
+    public static void WriteLine(string format, params object[] args) => Console.Error.WriteLine(format, args);
+  }
+}
