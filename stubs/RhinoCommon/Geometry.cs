@@ -75,6 +75,8 @@ namespace Rhino.Geometry
   {
     public double T0, T1;
     public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
+    /// <summary>T0 at index 0, T1 at index 1.</summary>
+    public double this[int index] => index == 0 ? T0 : index == 1 ? T1 : throw new IndexOutOfRangeException();
     public double Min => Math.Min(T0, T1);
     public double Max => Math.Max(T0, T1);
     public double Length => T1 - T0;

@@ -53,7 +53,7 @@ namespace Octopus.Explicit
             DA.GetData(2, ref percentFacotor);
 
             
-            Octopus.Helper helper = new Helper();
+            Helper helper = new Helper();
             List<OctoSolution> olist = helper.convertFromGH_List(ghSolutions, true);
 
             

@@ -114,8 +114,8 @@ namespace Octopus.Explicit
             try
             {
                 LHCApprox HVX_FPRAS = new LHCApprox(0.1, 0.775, 0.2, long.MaxValue, 0.25);
-                // Contributions are collected into HV_points; the returned call count is not used.
-                long calls = HVX_FPRAS.calcLC(P, R_x, nObjectives, 0.01, .0001, ref HV_points);
+                // Contributions are collected into HV_points.
+                HVX_FPRAS.calcLC(P, R_x, nObjectives, 0.01, .0001, ref HV_points);
             }
             catch (Exception e)
             {

@@ -2040,9 +2040,9 @@ namespace Octopus.Explicit
                 for (int j = 0; j < nn.Length; j++)
                 {
                     int indClo = (int)nn[j];
-                    // Self-exclusion compares the set index with the cloud index. It only removes
-                    // the point itself when set and cloud are the same rows in the same order.
-                    if (i != indClo)// neglect self
+                    // The point itself (same index and same coordinates) is skipped, and no more than the
+                    // requested number of neighbours is kept.
+                    if ((i != indClo || !in_cloud[indClo].SequenceEqual(in_set[i])) && nearestNeighbors.Count < NN - 1)// neglect self
                     {
                         nearestNeighbors.Add(indClo);
                     }
