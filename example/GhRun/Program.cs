@@ -51,7 +51,7 @@ namespace GhRun
       {
         var assembly = Assembly.LoadFrom(Path.Combine(folder, name + ".dll"));
         loader.Parts.Add(assembly);
-        foreach (var type in assembly.GetTypes().Where(t => typeof(IGH_DocumentObject).IsAssignableFrom(t) && t.IsPublic
+        foreach (var type in LoadableTypes(assembly).Where(t => typeof(IGH_DocumentObject).IsAssignableFrom(t) && t.IsPublic
                    && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
         {
           try { loader.Components.Add(new KeyValuePair<Type, IGH_DocumentObject>(type, (IGH_DocumentObject)Activator.CreateInstance(type))); }
@@ -59,6 +59,19 @@ namespace GhRun
         }
       }
       return loader;
+    }
+
+    /// <summary>The types of an assembly that load here; types built on WPF (which Mono lacks) are left out.</summary>
+    public static IEnumerable<Type> LoadableTypes(Assembly assembly)
+    {
+      Type[] types;
+      try { types = assembly.GetTypes(); }
+      catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+      return types.Where(t =>
+      {
+        try { return t.IsPublic && !t.IsAbstract && (typeof(IGH_DocumentObject).IsAssignableFrom(t) || typeof(GH_AssemblyInfo).IsAssignableFrom(t)); }
+        catch (TypeLoadException) { return false; }
+      }).ToList();
     }
 
     public IGH_DocumentObject Create(string nameOrNickName)
@@ -75,7 +88,7 @@ namespace GhRun
       foreach (var part in Parts)
       {
         text.AppendLine($"part {part.GetName().Name} {part.GetName().Version}");
-        var infos = part.GetTypes().Where(t => typeof(GH_AssemblyInfo).IsAssignableFrom(t) && !t.IsAbstract).ToList();
+        var infos = LoadableTypes(part).Where(t => typeof(GH_AssemblyInfo).IsAssignableFrom(t) && !t.IsAbstract).ToList();
         if (infos.Count == 0) text.AppendLine("  (no GH_AssemblyInfo)");
         foreach (var infoType in infos)
         {

@@ -79,6 +79,8 @@ namespace Grasshopper.Kernel.Data
     public void AppendRange(IEnumerable<T> items) => AppendRange(items, new GH_Path(0));
     public IEnumerable<T> AllData(bool skipNulls) => data.Values.SelectMany(b => b).Where(g => !skipNulls || g != null);
     public IEnumerable<IGH_Goo> AllGoo => AllData(false).Cast<IGH_Goo>();
+    /// <summary>All items of all branches, in path order.</summary>
+    public List<T> FlattenData() => AllData(false).ToList();
     public GH_Structure<T> Duplicate() => new GH_Structure<T>(this, false);
     public GH_Structure<T> ShallowDuplicate() => new GH_Structure<T>(this, true);
     public void Clear() => data.Clear();

@@ -39,7 +39,8 @@ namespace Grasshopper.Kernel
 
     /// <summary>A type of any loaded assembly by its full name (the plug-ins are loaded from files).</summary>
     public static Type FindType(string fullName) =>
-      AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName, false)).FirstOrDefault(t => t != null);
+      AppDomain.CurrentDomain.GetAssemblies().Select(a => { try { return a.GetType(fullName, false); } catch (Exception) { return null; } })
+        .FirstOrDefault(t => t != null);
 
     /// <summary>Writes every object (its type and its own chunk); the parameters write their sources.</summary>
     public bool Write(GH_IWriter writer)

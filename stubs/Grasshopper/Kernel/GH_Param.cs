@@ -197,9 +197,14 @@ namespace Grasshopper.Kernel
     }
     protected virtual void CollectPersistentData() { }
 
+    /// <summary>A cast the parameter prefers for incoming data; null lets the usual casts run.</summary>
+    protected virtual T PreferredCast(object data) => null;
+
     protected T Convert(object item)
     {
       if (item == null) return null;
+      var preferred = PreferredCast(item is IGH_Goo g && !(item is T) ? g.ScriptVariable() : item);
+      if (preferred != null) return preferred;
       try { return GH_Cast.ToGoo<T>(item); }
       catch (InvalidCastException e) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, e.Message); return null; }
     }

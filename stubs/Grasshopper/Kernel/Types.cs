@@ -77,6 +77,7 @@ namespace Grasshopper.Kernel.Types
       {
         case double d: m_value = d; return true;
         case int i: m_value = i; return true;
+        case long l: m_value = l; return true;
         case float f: m_value = f; return true;
         case bool b: m_value = b ? 1 : 0; return true;
         case string s: return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out m_value);
@@ -115,6 +116,7 @@ namespace Grasshopper.Kernel.Types
       switch (source)
       {
         case int i: m_value = i; return true;
+        case long l: m_value = (int)l; return true;
         case double d: m_value = (int)Math.Round(d); return true;
         case bool b: m_value = b ? 1 : 0; return true;
         case string s:

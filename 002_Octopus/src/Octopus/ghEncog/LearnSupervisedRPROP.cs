@@ -345,6 +345,8 @@ namespace Octopus.ghEncog
             // The file name is only used for the dialog text.
             String filename = Path.GetFileName(gh_doc.FilePath);
             if (dialogWindowSpawningOn) {
+                // Training runs until the window's Stop button clears the flag.
+                running = true;
                 try {
 
                     parallelInterfaceWindow();
@@ -549,16 +551,21 @@ namespace Octopus.ghEncog
         }
 
         private void ThreadStartingPoint() {
-            lock (locker) {
-                interfaceWindow_par = new StopDialog(this);
-                interfaceWindow_par.Show();
-            }
             try {
+                // A window that cannot be created only leaves training without its dialog.
+                OpenStopDialog();
                 // This runs a message loop for the dialog on this thread until the dispatcher is
                 // shut down.
                 Dispatcher.Run();
             } catch {
 
+            }
+        }
+
+        private void OpenStopDialog() {
+            lock (locker) {
+                interfaceWindow_par = new StopDialog(this);
+                interfaceWindow_par.Show();
             }
         }
 
