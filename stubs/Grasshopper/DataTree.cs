@@ -31,9 +31,10 @@ namespace Grasshopper
   }
 }
 
-// The host's namespaces Grasshopper.Kernel.Parameters.Hints, .Types.Transforms and .Undo(.Actions) are imported by
+// The host's namespaces Grasshopper.Kernel.Parameters.Hints, .Types.Transforms, .Undo(.Actions) and .Attributes are imported by
 // the plug-ins, which call nothing of them; they are declared so that the imports resolve.
 namespace Grasshopper.Kernel.Parameters.Hints { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Kernel.Types.Transforms { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Kernel.Undo { internal static class NamespaceDeclaration { } }
+namespace Grasshopper.Kernel.Attributes { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Kernel.Undo.Actions { internal static class NamespaceDeclaration { } }

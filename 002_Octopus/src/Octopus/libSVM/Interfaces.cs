@@ -7,6 +7,8 @@ namespace Octopus.libSVM
         void SwapIndex(int i, int j);
     }
 
+    // IRangeTransform stands again in Scaling.cs, the copy that is built; this one stays out of the build.
+#if IRANGETRANSFORM_IN_INTERFACES
     public interface IRangeTransform
     {
         /// <summary>
@@ -15,6 +17,7 @@ namespace Octopus.libSVM
         double Transform(double input, int index);
         Node[] Transform(Node[] input);
     }
+#endif
 
     /// <summary>
     /// Values are explicit, so integer casts stay fixed. PRECOMPUTED means inputs are already
