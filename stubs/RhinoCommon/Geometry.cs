@@ -300,13 +300,78 @@ namespace Rhino.Geometry
     public override string ToString() => $"Surface ({RowCount} x {ColumnCount} points)";
   }
 
-  /// <summary>A boundary representation: in the stand-in a single face, either a surface or a planar region bounded by
-  /// closed curves.</summary>
+  public enum PipeCapMode { None = 0, Flat = 1, Round = 2 }
+
+  public struct Plane
+  {
+    public Point3d Origin;
+    public Vector3d XAxis, YAxis, ZAxis;
+    public Plane(Point3d origin, Vector3d normal)
+    {
+      Origin = origin;
+      ZAxis = normal;
+      ZAxis.Unitize();
+      XAxis = Vector3d.CrossProduct(Math.Abs(ZAxis.Z) < 0.9 ? Vector3d.ZAxis : Vector3d.XAxis, ZAxis);
+      XAxis.Unitize();
+      YAxis = Vector3d.CrossProduct(ZAxis, XAxis);
+    }
+    public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.ZAxis);
+    public Vector3d Normal => ZAxis;
+    public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
+    public override string ToString() => $"Plane {{{Origin}}} normal <{ZAxis}>";
+  }
+
+  public struct Circle
+  {
+    public Plane Plane;
+    public double Radius;
+    public Circle(Plane plane, double radius) { Plane = plane; Radius = radius; }
+    public Circle(Point3d center, double radius) : this(new Plane(center, Vector3d.ZAxis), radius) { }
+    public Point3d Center => Plane.Origin;
+  }
+
+  public struct Cone
+  {
+    public Plane Plane;
+    public double Height, Radius;
+    public Cone(Plane plane, double height, double radius) { Plane = plane; Height = height; Radius = radius; }
+  }
+
+  public struct Cylinder
+  {
+    public Circle BaseCircle;
+    public double Height;
+    public Cylinder(Circle baseCircle, double height) { BaseCircle = baseCircle; Height = height; }
+  }
+
+  public struct Box
+  {
+    public Plane Plane;
+    public Interval X, Y, Z;
+    public Box(Plane basePlane, Interval xSize, Interval ySize, Interval zSize) { Plane = basePlane; X = xSize; Y = ySize; Z = zSize; }
+    public Brep ToBrep() => new Brep($"box at {{{Plane.Origin}}} {X} x {Y} x {Z}");
+  }
+
+  /// <summary>A boundary representation: in the stand-in a single face (a surface or a planar region bounded by closed
+  /// curves), or a plain solid known by its description (pipe, cone, cylinder, box, shell).</summary>
   public class Brep : GeometryBase
   {
+    public Brep() { }
+    internal Brep(string solid) { Solid = solid; }
+    /// <summary>The description of a plain stand-in solid.</summary>
+    public string Solid { get; private set; }
     public Surface Surface { get; private set; }
+    public static Brep CreateFromCone(Cone cone, bool capBottom) =>
+      new Brep($"cone at {{{cone.Plane.Origin}}} axis <{cone.Plane.ZAxis}> height {cone.Height} radius {cone.Radius}");
+    public static Brep CreateFromCylinder(Cylinder cylinder, bool capBottom, bool capTop) =>
+      new Brep($"cylinder at {{{cylinder.BaseCircle.Center}}} radius {cylinder.BaseCircle.Radius} height {cylinder.Height}");
+    public static Brep[] CreatePipe(Curve rail, double radius, bool localBlending, PipeCapMode cap, bool fitRail, double absoluteTolerance, double angleToleranceRadians) =>
+      new[] { new Brep($"pipe along {rail} radius {radius}") };
+    /// <summary>A shell of the given thickness with the listed faces removed.</summary>
+    public static Brep[] CreateShell(Brep brep, IEnumerable<int> facesToRemove, double distance, double tolerance) =>
+      new[] { new Brep($"shell of {brep.Solid} without faces {string.Join(",", facesToRemove)} thickness {distance}") };
     public List<Curve> Boundaries { get; } = new List<Curve>();
-    public override bool IsValid => Surface != null ? Surface.IsValid : Boundaries.Count > 0;
+    public override bool IsValid => Solid != null || (Surface != null ? Surface.IsValid : Boundaries.Count > 0);
     public static Brep CreateFromSurface(Surface surface) => new Brep { Surface = surface };
     /// <summary>One planar brep per closed planar curve.</summary>
     public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops)
@@ -323,11 +388,11 @@ namespace Rhino.Geometry
     }
     public override GeometryBase Duplicate()
     {
-      var b = new Brep { Surface = (Surface)Surface?.Duplicate() };
+      var b = new Brep(Solid) { Surface = (Surface)Surface?.Duplicate() };
       b.Boundaries.AddRange(Boundaries.Select(c => c.DuplicateCurve()));
       return b;
     }
-    public override string ToString() => Surface != null ? "Brep on " + Surface : "Planar Brep " + string.Join(" | ", Boundaries);
+    public override string ToString() => Solid != null ? "Brep " + Solid : Surface != null ? "Brep on " + Surface : "Planar Brep " + string.Join(" | ", Boundaries);
   }
 }
 

@@ -227,9 +227,9 @@ Implementation by Jane Doe - Example University - Example Department.
             // folder, so the component stops here.
             if (fullPath != null)
             {
-                // Keeps everything up to and including the last backslash and appends the chosen
-                // file name.
-                fullPath = fullPath.Substring(0, fullPath.LastIndexOf('\\') + 1) + pathFile;
+                // Keeps everything up to and including the last directory separator and appends the
+                // chosen file name.
+                fullPath = fullPath.Substring(0, fullPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1) + pathFile;
             }
             else
             {
