@@ -31,10 +31,14 @@ namespace Grasshopper
   }
 }
 
-// The host's namespaces Grasshopper.Kernel.Parameters.Hints, .Types.Transforms, .Undo(.Actions) and .Attributes are imported by
+// The host's namespaces Grasshopper.Kernel.Parameters.Hints, .Types.Transforms, .Undo(.Actions), .Attributes,
+// Grasshopper.GUI.Canvas, GH_IO.Types and GalapagosComponents (the host's evolutionary solver) are imported by
 // the plug-ins, which call nothing of them; they are declared so that the imports resolve.
 namespace Grasshopper.Kernel.Parameters.Hints { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Kernel.Types.Transforms { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Kernel.Undo { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Kernel.Attributes { internal static class NamespaceDeclaration { } }
+namespace Grasshopper.GUI.Canvas { internal static class NamespaceDeclaration { } }
+namespace GH_IO.Types { internal static class NamespaceDeclaration { } }
+namespace GalapagosComponents { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Kernel.Undo.Actions { internal static class NamespaceDeclaration { } }

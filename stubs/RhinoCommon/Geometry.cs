@@ -7,6 +7,7 @@ using System.Linq;
 
 namespace Rhino.Geometry
 {
+  [Serializable]
   public struct Point3d : IEquatable<Point3d>
   {
     public double X, Y, Z;
@@ -132,6 +133,7 @@ namespace Rhino.Geometry
   }
 
   /// <summary>Base of all geometry: only what the project calls.</summary>
+  [Serializable]
   public abstract class GeometryBase
   {
     public virtual bool IsValid => true;
@@ -239,6 +241,8 @@ namespace Rhino.Geometry
   public class NurbsCurve : PolylineCurve
   {
     public NurbsCurve(IEnumerable<Point3d> points) : base(points) { }
+    /// <summary>The stand-in's curve of any degree runs through its control points.</summary>
+    public static NurbsCurve Create(bool periodic, int degree, IEnumerable<Point3d> points) => new NurbsCurve(points);
     public override GeometryBase Duplicate() => new NurbsCurve(Points) { Domain = Domain };
   }
 
@@ -301,6 +305,23 @@ namespace Rhino.Geometry
   }
 
   public enum PipeCapMode { None = 0, Flat = 1, Round = 2 }
+
+  /// <summary>A polygon mesh: vertices and faces of three or four vertex indices.</summary>
+  [Serializable]
+  public class Mesh : GeometryBase
+  {
+    public List<Point3d> Vertices { get; } = new List<Point3d>();
+    public List<int[]> Faces { get; } = new List<int[]>();
+    public override bool IsValid => Vertices.Count > 2 && Faces.Count > 0;
+    public override GeometryBase Duplicate()
+    {
+      var m = new Mesh();
+      m.Vertices.AddRange(Vertices);
+      m.Faces.AddRange(Faces.Select(f => (int[])f.Clone()));
+      return m;
+    }
+    public override string ToString() => $"Mesh ({Vertices.Count} vertices, {Faces.Count} faces)";
+  }
 
   public struct Plane
   {
@@ -395,6 +416,9 @@ namespace Rhino.Geometry
     public override string ToString() => Solid != null ? "Brep " + Solid : Surface != null ? "Brep on " + Surface : "Planar Brep " + string.Join(" | ", Boundaries);
   }
 }
+
+// Imported by the plug-ins, which call nothing of it.
+namespace Rhino.Geometry.Collections { internal static class NamespaceDeclaration { } }
 
 namespace Rhino.Collections
 {

@@ -35,5 +35,3 @@ namespace Grasshopper.GUI.HTML
   }
 }
 
-// The namespace Grasshopper.GUI itself is imported by the plug-ins.
-namespace Grasshopper.GUI { internal static class NamespaceDeclaration { } }

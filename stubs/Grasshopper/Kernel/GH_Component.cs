@@ -30,7 +30,9 @@ namespace Grasshopper.Kernel
     int Iteration { get; }
     GH_Path ParameterTargetPath(int index);
     bool GetData<T>(int index, ref T destination);
+    bool GetData<T>(string name, ref T destination);
     bool GetDataList<T>(int index, List<T> list);
+    bool GetDataList<T>(string name, List<T> list);
     bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo;
     bool SetData(int index, object data);
     bool SetDataList(int index, IEnumerable data);
@@ -173,6 +175,8 @@ namespace Grasshopper.Kernel
         Add(new Param_String(), name, nickname, description, access, null);
       public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) =>
         Add(new Param_String(), name, nickname, description, access, new object[] { @default });
+      public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<string> @default) =>
+        Add(new Param_String(), name, nickname, description, access, @default.Cast<object>().ToArray());
       public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) =>
         Add(new Param_Point(), name, nickname, description, access, null);
       public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) =>
@@ -287,6 +291,16 @@ namespace Grasshopper.Kernel
       destination = result;
       return true;
     }
+
+    /// <summary>The input of that name (the host reads inputs by name too).</summary>
+    int IndexOf(string name)
+    {
+      int index = component.Params.Input.FindIndex(p => p.Name == name);
+      if (index < 0) throw new ArgumentException("no input named " + name);
+      return index;
+    }
+    public bool GetData<T>(string name, ref T destination) => GetData(IndexOf(name), ref destination);
+    public bool GetDataList<T>(string name, List<T> list) => GetDataList(IndexOf(name), list);
 
     public bool GetDataList<T>(int index, List<T> list)
     {

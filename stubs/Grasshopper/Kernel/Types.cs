@@ -331,6 +331,22 @@ namespace Grasshopper.Kernel.Types
     }
   }
 
+  public class GH_Mesh : GH_GeometricGoo<Mesh>
+  {
+    public GH_Mesh() { }
+    public GH_Mesh(Mesh value) : base(value) { }
+    public override bool IsValid => m_value != null && m_value.IsValid;
+    public override string TypeName => "Mesh";
+    public override string TypeDescription => "A polygon mesh";
+    public override IGH_Goo Duplicate() => new GH_Mesh((Mesh)m_value?.Duplicate());
+    public override bool CastFrom(object source)
+    {
+      source = Unwrap(source);
+      if (source is Mesh m) { m_value = m; return true; }
+      return false;
+    }
+  }
+
   /// <summary>A surface: as in the host, held as a single-face brep.</summary>
   public class GH_Surface : GH_GeometricGoo<Brep>
   {
@@ -412,6 +428,7 @@ namespace Grasshopper.Kernel.Types
         case Curve c: return new GH_Curve(c);
         case Surface sf: return new GH_Surface(sf);
         case Brep b: return new GH_Brep(b);
+        case Mesh m: return new GH_Mesh(m);
       }
       return new GH_ObjectWrapper(value);
     }

@@ -6,8 +6,6 @@ using	Grasshopper.Kernel;
 using	Rhino.Geometry;
 using GalapagosComponents;
 
-using Octopus.gh_Evol_2;
-using Octopus.gh_Evol;
 
 using	SharpNeatLib;
 using	SharpNeatLib.NeatGenome;

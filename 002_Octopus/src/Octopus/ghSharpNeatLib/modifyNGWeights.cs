@@ -5,7 +5,6 @@ using SharpNeatLib.NeuralNetwork;
 using SharpNeatLib.NeatGenome;
 using SharpNeatLib.Evolution;
 using System.Collections.Concurrent;
-using Octopus.Logic;
 
 namespace Octopus.ghSharpNeatLib
 {

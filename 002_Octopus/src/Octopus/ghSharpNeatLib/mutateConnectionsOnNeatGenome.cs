@@ -7,7 +7,6 @@ using SharpNeatLib.Evolution;
 using SharpNeatLib.CppnMath;
 using System.Collections.Concurrent;
 using Grasshopper.Kernel.Types;
-using Octopus.Logic;
 
 namespace Octopus.ghSharpNeatLib
 {

@@ -1,0 +1,24 @@
+// Stand-in for the host's application objects (Grasshopper.Instances): the document editor, the window that owns the
+// plug-ins' dialogs. Written from the project's calls.
+using System;
+using System.Windows.Forms;
+
+namespace Grasshopper
+{
+  public static class Instances
+  {
+    public static GUI.GH_DocumentEditor DocumentEditor { get; } = new GUI.GH_DocumentEditor();
+  }
+}
+
+namespace Grasshopper.GUI
+{
+  /// <summary>The editor window: here only an owner for dialogs (no window of its own) that can be locked and freed.</summary>
+  public class GH_DocumentEditor : IWin32Window
+  {
+    public IntPtr Handle => IntPtr.Zero;
+    public bool UIEnabled { get; private set; } = true;
+    public void EnableUI() => UIEnabled = true;
+    public void DisableUI() => UIEnabled = false;
+  }
+}
