@@ -142,6 +142,16 @@ namespace GhRun
         return;
       }
       if ((m = Regex.Match(line, @"^menu\s+(\w+)\s+""([^""]+)""$")).Success) { Menu(m.Groups[1].Value, m.Groups[2].Value); return; }
+      if ((m = Regex.Match(line, @"^dblclick\s+(\w+)$")).Success)
+      {
+        Document.SolvedObjects.Clear();
+        var obj = Objects.TryGetValue(m.Groups[1].Value, out var o) ? o : throw new DefinitionException($"nothing named '{m.Groups[1].Value}'");
+        var response = obj.Attributes?.RespondToMouseDoubleClick(new Grasshopper.GUI.Canvas.GH_Canvas { Document = Document },
+          new Grasshopper.GUI.GH_CanvasMouseEvent(System.Drawing.PointF.Empty, System.Windows.Forms.MouseButtons.Left));
+        output.WriteLine($"dblclick {m.Groups[1].Value}: {response}");
+        if (Document.SolvedObjects.Count > 0) Report();
+        return;
+      }
       if ((m = Regex.Match(line, @"^(save|load)\s+(.+)$")).Success)
       {
         string file = Path.Combine(Path.GetDirectoryName(Document.FilePath), m.Groups[2].Value.Trim().Trim('"'));

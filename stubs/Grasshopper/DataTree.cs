@@ -31,14 +31,20 @@ namespace Grasshopper
   }
 }
 
-// The host's namespaces Grasshopper.Kernel.Parameters.Hints, .Types.Transforms, .Undo(.Actions), .Attributes,
-// Grasshopper.GUI.Canvas, GH_IO.Types and GalapagosComponents (the host's evolutionary solver) are imported by
+// The host's namespaces Grasshopper.Kernel.Parameters.Hints, .Undo(.Actions), GH_IO.Types and GalapagosComponents (the host's evolutionary solver) are imported by
 // the plug-ins, which call nothing of them; they are declared so that the imports resolve.
 namespace Grasshopper.Kernel.Parameters.Hints { internal static class NamespaceDeclaration { } }
-namespace Grasshopper.Kernel.Types.Transforms { internal static class NamespaceDeclaration { } }
+namespace Grasshopper.Kernel.Types.Transforms
+{
+  /// <summary>A translation as the host's transform goo holds it.</summary>
+  public class Translation
+  {
+    readonly Rhino.Geometry.Vector3d motion;
+    public Translation(Rhino.Geometry.Vector3d motion) { this.motion = motion; }
+    public Rhino.Geometry.Transform ToMatrix() => Rhino.Geometry.Transform.Translation(motion);
+  }
+}
 namespace Grasshopper.Kernel.Undo { internal static class NamespaceDeclaration { } }
-namespace Grasshopper.Kernel.Attributes { internal static class NamespaceDeclaration { } }
-namespace Grasshopper.GUI.Canvas { internal static class NamespaceDeclaration { } }
 namespace GH_IO.Types { internal static class NamespaceDeclaration { } }
 namespace GalapagosComponents { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Kernel.Undo.Actions { internal static class NamespaceDeclaration { } }

@@ -21,6 +21,7 @@ namespace Rhino.Geometry
     public static Point3d operator -(Point3d a, Vector3d v) => new Point3d(a.X - v.X, a.Y - v.Y, a.Z - v.Z);
     public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     public static Point3d operator *(Point3d a, double f) => new Point3d(a.X * f, a.Y * f, a.Z * f);
+    public static Point3d operator -(Point3d a) => new Point3d(-a.X, -a.Y, -a.Z);
     public static Point3d operator /(Point3d a, double f) => new Point3d(a.X / f, a.Y / f, a.Z / f);
     public static bool operator ==(Point3d a, Point3d b) => a.Equals(b);
     public static bool operator !=(Point3d a, Point3d b) => !a.Equals(b);
@@ -306,21 +307,131 @@ namespace Rhino.Geometry
 
   public enum PipeCapMode { None = 0, Flat = 1, Round = 2 }
 
+  [Serializable]
+  public struct Point3f
+  {
+    public float X, Y, Z;
+    public Point3f(float x, float y, float z) { X = x; Y = y; Z = z; }
+    public static implicit operator Point3d(Point3f p) => new Point3d(p.X, p.Y, p.Z);
+  }
+
+  /// <summary>A face of three (C = D) or four vertex indices.</summary>
+  [Serializable]
+  public struct MeshFace
+  {
+    public int A, B, C, D;
+    public MeshFace(int a, int b, int c) : this(a, b, c, c) { }
+    public MeshFace(int a, int b, int c, int d) { A = a; B = b; C = c; D = d; }
+    public bool IsQuad => C != D;
+    public bool IsTriangle => C == D;
+  }
+
+  [Serializable]
+  public class MeshVertexList : List<Point3f>
+  {
+    public int Add(double x, double y, double z) { Add(new Point3f((float)x, (float)y, (float)z)); return Count - 1; }
+  }
+
+  [Serializable]
+  public class MeshFaceList : List<MeshFace>
+  {
+    public int AddFace(int a, int b, int c) { Add(new MeshFace(a, b, c)); return Count - 1; }
+    public int AddFace(int a, int b, int c, int d) { Add(new MeshFace(a, b, c, d)); return Count - 1; }
+    /// <summary>Splits each quad into two triangles (A B C and A C D).</summary>
+    public bool ConvertQuadsToTriangles()
+    {
+      var faces = this.SelectMany(f => f.IsQuad ? new[] { new MeshFace(f.A, f.B, f.C), new MeshFace(f.A, f.C, f.D) } : new[] { f }).ToList();
+      Clear();
+      AddRange(faces);
+      return true;
+    }
+  }
+
   /// <summary>A polygon mesh: vertices and faces of three or four vertex indices.</summary>
   [Serializable]
   public class Mesh : GeometryBase
   {
-    public List<Point3d> Vertices { get; } = new List<Point3d>();
-    public List<int[]> Faces { get; } = new List<int[]>();
+    public MeshVertexList Vertices { get; } = new MeshVertexList();
+    public MeshFaceList Faces { get; } = new MeshFaceList();
     public override bool IsValid => Vertices.Count > 2 && Faces.Count > 0;
+    /// <summary>Adds another mesh's vertices and faces.</summary>
+    public void Append(Mesh other)
+    {
+      int offset = Vertices.Count;
+      Vertices.AddRange(other.Vertices);
+      Faces.AddRange(other.Faces.Select(f => new MeshFace(f.A + offset, f.B + offset, f.C + offset, f.D + offset)));
+    }
+    public BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Vertices.Select(v => (Point3d)v));
+    public bool Transform(Transform xform)
+    {
+      for (int i = 0; i < Vertices.Count; i++)
+      {
+        var p = xform * (Point3d)Vertices[i];
+        Vertices[i] = new Point3f((float)p.X, (float)p.Y, (float)p.Z);
+      }
+      return true;
+    }
+    /// <summary>Scales about the origin.</summary>
+    public bool Scale(double factor) => Transform(Geometry.Transform.Scale(Point3d.Origin, factor));
     public override GeometryBase Duplicate()
     {
       var m = new Mesh();
       m.Vertices.AddRange(Vertices);
-      m.Faces.AddRange(Faces.Select(f => (int[])f.Clone()));
+      m.Faces.AddRange(Faces);
       return m;
     }
     public override string ToString() => $"Mesh ({Vertices.Count} vertices, {Faces.Count} faces)";
+  }
+
+  public struct BoundingBox
+  {
+    public Point3d Min, Max;
+    public BoundingBox(Point3d min, Point3d max) { Min = min; Max = max; }
+    public BoundingBox(IEnumerable<Point3d> points)
+    {
+      var list = points.ToList();
+      Min = list.Count == 0 ? Point3d.Unset : new Point3d(list.Min(p => p.X), list.Min(p => p.Y), list.Min(p => p.Z));
+      Max = list.Count == 0 ? Point3d.Unset : new Point3d(list.Max(p => p.X), list.Max(p => p.Y), list.Max(p => p.Z));
+    }
+    public Point3d Center => (Min + Max) / 2;
+    public bool IsValid => Min.IsValid && Max.IsValid;
+    public Point3d[] GetCorners()
+    {
+      var a = Min; var b = Max;
+      return new[] { new Point3d(a.X, a.Y, a.Z), new Point3d(b.X, a.Y, a.Z), new Point3d(b.X, b.Y, a.Z), new Point3d(a.X, b.Y, a.Z),
+                     new Point3d(a.X, a.Y, b.Z), new Point3d(b.X, a.Y, b.Z), new Point3d(b.X, b.Y, b.Z), new Point3d(a.X, b.Y, b.Z) };
+    }
+    /// <summary>The twelve edges of the box.</summary>
+    public Line[] GetEdges()
+    {
+      var c = GetCorners();
+      return new[] { new Line(c[0], c[1]), new Line(c[1], c[2]), new Line(c[2], c[3]), new Line(c[3], c[0]),
+                     new Line(c[4], c[5]), new Line(c[5], c[6]), new Line(c[6], c[7]), new Line(c[7], c[4]),
+                     new Line(c[0], c[4]), new Line(c[1], c[5]), new Line(c[2], c[6]), new Line(c[3], c[7]) };
+    }
+  }
+
+  /// <summary>A 4x4 affine transformation (row-major), applied to points as column vectors.</summary>
+  public struct Transform
+  {
+    public double M00, M01, M02, M03, M10, M11, M12, M13, M20, M21, M22, M23, M30, M31, M32, M33;
+    public static Transform Identity => new Transform { M00 = 1, M11 = 1, M22 = 1, M33 = 1 };
+    public static Transform Translation(Vector3d motion)
+    {
+      var t = Identity;
+      t.M03 = motion.X; t.M13 = motion.Y; t.M23 = motion.Z;
+      return t;
+    }
+    public static Transform Scale(Point3d anchor, double factor)
+    {
+      var t = Identity;
+      t.M00 = t.M11 = t.M22 = factor;
+      t.M03 = anchor.X * (1 - factor); t.M13 = anchor.Y * (1 - factor); t.M23 = anchor.Z * (1 - factor);
+      return t;
+    }
+    public static Point3d operator *(Transform t, Point3d p) =>
+      new Point3d(t.M00 * p.X + t.M01 * p.Y + t.M02 * p.Z + t.M03, t.M10 * p.X + t.M11 * p.Y + t.M12 * p.Z + t.M13,
+                  t.M20 * p.X + t.M21 * p.Y + t.M22 * p.Z + t.M23);
   }
 
   public struct Plane

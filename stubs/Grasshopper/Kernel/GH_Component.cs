@@ -59,6 +59,7 @@ namespace Grasshopper.Kernel
     protected virtual void BeforeSolveInstance() { }
     protected virtual void AfterSolveInstance() { }
 
+    public override void CreateAttributes() => m_attributes = new Attributes.GH_ComponentAttributes(this);
     protected override void AppendAdditionalMenuItems(ToolStripDropDown menu) => AppendAdditionalComponentMenuItems(menu);
     protected virtual void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { }
 

@@ -26,6 +26,7 @@ namespace Grasshopper.Kernel
     {
       if (objects.Contains(obj)) return false;
       objects.Add(obj);
+      if (obj.Attributes == null) obj.CreateAttributes();
       if (obj is GH_DocumentObject d)
       {
         d.document = this;

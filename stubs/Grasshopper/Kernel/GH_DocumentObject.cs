@@ -55,6 +55,15 @@ namespace Grasshopper.Kernel
     GH_Document OnPingDocument();
     void ExpireSolution(bool recompute);
     bool AppendMenuItems(ToolStripDropDown menu);
+    IGH_Attributes Attributes { get; set; }
+    void CreateAttributes();
+  }
+
+  /// <summary>The canvas side of an object: here only its answers to the mouse.</summary>
+  public interface IGH_Attributes
+  {
+    IGH_DocumentObject DocObject { get; }
+    GUI.Canvas.GH_ObjectResponse RespondToMouseDoubleClick(GUI.Canvas.GH_Canvas sender, GUI.GH_CanvasMouseEvent e);
   }
 
   public interface IGH_ActiveObject : IGH_DocumentObject
@@ -90,6 +99,11 @@ namespace Grasshopper.Kernel
     public virtual void DocumentContextChanged(GH_Document document, GH_DocumentContext context) { }
     /// <summary>Asks the canvas to redraw the object; the stand-in has no canvas.</summary>
     public virtual void OnDisplayExpired(bool redraw) { }
+
+    /// <summary>How the object sits on the canvas and answers the mouse; the host makes them when the object is added.</summary>
+    protected IGH_Attributes m_attributes;
+    public IGH_Attributes Attributes { get => m_attributes; set => m_attributes = value; }
+    public virtual void CreateAttributes() { }
 
     /// <summary>Fills the object's context menu (the host's right click).</summary>
     public virtual bool AppendMenuItems(ToolStripDropDown menu)
