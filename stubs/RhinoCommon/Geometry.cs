@@ -104,9 +104,17 @@ namespace Rhino.Geometry
     public Vector3d Direction => To - From;
     public bool IsValid => From.IsValid && To.IsValid;
     public Point3d PointAt(double t) => From + (To - From) * t;
+    internal double ClosestPointDistance(Point3d p)
+    {
+      var d = To - From;
+      double l2 = d * d, t = l2 > 0 ? Math.Max(0, Math.Min(1, ((p - From) * d) / l2)) : 0;
+      return p.DistanceTo(PointAt(t));
+    }
     public LineCurve ToNurbsCurve() => new LineCurve(this);
     public override string ToString() => "{" + From + "} > {" + To + "}";
   }
+
+  public enum PointContainment { Unset, Inside, Outside, Coincident }
 
   public static class RhinoMath
   {
@@ -121,6 +129,8 @@ namespace Rhino.Geometry
     public Polyline() { }
     public Polyline(IEnumerable<Point3d> points) : base(points) { }
     public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= RhinoMath.ZeroTolerance;
+    public Point3d First => this[0];
+    public Point3d Last => this[Count - 1];
     public bool IsValid => Count > 1;
     public int SegmentCount => Math.Max(0, Count - 1);
     public double Length
@@ -160,6 +170,21 @@ namespace Rhino.Geometry
     }
     public double GetLength() => Points.Length;
     public bool TryGetPolyline(out Polyline polyline) { polyline = Points.Duplicate(); return true; }
+    /// <summary>Where a point lies against this closed curve, in the XY plane.</summary>
+    public PointContainment Contains(Point3d testPoint)
+    {
+      var p = Points;
+      if (!IsClosed) return PointContainment.Unset;
+      bool inside = false;
+      for (int i = 0, j = p.Count - 1; i < p.Count; j = i++)
+      {
+        if (new Line(p[j], p[i]).ClosestPointDistance(testPoint) <= 1e-9) return PointContainment.Coincident;
+        if ((p[i].Y > testPoint.Y) != (p[j].Y > testPoint.Y) &&
+            testPoint.X < (p[j].X - p[i].X) * (testPoint.Y - p[i].Y) / (p[j].Y - p[i].Y) + p[i].X)
+          inside = !inside;
+      }
+      return inside ? PointContainment.Inside : PointContainment.Outside;
+    }
     public Curve DuplicateCurve() => (Curve)Duplicate();
 
     /// <summary>The stand-in's interpolated curve is the polyline through the points, whatever the degree.</summary>

@@ -243,6 +243,14 @@ namespace Grasshopper.Kernel
         AddGenericParameter(name, nickname, description, GH_ParamAccess.item);
       public void Register_GenericParam(string name, string nickname, string description, GH_ParamAccess access) =>
         AddGenericParameter(name, nickname, description, access);
+      public void Register_CurveParam(string name, string nickname, string description) =>
+        AddCurveParameter(name, nickname, description, GH_ParamAccess.item);
+      public void Register_CurveParam(string name, string nickname, string description, GH_ParamAccess access) =>
+        AddCurveParameter(name, nickname, description, access);
+      public void Register_GeometryParam(string name, string nickname, string description) =>
+        AddParameter(new Param_Geometry(), name, nickname, description, GH_ParamAccess.item);
+      public void Register_GeometryParam(string name, string nickname, string description, GH_ParamAccess access) =>
+        AddParameter(new Param_Geometry(), name, nickname, description, access);
       public void Register_DoubleParam(string name, string nickname, string description) =>
         AddNumberParameter(name, nickname, description, GH_ParamAccess.item);
       public void Register_IntegerParam(string name, string nickname, string description) =>

@@ -361,6 +361,12 @@ namespace Grasshopper.Kernel.Parameters
     public Param_Line() : base("Line", "Ln", "Contains a collection of line segments", "Params", "Geometry") { }
     public override Guid ComponentGuid => new Guid("e9517d1b-5225-46b6-9e9e-07d0638b2a0d");
   }
+  /// <summary>Any geometry (its goo kept as it comes, plain geometry wrapped in its goo).</summary>
+  public class Param_Geometry : GH_PersistentParam<IGH_GeometricGoo>
+  {
+    public Param_Geometry() : base("Geometry", "Geo", "Contains a collection of generic geometry", "Params", "Geometry") { }
+    public override Guid ComponentGuid => new Guid("a4c1d2e7-5b3f-4e9a-8c61-0d2f7b9e3a15");
+  }
   public class Param_Surface : GH_PersistentParam<GH_Surface>
   {
     public Param_Surface() : base("Surface", "Srf", "Contains a collection of generic surfaces", "Params", "Geometry") { }

@@ -45,12 +45,12 @@ namespace Grasshopper.Kernel.Types
     public abstract string TypeDescription { get; }
     public abstract IGH_Goo Duplicate();
     public virtual bool CastFrom(object source) => false;
-    public virtual bool CastTo<Q>(ref Q target)
+    public virtual bool CastTo<Q>(out Q target)
     {
       if (m_value is Q q) { target = q; return true; }
+      target = default(Q);
       return false;
     }
-    bool IGH_Goo.CastTo<Q>(out Q target) { target = default(Q); return CastTo(ref target); }
     public virtual object ScriptVariable() => m_value;
     public virtual IGH_GooProxy EmitProxy() => null;
     /// <summary>Writes the value into a chunk of the document's archive; the base writes nothing.</summary>
@@ -84,8 +84,9 @@ namespace Grasshopper.Kernel.Types
       }
       return false;
     }
-    public override bool CastTo<Q>(ref Q target)
+    public override bool CastTo<Q>(out Q target)
     {
+      target = default(Q);
       if (typeof(Q) == typeof(int) || typeof(Q) == typeof(GH_Integer))
       {
         int i = (int)Math.Round(m_value);
@@ -93,7 +94,7 @@ namespace Grasshopper.Kernel.Types
         return true;
       }
       if (typeof(Q) == typeof(string)) { target = (Q)(object)ToString(); return true; }
-      return base.CastTo(ref target);
+      return base.CastTo(out target);
     }
     public override string ToString() => m_value.ToString(CultureInfo.InvariantCulture);
     public override bool Write(GH_IWriter writer) { writer.SetDouble("number", m_value); return true; }
@@ -125,12 +126,13 @@ namespace Grasshopper.Kernel.Types
       }
       return false;
     }
-    public override bool CastTo<Q>(ref Q target)
+    public override bool CastTo<Q>(out Q target)
     {
+      target = default(Q);
       if (typeof(Q) == typeof(double)) { target = (Q)(object)(double)m_value; return true; }
       if (typeof(Q) == typeof(GH_Number)) { target = (Q)(object)new GH_Number(m_value); return true; }
       if (typeof(Q) == typeof(string)) { target = (Q)(object)ToString(); return true; }
-      return base.CastTo(ref target);
+      return base.CastTo(out target);
     }
   }
 
@@ -179,8 +181,9 @@ namespace Grasshopper.Kernel.Types
       m_value = source is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : source.ToString();
       return true;
     }
-    public override bool CastTo<Q>(ref Q target)
+    public override bool CastTo<Q>(out Q target)
     {
+      target = default(Q);
       if (typeof(Q) == typeof(double) || typeof(Q) == typeof(int) || typeof(Q) == typeof(bool))
       {
         var number = new GH_Number();
@@ -190,7 +193,7 @@ namespace Grasshopper.Kernel.Types
         target = (Q)v;
         return true;
       }
-      return base.CastTo(ref target);
+      return base.CastTo(out target);
     }
   }
 
@@ -254,10 +257,11 @@ namespace Grasshopper.Kernel.Types
       if (source is Vector3d v) { m_value = new Point3d(v.X, v.Y, v.Z); return true; }
       return false;
     }
-    public override bool CastTo<Q>(ref Q target)
+    public override bool CastTo<Q>(out Q target)
     {
+      target = default(Q);
       if (typeof(Q) == typeof(Vector3d)) { target = (Q)(object)new Vector3d(m_value); return true; }
-      return base.CastTo(ref target);
+      return base.CastTo(out target);
     }
     public override string ToString() => "{" + m_value + "}";
   }
@@ -296,11 +300,12 @@ namespace Grasshopper.Kernel.Types
       if (source is Curve c && c.TryGetPolyline(out var pl) && pl.Count == 2) { m_value = new Line(pl[0], pl[1]); return true; }
       return false;
     }
-    public override bool CastTo<Q>(ref Q target)
+    public override bool CastTo<Q>(out Q target)
     {
+      target = default(Q);
       if (typeof(Q) == typeof(Curve) || typeof(Q) == typeof(LineCurve)) { target = (Q)(object)new LineCurve(m_value); return true; }
       if (typeof(Q) == typeof(GH_Curve)) { target = (Q)(object)new GH_Curve(new LineCurve(m_value)); return true; }
-      return base.CastTo(ref target);
+      return base.CastTo(out target);
     }
   }
 
@@ -323,11 +328,12 @@ namespace Grasshopper.Kernel.Types
       }
       return false;
     }
-    public override bool CastTo<Q>(ref Q target)
+    public override bool CastTo<Q>(out Q target)
     {
+      target = default(Q);
       if (typeof(Q) == typeof(Line) && m_value is LineCurve lc) { target = (Q)(object)lc.Line; return true; }
       if (typeof(Q) == typeof(Polyline) && m_value != null && m_value.TryGetPolyline(out var pl)) { target = (Q)(object)pl; return true; }
-      return base.CastTo(ref target);
+      return base.CastTo(out target);
     }
   }
 
@@ -364,10 +370,11 @@ namespace Grasshopper.Kernel.Types
       if (source is Surface s) { m_value = Brep.CreateFromSurface(s); return true; }
       return false;
     }
-    public override bool CastTo<Q>(ref Q target)
+    public override bool CastTo<Q>(out Q target)
     {
+      target = default(Q);
       if (typeof(Q) == typeof(Surface) && m_value?.Surface != null) { target = (Q)(object)m_value.Surface; return true; }
-      return base.CastTo(ref target);
+      return base.CastTo(out target);
     }
   }
 
@@ -386,10 +393,11 @@ namespace Grasshopper.Kernel.Types
       if (source is Surface s) { m_value = Brep.CreateFromSurface(s); return true; }
       return false;
     }
-    public override bool CastTo<Q>(ref Q target)
+    public override bool CastTo<Q>(out Q target)
     {
+      target = default(Q);
       if (typeof(Q) == typeof(Surface) && m_value?.Surface != null) { target = (Q)(object)m_value.Surface; return true; }
-      return base.CastTo(ref target);
+      return base.CastTo(out target);
     }
   }
 
