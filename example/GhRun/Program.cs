@@ -28,13 +28,15 @@ namespace GhRun
       var definition = new Definition(parts, Path.GetFullPath(args[0]), Console.Out);
       try { definition.Run(File.ReadAllLines(args[0])); }
       catch (DefinitionException e) { Console.Error.WriteLine(e.Message); return 1; }
+      finally { definition.Document.Dispose(); }
       return 0;
     }
   }
 
   public class DefinitionException : Exception { public DefinitionException(string message) : base(message) { } }
 
-  /// <summary>The plug-in parts, loaded from the folder of this program as the host loads its plug-in folder.</summary>
+  /// <summary>The plug-in parts, loaded from the folder of this program as the host loads its plug-in folder, beside the
+  /// host's own components.</summary>
   public class PluginLoader
   {
     public static readonly string[] PartNames = { "SharedResources", "UrbanFabricSynthesis", "Octopus" };
@@ -47,10 +49,10 @@ namespace GhRun
     {
       var loader = new PluginLoader();
       string folder = AppDomain.CurrentDomain.BaseDirectory;
-      foreach (var name in PartNames)
+      // The host's own components come first; then each part's.
+      foreach (var assembly in new[] { typeof(GH_Document).Assembly }.Concat(PartNames.Select(name => Assembly.LoadFrom(Path.Combine(folder, name + ".dll")))))
       {
-        var assembly = Assembly.LoadFrom(Path.Combine(folder, name + ".dll"));
-        loader.Parts.Add(assembly);
+        if (assembly != typeof(GH_Document).Assembly) loader.Parts.Add(assembly);
         foreach (var type in LoadableTypes(assembly).Where(t => typeof(IGH_DocumentObject).IsAssignableFrom(t) && t.IsPublic
                    && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
         {
@@ -249,6 +251,7 @@ namespace GhRun
       var names = Objects.Keys.ToList();
       bool same = names.Count == loaded.ObjectCount && names.Select((n, i) => Objects[n].GetType() == loaded.Objects[i].GetType()).All(b => b);
       Objects.Clear();
+      Document.Dispose();
       for (int i = 0; i < loaded.ObjectCount; i++) Objects[same ? names[i] : loaded.Objects[i].NickName] = loaded.Objects[i];
       Document = loaded;
       output.WriteLine($"loaded {loaded.ObjectCount} objects");

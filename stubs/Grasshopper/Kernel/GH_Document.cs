@@ -9,7 +9,7 @@ namespace Grasshopper.Kernel
 {
   public enum GH_ProcessStep { PreProcess, Process, PostProcess }
 
-  public class GH_Document : GH_ISerializable
+  public class GH_Document : GH_ISerializable, IDisposable
   {
     readonly List<IGH_DocumentObject> objects = new List<IGH_DocumentObject>();
     bool solving, again;
@@ -36,6 +36,12 @@ namespace Grasshopper.Kernel
       }
       if (update) NewSolution(false);
       return true;
+    }
+
+    /// <summary>Closes the document: every object is told that it is unloaded.</summary>
+    public void Dispose()
+    {
+      foreach (var d in objects.OfType<GH_DocumentObject>()) d.DocumentContextChanged(this, GH_DocumentContext.Unloaded);
     }
 
     /// <summary>A type of any loaded assembly by its full name (the plug-ins are loaded from files).</summary>

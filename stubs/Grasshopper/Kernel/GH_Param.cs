@@ -308,6 +308,7 @@ namespace Grasshopper.Kernel
 
 namespace Grasshopper.Kernel.Parameters
 {
+  using System.Collections.Generic;
   using Grasshopper.Kernel.Types;
 
   public class Param_GenericObject : GH_PersistentParam<IGH_Goo>
@@ -324,6 +325,9 @@ namespace Grasshopper.Kernel.Parameters
   public class Param_Integer : GH_PersistentParam<GH_Integer>
   {
     public Param_Integer() : base("Integer", "Int", "Contains a collection of integer numbers", "Params", "Primitive") { }
+    /// <summary>Values the host offers by name in the parameter's menu.</summary>
+    public List<KeyValuePair<string, int>> NamedValues { get; } = new List<KeyValuePair<string, int>>();
+    public void AddNamedValue(string name, int value) => NamedValues.Add(new KeyValuePair<string, int>(name, value));
     public override Guid ComponentGuid => new Guid("84cdf400-cb97-4b2c-b67f-c7cd8cbc56ca");
   }
   public class Param_Boolean : GH_PersistentParam<GH_Boolean>
