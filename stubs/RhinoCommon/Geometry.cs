@@ -15,6 +15,12 @@ namespace Rhino.Geometry
     public static Point3d Origin => new Point3d(0, 0, 0);
     public static Point3d Unset => new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
     public bool IsValid => X != RhinoMath.UnsetValue && !double.IsNaN(X) && !double.IsNaN(Y) && !double.IsNaN(Z);
+    public double this[int index]
+    {
+      get => index == 0 ? X : index == 1 ? Y : index == 2 ? Z : throw new IndexOutOfRangeException();
+      set { if (index == 0) X = value; else if (index == 1) Y = value; else if (index == 2) Z = value; else throw new IndexOutOfRangeException(); }
+    }
+    public void Transform(Transform xform) => this = xform * this;
     public double DistanceTo(Point3d other) => (this - other).Length;
     public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static Point3d operator +(Point3d a, Vector3d v) => new Point3d(a.X + v.X, a.Y + v.Y, a.Z + v.Z);
@@ -44,11 +50,31 @@ namespace Rhino.Geometry
       if (l <= 0) return RhinoMath.UnsetValue;
       return Math.Acos(Math.Max(-1, Math.Min(1, (a * b) / l)));
     }
+    /// <summary>The angle from a to b measured counter-clockwise about the plane's normal, 0 to 2 pi.</summary>
+    public static double VectorAngle(Vector3d a, Vector3d b, Plane plane)
+    {
+      double x1 = a * plane.XAxis, y1 = a * plane.YAxis, x2 = b * plane.XAxis, y2 = b * plane.YAxis;
+      if ((x1 == 0 && y1 == 0) || (x2 == 0 && y2 == 0)) return RhinoMath.UnsetValue;
+      double angle = Math.Atan2(y2, x2) - Math.Atan2(y1, x1);
+      return angle < 0 ? angle + 2 * Math.PI : angle;
+    }
+    public static Vector3d Multiply(Vector3d v, double f) => v * f;
+    public static double Multiply(Vector3d a, Vector3d b) => a * b;
+    /// <summary>Applies the linear part of a transformation (vectors are not moved).</summary>
+    public void Transform(Transform xform) => this = xform * this;
+    /// <summary>1 when parallel, -1 when anti-parallel, 0 otherwise, within an angle tolerance in radians.</summary>
+    public int IsParallelTo(Vector3d other, double angleTolerance)
+    {
+      double angle = VectorAngle(this, other);
+      if (angle == RhinoMath.UnsetValue) return 0;
+      return angle <= angleTolerance ? 1 : angle >= Math.PI - angleTolerance ? -1 : 0;
+    }
     public static Vector3d XAxis => new Vector3d(1, 0, 0);
     public static Vector3d YAxis => new Vector3d(0, 1, 0);
     public static Vector3d ZAxis => new Vector3d(0, 0, 1);
     public static Vector3d Zero => new Vector3d(0, 0, 0);
     public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+    public double this[int index] => index == 0 ? X : index == 1 ? Y : index == 2 ? Z : throw new IndexOutOfRangeException();
     public bool Unitize()
     {
       double l = Length;
@@ -94,6 +120,7 @@ namespace Rhino.Geometry
   {
     public Point3d From, To;
     public Line(Point3d from, Point3d to) { From = from; To = to; }
+    public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
     public Line(double x0, double y0, double z0, double x1, double y1, double z1)
       : this(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)) { }
     public double FromX => From.X;
@@ -102,7 +129,48 @@ namespace Rhino.Geometry
     public double ToY => To.Y;
     public double Length => From.DistanceTo(To);
     public Vector3d Direction => To - From;
-    public bool IsValid => From.IsValid && To.IsValid;
+    public Vector3d UnitTangent { get { var d = Direction; d.Unitize(); return d; } }
+    public bool IsValid => From.IsValid && To.IsValid && From != To;
+    /// <summary>The parameter of the closest point on the unbounded line.</summary>
+    public double ClosestParameter(Point3d p)
+    {
+      var d = Direction;
+      double l2 = d * d;
+      return l2 > 0 ? ((p - From) * d) / l2 : 0;
+    }
+    public Point3d ClosestPoint(Point3d p, bool limitToFiniteSegment)
+    {
+      double t = ClosestParameter(p);
+      return PointAt(limitToFiniteSegment ? Math.Max(0, Math.Min(1, t)) : t);
+    }
+    public double DistanceTo(Point3d p, bool limitToFiniteSegment) => p.DistanceTo(ClosestPoint(p, limitToFiniteSegment));
+    public double MinimumDistanceTo(Point3d p) => DistanceTo(p, true);
+    public double MinimumDistanceTo(Line other)
+    {
+      if (Rhino.Geometry.Intersect.Intersection.LineLine(this, other, out double a, out double b) && a >= 0 && a <= 1 && b >= 0 && b <= 1)
+        return PointAt(a).DistanceTo(other.PointAt(b));
+      return new[] { DistanceTo(other.From, true), DistanceTo(other.To, true), other.DistanceTo(From, true), other.DistanceTo(To, true) }.Min();
+    }
+    public bool Transform(Transform xform) { From = xform * From; To = xform * To; return true; }
+    /// <summary>Makes the line run from side to side of a box (its flat directions ignored).</summary>
+    public bool ExtendThroughBox(BoundingBox box)
+    {
+      var d = Direction;
+      double t0 = double.NegativeInfinity, t1 = double.PositiveInfinity;
+      for (int i = 0; i < 3; i++)
+      {
+        if (Math.Abs(d[i]) < 1e-12) continue;
+        double a = (box.Min[i] - From[i]) / d[i], b = (box.Max[i] - From[i]) / d[i];
+        if (box.Max[i] - box.Min[i] < 1e-12) continue;
+        t0 = Math.Max(t0, Math.Min(a, b));
+        t1 = Math.Min(t1, Math.Max(a, b));
+      }
+      if (double.IsInfinity(t0) || double.IsInfinity(t1) || t1 < t0) return false;
+      var from = PointAt(t0);
+      To = PointAt(t1);
+      From = from;
+      return true;
+    }
     public Point3d PointAt(double t) => From + (To - From) * t;
     internal double ClosestPointDistance(Point3d p)
     {
@@ -141,6 +209,31 @@ namespace Rhino.Geometry
     public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
     public NurbsCurve ToNurbsCurve() => new NurbsCurve(this);
     public Polyline Duplicate() => new Polyline(this);
+    public Line SegmentAt(int index) => new Line(this[index], this[index + 1]);
+    /// <summary>The point at a parameter: segment i runs from i to i + 1.</summary>
+    public Point3d PointAt(double t)
+    {
+      if (Count == 1) return this[0];
+      int i = Math.Max(0, Math.Min(Count - 2, (int)Math.Floor(t)));
+      return SegmentAt(i).PointAt(t - i);
+    }
+    public Point3d ClosestPoint(Point3d p)
+    {
+      if (Count == 1) return this[0];
+      return GetSegments().Select(s => s.ClosestPoint(p, true)).OrderBy(c => c.DistanceTo(p)).First();
+    }
+    /// <summary>The length-weighted average of the segments' midpoints (the vertex when there is one).</summary>
+    public Point3d CenterPoint()
+    {
+      double total = Length;
+      if (total <= 0) return Count == 0 ? Point3d.Unset : this[0];
+      return GetSegments().Aggregate(Point3d.Origin, (c, s) => c + s.PointAt(0.5) * (s.Length / total));
+    }
+    public bool Transform(Transform xform)
+    {
+      for (int i = 0; i < Count; i++) this[i] = xform * this[i];
+      return true;
+    }
   }
 
   /// <summary>Base of all geometry: only what the project calls.</summary>
@@ -152,7 +245,7 @@ namespace Rhino.Geometry
   }
 
   /// <summary>A curve; the stand-in's curves are polylines (a line is a two-point polyline).</summary>
-  public abstract class Curve : GeometryBase
+  public abstract partial class Curve : GeometryBase
   {
     /// <summary>The curve's points; parameter t runs over the domain, segment i covers [i, i+1] scaled to it.</summary>
     internal abstract Polyline Points { get; }
@@ -186,6 +279,78 @@ namespace Rhino.Geometry
       return inside ? PointContainment.Inside : PointContainment.Outside;
     }
     public Curve DuplicateCurve() => (Curve)Duplicate();
+    public Curve DuplicateShallow() => DuplicateCurve();
+    /// <summary>Valid with two points at least, not all at one place.</summary>
+    public override bool IsValid => Points.Count > 1 && Points.Length > 0;
+    public bool IsPolyline() => true;
+    public int SpanCount => Math.Max(0, Points.Count - 1);
+    public NurbsCurve ToNurbsCurve() => new NurbsCurve(Points) { Domain = Domain };
+    public BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Points);
+    /// <summary>The box of the points in world coordinates (the stand-in's planes are world-aligned).</summary>
+    public BoundingBox GetBoundingBox(Plane plane) => new BoundingBox(Points);
+    public Curve Trim(Interval domain) => Trim(domain.T0, domain.T1);
+    public virtual bool Reverse() { Points.Reverse(); return true; }
+    /// <summary>Drops points closer than the tolerance to the last point kept; the end point stays.</summary>
+    public bool RemoveShortSegments(double tolerance)
+    {
+      var pts = Points;
+      if (pts.Count < 2) return false;
+      var kept = new Polyline { pts[0] };
+      for (int i = 1; i < pts.Count; i++)
+        if (pts[i].DistanceTo(kept.Last) >= tolerance) kept.Add(pts[i]);
+      if (kept.Count == 1) kept.Add(pts[pts.Count - 1]); else kept[kept.Count - 1] = pts[pts.Count - 1];
+      bool changed = kept.Count != pts.Count;
+      pts.Clear();
+      pts.AddRange(kept);
+      return changed;
+    }
+    public bool IsLinear()
+    {
+      var pts = Points;
+      var far = pts.OrderByDescending(p => p.DistanceTo(pts[0])).First();
+      var line = new Line(pts[0], far);
+      return line.Length == 0 || pts.All(p => line.DistanceTo(p, false) <= 1e-9);
+    }
+    public bool IsClosable(double tolerance) => !IsClosed && Points.Count > 2 && PointAtStart.DistanceTo(PointAtEnd) <= tolerance;
+    /// <summary>Moves the end onto the start when they are within the tolerance.</summary>
+    public bool MakeClosed(double tolerance)
+    {
+      if (IsClosed) return true;
+      if (!IsClosable(tolerance)) return false;
+      Points[Points.Count - 1] = Points[0];
+      return true;
+    }
+    /// <summary>Clockwise or counter-clockwise seen from the plane's normal (only for closed curves).</summary>
+    public CurveOrientation ClosedCurveOrientation(Plane plane) => ClosedCurveOrientation(plane.ZAxis);
+    public CurveOrientation ClosedCurveOrientation(Vector3d upDirection)
+    {
+      if (!IsClosed) return CurveOrientation.Undefined;
+      double area = AreaMassProperties.SignedArea(Points) * Math.Sign(upDirection.Z);
+      return area > 0 ? CurveOrientation.CounterClockwise : area < 0 ? CurveOrientation.Clockwise : CurveOrientation.Undefined;
+    }
+    public Curve[] DuplicateSegments() => Points.GetSegments().Select(l => (Curve)new LineCurve(l)).ToArray();
+    /// <summary>The closest pair of points between this curve and another.</summary>
+    public bool ClosestPoints(Curve other, out Point3d pointOnThisCurve, out Point3d pointOnOtherCurve)
+    {
+      double best = double.MaxValue;
+      pointOnThisCurve = pointOnOtherCurve = Point3d.Unset;
+      var mine = Points.Count == 1 ? new[] { new Line(Points[0], Points[0]) } : Points.GetSegments();
+      var theirs = other.Points.Count == 1 ? new[] { new Line(other.Points[0], other.Points[0]) } : other.Points.GetSegments();
+      foreach (var a in mine)
+        foreach (var b in theirs)
+        {
+          var pairs = new List<Tuple<Point3d, Point3d>>
+          {
+            Tuple.Create(a.From, b.ClosestPoint(a.From, true)), Tuple.Create(a.To, b.ClosestPoint(a.To, true)),
+            Tuple.Create(a.ClosestPoint(b.From, true), b.From), Tuple.Create(a.ClosestPoint(b.To, true), b.To)
+          };
+          if (Rhino.Geometry.Intersect.Intersection.LineLine(a, b, out double ta, out double tb) && ta >= 0 && ta <= 1 && tb >= 0 && tb <= 1)
+            pairs.Add(Tuple.Create(a.PointAt(ta), b.PointAt(tb)));
+          foreach (var pair in pairs)
+            if (pair.Item1.DistanceTo(pair.Item2) < best) { best = pair.Item1.DistanceTo(pair.Item2); pointOnThisCurve = pair.Item1; pointOnOtherCurve = pair.Item2; }
+        }
+      return best < double.MaxValue;
+    }
 
     /// <summary>The stand-in's interpolated curve is the polyline through the points, whatever the degree.</summary>
     public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree) => new PolylineCurve(points);
@@ -252,6 +417,7 @@ namespace Rhino.Geometry
   public class PolylineCurve : Curve
   {
     readonly Polyline points;
+    public PolylineCurve() : this(new Point3d[0]) { }
     public PolylineCurve(IEnumerable<Point3d> points)
     {
       this.points = new Polyline(points);
@@ -264,7 +430,7 @@ namespace Rhino.Geometry
   }
 
   /// <summary>The stand-in's NURBS curve: degree 1 through its points.</summary>
-  public class NurbsCurve : PolylineCurve
+  public partial class NurbsCurve : PolylineCurve
   {
     public NurbsCurve(IEnumerable<Point3d> points) : base(points) { }
     /// <summary>The stand-in's curve of any degree runs through its control points.</summary>
@@ -274,10 +440,11 @@ namespace Rhino.Geometry
 
   public class LineCurve : Curve
   {
-    public Line Line { get; }
-    public LineCurve(Line line) { Line = line; Domain = new Interval(0, line.Length); }
+    readonly Polyline points;
+    public Line Line => new Line(points[0], points[points.Count - 1]);
+    public LineCurve(Line line) { points = new Polyline { line.From, line.To }; Domain = new Interval(0, line.Length); }
     public LineCurve(Point3d from, Point3d to) : this(new Line(from, to)) { }
-    internal override Polyline Points => new Polyline { Line.From, Line.To };
+    internal override Polyline Points => points;
     public override GeometryBase Duplicate() => new LineCurve(Line) { Domain = Domain };
   }
 }
@@ -454,6 +621,18 @@ namespace Rhino.Geometry
       t.M03 = anchor.X * (1 - factor); t.M13 = anchor.Y * (1 - factor); t.M23 = anchor.Z * (1 - factor);
       return t;
     }
+    /// <summary>A rotation about the Z axis through a center.</summary>
+    public static Transform Rotation(double angleRadians, Point3d rotationCenter)
+    {
+      double c = Math.Cos(angleRadians), s = Math.Sin(angleRadians);
+      var t = Identity;
+      t.M00 = c; t.M01 = -s; t.M10 = s; t.M11 = c;
+      t.M03 = rotationCenter.X - c * rotationCenter.X + s * rotationCenter.Y;
+      t.M13 = rotationCenter.Y - s * rotationCenter.X - c * rotationCenter.Y;
+      return t;
+    }
+    public static Vector3d operator *(Transform t, Vector3d v) =>
+      new Vector3d(t.M00 * v.X + t.M01 * v.Y + t.M02 * v.Z, t.M10 * v.X + t.M11 * v.Y + t.M12 * v.Z, t.M20 * v.X + t.M21 * v.Y + t.M22 * v.Z);
     public static Point3d operator *(Transform t, Point3d p) =>
       new Point3d(t.M00 * p.X + t.M01 * p.Y + t.M02 * p.Z + t.M03, t.M10 * p.X + t.M11 * p.Y + t.M12 * p.Z + t.M13,
                   t.M20 * p.X + t.M21 * p.Y + t.M22 * p.Z + t.M23);
@@ -472,7 +651,18 @@ namespace Rhino.Geometry
       XAxis.Unitize();
       YAxis = Vector3d.CrossProduct(ZAxis, XAxis);
     }
-    public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.ZAxis);
+    /// <summary>A plane through an origin with an X direction and a direction in the plane toward Y.</summary>
+    public Plane(Point3d origin, Vector3d xDirection, Vector3d yDirection)
+    {
+      Origin = origin;
+      XAxis = xDirection;
+      XAxis.Unitize();
+      ZAxis = Vector3d.CrossProduct(xDirection, yDirection);
+      ZAxis.Unitize();
+      YAxis = Vector3d.CrossProduct(ZAxis, XAxis);
+    }
+    public Plane(Point3d origin, Point3d xPoint, Point3d yPoint) : this(origin, xPoint - origin, yPoint - origin) { }
+    public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
     public Vector3d Normal => ZAxis;
     public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
     public override string ToString() => $"Plane {{{Origin}}} normal <{ZAxis}>";
@@ -511,7 +701,7 @@ namespace Rhino.Geometry
 
   /// <summary>A boundary representation: in the stand-in a single face (a surface or a planar region bounded by closed
   /// curves), or a plain solid known by its description (pipe, cone, cylinder, box, shell).</summary>
-  public class Brep : GeometryBase
+  public partial class Brep : GeometryBase
   {
     public Brep() { }
     internal Brep(string solid) { Solid = solid; }

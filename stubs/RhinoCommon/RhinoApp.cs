@@ -6,6 +6,8 @@ namespace Rhino
 {
   public static class RhinoApp
   {
+    /// <summary>The host's major version: 7, whose curve offsets go to the right of the curve's direction.</summary>
+    public static int ExeVersion => 7;
     public static void WriteLine(string message) => Console.Error.WriteLine(message);
     public static void WriteLine(string format, params object[] args) => Console.Error.WriteLine(format, args);
   }

@@ -57,6 +57,8 @@ namespace Grasshopper.Kernel.Data
     public List<T> get_Branch(int index) => data.Values[index];
     public List<T> this[int index] => data.Values[index];
     public GH_Path get_Path(int index) => data.Keys[index];
+    /// <summary>The item at an index of all items, in path order.</summary>
+    public T get_DataItem(int index) => AllData(false).ElementAt(index);
     public T get_FirstItem(bool skipNulls) => AllData(skipNulls).FirstOrDefault();
     IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);
     public bool PathExists(GH_Path path) => data.ContainsKey(path);

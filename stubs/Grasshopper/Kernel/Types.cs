@@ -66,6 +66,7 @@ namespace Grasshopper.Kernel.Types
   {
     public GH_Number() { }
     public GH_Number(double value) : base(value) { }
+    public GH_Number(GH_Number other) : base(other.m_value) { }
     public override bool IsValid => !double.IsNaN(m_value);
     public override string TypeName => "Number";
     public override string TypeDescription => "A double precision floating point number";
@@ -314,6 +315,7 @@ namespace Grasshopper.Kernel.Types
     public GH_Curve() { }
     public GH_Curve(Curve value) : base(value) { }
     public override bool IsValid => m_value != null && m_value.IsValid;
+    public string IsValidWhyNot => m_value == null ? "No curve" : m_value.IsValid ? "" : "The curve has fewer than two distinct points";
     public override string TypeName => "Curve";
     public override string TypeDescription => "A curve";
     public override IGH_Goo Duplicate() => new GH_Curve(m_value?.DuplicateCurve());
