@@ -145,11 +145,20 @@ namespace Rhino.Geometry
     }
     public double DistanceTo(Point3d p, bool limitToFiniteSegment) => p.DistanceTo(ClosestPoint(p, limitToFiniteSegment));
     public double MinimumDistanceTo(Point3d p) => DistanceTo(p, true);
-    public double MinimumDistanceTo(Line other)
+    public double MinimumDistanceTo(Line other) => ClosestPoints(other, out _, out _);
+    /// <summary>The closest pair of points of two segments; returns their distance.</summary>
+    internal double ClosestPoints(Line other, out Point3d onThis, out Point3d onOther)
     {
       if (Rhino.Geometry.Intersect.Intersection.LineLine(this, other, out double a, out double b) && a >= 0 && a <= 1 && b >= 0 && b <= 1)
-        return PointAt(a).DistanceTo(other.PointAt(b));
-      return new[] { DistanceTo(other.From, true), DistanceTo(other.To, true), other.DistanceTo(From, true), other.DistanceTo(To, true) }.Min();
+      {
+        onThis = PointAt(a); onOther = other.PointAt(b);
+        return onThis.DistanceTo(onOther);
+      }
+      var pairs = new[] { Tuple.Create(From, other.ClosestPoint(From, true)), Tuple.Create(To, other.ClosestPoint(To, true)),
+                          Tuple.Create(ClosestPoint(other.From, true), other.From), Tuple.Create(ClosestPoint(other.To, true), other.To) };
+      var best = pairs.OrderBy(p => p.Item1.DistanceTo(p.Item2)).First();
+      onThis = best.Item1; onOther = best.Item2;
+      return onThis.DistanceTo(onOther);
     }
     public bool Transform(Transform xform) { From = xform * From; To = xform * To; return true; }
     /// <summary>Makes the line run from side to side of a box (its flat directions ignored).</summary>
@@ -339,15 +348,8 @@ namespace Rhino.Geometry
       foreach (var a in mine)
         foreach (var b in theirs)
         {
-          var pairs = new List<Tuple<Point3d, Point3d>>
-          {
-            Tuple.Create(a.From, b.ClosestPoint(a.From, true)), Tuple.Create(a.To, b.ClosestPoint(a.To, true)),
-            Tuple.Create(a.ClosestPoint(b.From, true), b.From), Tuple.Create(a.ClosestPoint(b.To, true), b.To)
-          };
-          if (Rhino.Geometry.Intersect.Intersection.LineLine(a, b, out double ta, out double tb) && ta >= 0 && ta <= 1 && tb >= 0 && tb <= 1)
-            pairs.Add(Tuple.Create(a.PointAt(ta), b.PointAt(tb)));
-          foreach (var pair in pairs)
-            if (pair.Item1.DistanceTo(pair.Item2) < best) { best = pair.Item1.DistanceTo(pair.Item2); pointOnThisCurve = pair.Item1; pointOnOtherCurve = pair.Item2; }
+          double distance = a.ClosestPoints(b, out var pa, out var pb);
+          if (distance < best) { best = distance; pointOnThisCurve = pa; pointOnOtherCurve = pb; }
         }
       return best < double.MaxValue;
     }

@@ -222,16 +222,9 @@ namespace Rhino.Geometry.Intersect
         for (int j = i + 2; j < n; j++)
         {
           if (closed && i == 0 && j == n - 1) continue;
-          Point3d pa, pb;
-          if (LineLine(segments[i], segments[j], out double ta, out double tb) && ta >= 0 && ta <= 1 && tb >= 0 && tb <= 1)
-          { pa = segments[i].PointAt(ta); pb = segments[j].PointAt(tb); }
-          else
-          {
-            new LineCurve(segments[i]).ClosestPoints(new LineCurve(segments[j]), out pa, out pb);
-            if (pa.DistanceTo(pb) > tolerance) continue;
-            ta = segments[i].ClosestParameter(pa); tb = segments[j].ClosestParameter(pb);
-          }
-          events.Add(new IntersectionEvent { PointA = pa, PointB = pb, ParameterA = i + ta, ParameterB = j + tb });
+          if (segments[i].ClosestPoints(segments[j], out var pa, out var pb) > tolerance) continue;
+          events.Add(new IntersectionEvent { PointA = pa, PointB = pb,
+            ParameterA = i + segments[i].ClosestParameter(pa), ParameterB = j + segments[j].ClosestParameter(pb) });
         }
       return events;
     }

@@ -43,11 +43,6 @@ namespace Grasshopper.Kernel
 
   public interface IGH_DocumentObject : IGH_InstanceDescription, GH_ISerializable
   {
-    string Name { get; set; }
-    string NickName { get; set; }
-    string Description { get; set; }
-    string Category { get; set; }
-    string SubCategory { get; set; }
     Guid ComponentGuid { get; }
     Guid InstanceGuid { get; }
     GH_Exposure Exposure { get; }
@@ -76,17 +71,10 @@ namespace Grasshopper.Kernel
     void ClearData();
   }
 
-  public abstract class GH_DocumentObject : IGH_DocumentObject
+  public abstract class GH_DocumentObject : GH_InstanceDescription, IGH_DocumentObject
   {
     protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
-    {
-      Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
-    }
-    public string Name { get; set; }
-    public string NickName { get; set; }
-    public string Description { get; set; }
-    public string Category { get; set; }
-    public string SubCategory { get; set; }
+      : base(name, nickname, description, category, subCategory) { }
     public Guid InstanceGuid { get; internal set; } = Guid.NewGuid();
     public abstract Guid ComponentGuid { get; }
     public virtual GH_Exposure Exposure => GH_Exposure.primary;

@@ -355,16 +355,12 @@ namespace Grasshopper.Kernel.Types
     }
   }
 
-  /// <summary>A surface: as in the host, held as a single-face brep.</summary>
-  public class GH_Surface : GH_GeometricGoo<Brep>
+  /// <summary>What the surface and brep goos share: a brep, cast from a brep or a surface, and to a surface.</summary>
+  public abstract class GH_BrepGoo : GH_GeometricGoo<Brep>
   {
-    public GH_Surface() { }
-    public GH_Surface(Brep value) : base(value) { }
-    public GH_Surface(Surface value) : base(Brep.CreateFromSurface(value)) { }
+    protected GH_BrepGoo() { }
+    protected GH_BrepGoo(Brep value) : base(value) { }
     public override bool IsValid => m_value != null && m_value.IsValid;
-    public override string TypeName => "Surface";
-    public override string TypeDescription => "A surface";
-    public override IGH_Goo Duplicate() => new GH_Surface((Brep)m_value?.Duplicate());
     public override bool CastFrom(object source)
     {
       source = Unwrap(source);
@@ -380,27 +376,24 @@ namespace Grasshopper.Kernel.Types
     }
   }
 
-  public class GH_Brep : GH_GeometricGoo<Brep>
+  /// <summary>A surface: as in the host, held as a single-face brep.</summary>
+  public class GH_Surface : GH_BrepGoo
+  {
+    public GH_Surface() { }
+    public GH_Surface(Brep value) : base(value) { }
+    public GH_Surface(Surface value) : base(Brep.CreateFromSurface(value)) { }
+    public override string TypeName => "Surface";
+    public override string TypeDescription => "A surface";
+    public override IGH_Goo Duplicate() => new GH_Surface((Brep)m_value?.Duplicate());
+  }
+
+  public class GH_Brep : GH_BrepGoo
   {
     public GH_Brep() { }
     public GH_Brep(Brep value) : base(value) { }
-    public override bool IsValid => m_value != null && m_value.IsValid;
     public override string TypeName => "Brep";
     public override string TypeDescription => "A boundary representation";
     public override IGH_Goo Duplicate() => new GH_Brep((Brep)m_value?.Duplicate());
-    public override bool CastFrom(object source)
-    {
-      source = Unwrap(source);
-      if (source is Brep b) { m_value = b; return true; }
-      if (source is Surface s) { m_value = Brep.CreateFromSurface(s); return true; }
-      return false;
-    }
-    public override bool CastTo<Q>(out Q target)
-    {
-      target = default(Q);
-      if (typeof(Q) == typeof(Surface) && m_value?.Surface != null) { target = (Q)(object)m_value.Surface; return true; }
-      return base.CastTo(out target);
-    }
   }
 
   /// <summary>Wraps any object that has no goo of its own.</summary>
