@@ -26,12 +26,13 @@ namespace Grasshopper
     }
     public void Add(T item, GH_Path path) => EnsurePath(path).Add(item);
     public void AddRange(IEnumerable<T> items, GH_Path path) => EnsurePath(path).AddRange(items);
-    public IEnumerable<IGH_Goo> AllGoo => data.Values.SelectMany(b => b).Select(v => GH_Convert.ToGoo(v));
+    public IEnumerable<IGH_Goo> AllGoo => data.Values.SelectMany(b => b).Select(v => Kernel.GH_Convert.ToGoo(v));
+    public bool IsEmpty => DataCount == 0;
     public void Clear() => data.Clear();
   }
 }
 
-// The host's namespaces Grasshopper.Kernel.Parameters.Hints, .Undo(.Actions), GH_IO.Types and GalapagosComponents (the host's evolutionary solver) are imported by
+// The host's namespaces Grasshopper.Kernel.Parameters.Hints, .Undo(.Actions) and GH_IO.Types are imported by
 // the plug-ins, which call nothing of them; they are declared so that the imports resolve.
 namespace Grasshopper.Kernel.Parameters.Hints { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Kernel.Types.Transforms
@@ -46,5 +47,11 @@ namespace Grasshopper.Kernel.Types.Transforms
 }
 namespace Grasshopper.Kernel.Undo { internal static class NamespaceDeclaration { } }
 namespace GH_IO.Types { internal static class NamespaceDeclaration { } }
-namespace GalapagosComponents { internal static class NamespaceDeclaration { } }
+
 namespace Grasshopper.Kernel.Undo.Actions { internal static class NamespaceDeclaration { } }
+namespace Grasshopper.Kernel.Toolbar { internal static class NamespaceDeclaration { } }
+namespace Grasshopper.Kernel.Expressions { internal static class NamespaceDeclaration { } }
+namespace Grasshopper.Kernel.Graphs { internal static class NamespaceDeclaration { } }
+namespace Grasshopper.Kernel.Attributes.Defaults { internal static class NamespaceDeclaration { } }
+namespace Grasshopper.Documentation { internal static class NamespaceDeclaration { } }
+namespace Grasshopper.GUI.Base { internal static class NamespaceDeclaration { } }

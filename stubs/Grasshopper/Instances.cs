@@ -8,6 +8,9 @@ namespace Grasshopper
   public static class Instances
   {
     public static GUI.GH_DocumentEditor DocumentEditor { get; } = new GUI.GH_DocumentEditor();
+    /// <summary>The canvas of the editor; the host's part sets its document.</summary>
+    public static GUI.Canvas.GH_Canvas ActiveCanvas => activeCanvas ?? (activeCanvas = new GUI.Canvas.GH_Canvas());
+    static GUI.Canvas.GH_Canvas activeCanvas;
   }
 }
 

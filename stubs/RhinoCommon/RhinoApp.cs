@@ -12,3 +12,7 @@ namespace Rhino
     public static void WriteLine(string format, params object[] args) => Console.Error.WriteLine(format, args);
   }
 }
+
+// The host's namespaces Rhino.Display and Rhino.DocObjects are imported by the plug-ins, which call nothing of them.
+namespace Rhino.Display { internal static class NamespaceDeclaration { } }
+namespace Rhino.DocObjects { internal static class NamespaceDeclaration { } }

@@ -66,3 +66,7 @@ namespace SharpNeatLib
 // Namespaces of the library that the callers import and call nothing of.
 namespace SharpNeatLib.Maths { internal static class NamespaceDeclaration { } }
 namespace SharpNeatLib.MaxMin { internal static class NamespaceDeclaration { } }
+// SharpNeat.Genomes.Neat and SharpNeat.Phenomes (the later library's namespaces) are imported by the project, which
+// calls nothing of them.
+namespace SharpNeat.Genomes.Neat { internal static class NamespaceDeclaration { } }
+namespace SharpNeat.Phenomes { internal static class NamespaceDeclaration { } }

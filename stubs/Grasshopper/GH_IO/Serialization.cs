@@ -21,6 +21,8 @@ namespace GH_IO.Serialization
     double GetDouble(string name);
     string GetString(string name);
     string GetString(string name, int index);
+    Guid GetGuid(string name);
+    Guid GetGuid(string name, int index);
     byte[] GetByteArray(string name);
     bool TryGetBoolean(string name, ref bool value);
     bool TryGetInt32(string name, ref int value);
@@ -36,6 +38,9 @@ namespace GH_IO.Serialization
     void SetDouble(string name, double value);
     void SetString(string name, string value);
     void SetString(string name, int index, string value);
+    void SetGuid(string name, Guid value);
+    void SetGuid(string name, int index, Guid value);
+    bool RemoveItem(string name);
     void SetByteArray(string name, byte[] value);
     GH_IWriter CreateChunk(string name);
     GH_IWriter CreateChunk(string name, int index);
@@ -58,6 +63,9 @@ namespace GH_IO.Serialization
     public void SetString(string name, string value) => items[name] = value;
     public void SetString(string name, int index, string value) => items[Key(name, index)] = value;
     public void SetByteArray(string name, byte[] value) => items[name] = value;
+    public void SetGuid(string name, Guid value) => items[name] = value;
+    public void SetGuid(string name, int index, Guid value) => items[Key(name, index)] = value;
+    public bool RemoveItem(string name) => items.Remove(name);
     public GH_IWriter CreateChunk(string name) => chunks[name] = new GH_Chunk(name);
     public GH_IWriter CreateChunk(string name, int index) => chunks[Key(name, index)] = new GH_Chunk(name);
 
@@ -85,6 +93,8 @@ namespace GH_IO.Serialization
     public string GetString(string name) => Get<string>(name);
     public string GetString(string name, int index) => Get<string>(Key(name, index));
     public byte[] GetByteArray(string name) => Get<byte[]>(name);
+    public Guid GetGuid(string name) => Get<Guid>(name);
+    public Guid GetGuid(string name, int index) => Get<Guid>(Key(name, index));
     public bool TryGetBoolean(string name, ref bool value) => TryGet(name, ref value);
     public bool TryGetInt32(string name, ref int value) => TryGet(name, ref value);
     public bool TryGetDouble(string name, ref double value) => TryGet(name, ref value);
@@ -102,6 +112,20 @@ namespace GH_IO.Serialization
   public class GH_Archive
   {
     GH_Chunk root = new GH_Chunk("Archive");
+    public GH_IWriter CreateTopLevelNode(string name) => root.CreateChunk(name);
+    public GH_IReader GetRootNode => root;
+    public byte[] Serialize_Binary()
+    {
+      using (var stream = new MemoryStream()) { new BinaryFormatter().Serialize(stream, root); return stream.ToArray(); }
+    }
+    public bool Deserialize_Binary(byte[] data)
+    {
+      using (var stream = new MemoryStream(data)) root = (GH_Chunk)new BinaryFormatter().Deserialize(stream);
+      return true;
+    }
+    /// <summary>The text form of the archive: here the binary form in base 64 inside one element.</summary>
+    public string Serialize_Xml() => "<Archive>" + Convert.ToBase64String(Serialize_Binary()) + "</Archive>";
+    public bool Deserialize_Xml(string xml) => Deserialize_Binary(Convert.FromBase64String(xml.Replace("<Archive>", "").Replace("</Archive>", "")));
     public bool AppendObject(GH_ISerializable obj, string name) => obj.Write(root.CreateChunk(name));
     public bool ExtractObject(GH_ISerializable obj, string name)
     {

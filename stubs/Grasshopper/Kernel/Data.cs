@@ -36,8 +36,11 @@ namespace Grasshopper.Kernel.Data
     int DataCount { get; }
     IList get_Branch(GH_Path path);
     IEnumerable<IGH_Goo> AllGoo { get; }
+    bool IsEmpty { get; }
     void Clear();
   }
+
+  public enum GH_SimplificationMode { None, CollapseLeadingOverlaps, CollapseAllOverlaps, CollapseLowest }
 
   public class GH_Structure<T> : IGH_Structure, IEnumerable<T> where T : IGH_Goo
   {
@@ -84,6 +87,27 @@ namespace Grasshopper.Kernel.Data
     /// <summary>All items of all branches, in path order.</summary>
     public List<T> FlattenData() => AllData(false).ToList();
     public GH_Structure<T> Duplicate() => new GH_Structure<T>(this, false);
+    /// <summary>All items in one branch (path {0} unless given).</summary>
+    public void Flatten(GH_Path path = null)
+    {
+      var items = AllData(false).ToList();
+      data.Clear();
+      if (items.Count > 0) AppendRange(items, path ?? new GH_Path(0));
+    }
+    /// <summary>Drops the path elements that all paths share (leading overlaps), keeping at least one element.</summary>
+    public bool Simplify(GH_SimplificationMode mode)
+    {
+      if (mode == GH_SimplificationMode.None || data.Count == 0) return false;
+      int shared = 0;
+      int shortest = data.Keys.Min(p => p.Length);
+      while (shared < shortest - 1 && data.Keys.All(p => p[shared] == data.Keys[0][shared])) shared++;
+      if (data.Count == 1) shared = Math.Max(0, data.Keys[0].Length - 1);
+      if (shared == 0) return false;
+      var old = data.ToList();
+      data.Clear();
+      foreach (var pair in old) EnsurePath(new GH_Path(pair.Key.Indices.Skip(shared).ToArray())).AddRange(pair.Value);
+      return true;
+    }
     public GH_Structure<T> ShallowDuplicate() => new GH_Structure<T>(this, true);
     public void Clear() => data.Clear();
     public IEnumerator<T> GetEnumerator() => AllData(false).GetEnumerator();

@@ -17,12 +17,47 @@ namespace Grasshopper.Kernel
   public interface IGH_Component : IGH_ActiveObject
   {
     GH_ComponentParamServer Params { get; }
+    bool Hidden { get; set; }
+  }
+
+  public enum GH_ParameterSide { Input, Output }
+
+  /// <summary>A component whose inputs or outputs the user adds and removes (the host's zoomable +/- buttons).</summary>
+  public interface IGH_VariableParameterComponent
+  {
+    bool CanInsertParameter(GH_ParameterSide side, int index);
+    bool CanRemoveParameter(GH_ParameterSide side, int index);
+    IGH_Param CreateParameter(GH_ParameterSide side, int index);
+    bool DestroyParameter(GH_ParameterSide side, int index);
+    void VariableParameterMaintenance();
   }
 
   public class GH_ComponentParamServer
   {
+    readonly GH_Component owner;
+    internal GH_ComponentParamServer(GH_Component owner) { this.owner = owner; }
     public List<IGH_Param> Input { get; } = new List<IGH_Param>();
     public List<IGH_Param> Output { get; } = new List<IGH_Param>();
+    public bool RegisterInputParam(IGH_Param param) => RegisterInputParam(param, Input.Count);
+    public bool RegisterInputParam(IGH_Param param, int index) => Register(param, index, Input, false);
+    public bool RegisterOutputParam(IGH_Param param) => RegisterOutputParam(param, Output.Count);
+    public bool RegisterOutputParam(IGH_Param param, int index) => Register(param, index, Output, true);
+    bool Register(IGH_Param param, int index, List<IGH_Param> list, bool output)
+    {
+      GH_Component.Attach(param, owner, output);
+      list.Insert(Math.Min(index, list.Count), param);
+      if (owner.Attributes != null) param.Attributes = new Attributes.GH_LinkedParamAttributes(param, owner.Attributes);
+      return true;
+    }
+    public bool UnregisterInputParameter(IGH_Param param) => Unregister(param, Input);
+    public bool UnregisterOutputParameter(IGH_Param param) => Unregister(param, Output);
+    bool Unregister(IGH_Param param, List<IGH_Param> list)
+    {
+      param.RemoveAllSources();
+      foreach (var r in param.Recipients.ToList()) r.RemoveSource(param);
+      return list.Remove(param);
+    }
+    public void OnParametersChanged() => owner.Attributes?.ExpireLayout();
   }
 
   public interface IGH_DataAccess
@@ -44,11 +79,18 @@ namespace Grasshopper.Kernel
     protected GH_Component(string name, string nickname, string description, string category, string subCategory)
       : base(name, nickname, description, category, subCategory)
     {
+      Params = new GH_ComponentParamServer(this);
+      PostConstructor();
+    }
+    /// <summary>Runs while the base constructor runs: registers the inputs and outputs.</summary>
+    protected virtual void PostConstructor()
+    {
       RegisterInputParams(new GH_InputParamManager(this));
       RegisterOutputParams(new GH_OutputParamManager(this));
     }
 
-    public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
+    public GH_ComponentParamServer Params { get; }
+    public bool Hidden { get; set; }
     public string Message { get; set; }
     /// <summary>How often SolveInstance has run in the current solution (1 during the first call).</summary>
     public int RunCount { get; private set; }
@@ -92,8 +134,13 @@ namespace Grasshopper.Kernel
         if (output is GH_ActiveObject o) o.ExpireDownStream();
     }
 
+    public override void CollectData()
+    {
+      foreach (var input in Params.Input) input.CollectData();
+    }
+
     /// <summary>Solves the component on the data its inputs collected, iterating as the host does.</summary>
-    internal void ComputeData()
+    public override void ComputeData()
     {
       Phase = GH_SolutionPhase.Computing;
       RunCount = 0;
@@ -263,11 +310,12 @@ namespace Grasshopper.Kernel
         AddTextParameter(name, nickname, description, GH_ParamAccess.item);
     }
 
-    static void Attach(IGH_Param param, GH_Component owner, bool output)
+    internal static void Attach(IGH_Param param, GH_Component owner, bool output)
     {
       var p = (IGH_ParamInternal)param;
       p.Owner = owner;
       p.IsOutput = output;
+      ((GH_DocumentObject)param).document = owner.document;
     }
   }
 

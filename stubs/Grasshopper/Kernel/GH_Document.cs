@@ -9,8 +9,30 @@ namespace Grasshopper.Kernel
 {
   public enum GH_ProcessStep { PreProcess, Process, PostProcess }
 
+  public class GH_DocObjectEventArgs : EventArgs
+  {
+    public GH_DocObjectEventArgs(GH_Document document, IList<IGH_DocumentObject> objects) { Document = document; Objects = objects; }
+    public GH_Document Document { get; }
+    public IList<IGH_DocumentObject> Objects { get; }
+    public int ObjectCount => Objects.Count;
+  }
+  public class GH_SolutionEventArgs : EventArgs
+  {
+    public GH_SolutionEventArgs(GH_Document document) { Document = document; }
+    public GH_Document Document { get; }
+  }
+
   public class GH_Document : GH_ISerializable, IDisposable
   {
+    public delegate void ObjectsAddedEventHandler(object sender, GH_DocObjectEventArgs e);
+    public delegate void ObjectsDeletedEventHandler(object sender, GH_DocObjectEventArgs e);
+    public delegate void SolutionStartEventHandler(object sender, GH_SolutionEventArgs e);
+    public delegate void SolutionEndEventHandler(object sender, GH_SolutionEventArgs e);
+    public event ObjectsAddedEventHandler ObjectsAdded;
+    public event ObjectsDeletedEventHandler ObjectsDeleted;
+    public event SolutionStartEventHandler SolutionStart;
+    public event SolutionEndEventHandler SolutionEnd;
+
     readonly List<IGH_DocumentObject> objects = new List<IGH_DocumentObject>();
     bool solving, again;
 
@@ -22,21 +44,62 @@ namespace Grasshopper.Kernel
     /// <summary>The objects the last solution computed, in order (the host shows them as freshly solved).</summary>
     public List<IGH_DocumentObject> SolvedObjects { get; } = new List<IGH_DocumentObject>();
 
-    public bool AddObject(IGH_DocumentObject obj, bool update)
+    public bool AddObject(IGH_DocumentObject obj, bool update) => AddObject(obj, update, objects.Count);
+    public bool AddObject(IGH_DocumentObject obj, bool update, int index)
     {
       if (objects.Contains(obj)) return false;
-      objects.Add(obj);
+      objects.Insert(Math.Min(index, objects.Count), obj);
       if (obj.Attributes == null) obj.CreateAttributes();
       if (obj is GH_DocumentObject d)
       {
         d.document = this;
         if (d is GH_Component c)
           foreach (var p in c.Params.Input.Concat(c.Params.Output)) ((GH_DocumentObject)p).document = this;
+        d.AddedToDocument(this);
         d.DocumentContextChanged(this, GH_DocumentContext.Loaded);
       }
+      ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { obj }));
       if (update) NewSolution(false);
       return true;
     }
+
+    /// <summary>Takes objects out of the document: their wires are cut and the document tells who listens.</summary>
+    public void RemoveObjects(IList<IGH_DocumentObject> removed, bool update)
+    {
+      foreach (var obj in removed)
+      {
+        foreach (var p in ParamsOf(obj)) { p.RemoveAllSources(); foreach (var r in p.Recipients.ToList()) r.RemoveSource(p); }
+        objects.Remove(obj);
+        (obj as GH_DocumentObject)?.RemovedFromDocument(this);
+      }
+      ObjectsDeleted?.Invoke(this, new GH_DocObjectEventArgs(this, removed));
+      if (update) NewSolution(false);
+    }
+    public bool RemoveObject(IGH_DocumentObject obj, bool update)
+    {
+      if (!objects.Contains(obj)) return false;
+      RemoveObjects(new[] { obj }, update);
+      return true;
+    }
+
+    static IEnumerable<IGH_Param> ParamsOf(IGH_DocumentObject o) =>
+      o is IGH_Component c ? c.Params.Input.Concat(c.Params.Output) : o is IGH_Param p ? new[] { p } : new IGH_Param[0];
+    IEnumerable<IGH_Param> AllParams => objects.SelectMany(ParamsOf);
+
+    public IGH_Param FindParameter(Guid instanceGuid) => AllParams.FirstOrDefault(p => p.InstanceGuid == instanceGuid);
+    /// <summary>The topmost object whose box holds the point (within the radius).</summary>
+    public IGH_DocumentObject FindObject(System.Drawing.PointF point, float radius) =>
+      objects.LastOrDefault(o => o.Attributes != null && Inflated(o.Attributes.Bounds, radius).Contains(point));
+    public IGH_Param FindInputParameter(System.Drawing.PointF point) =>
+      AllParams.LastOrDefault(p => p.Kind != GH_ParamKind.output && p.Attributes != null && p.Attributes.Bounds.Contains(point));
+    public IGH_Param FindOutputParameter(System.Drawing.PointF point) =>
+      AllParams.LastOrDefault(p => p.Kind != GH_ParamKind.input && p.Attributes != null && p.Attributes.Bounds.Contains(point));
+    /// <summary>The attributes of the parameter whose input or output grip lies within the radius of the point.</summary>
+    public IGH_Attributes FindAttributeByGrip(System.Drawing.PointF point, bool snap, bool inputs, bool outputs, int radius) =>
+      AllParams.Select(p => p.Attributes).LastOrDefault(a => a != null &&
+        (inputs && a.HasInputGrip && Distance(a.InputGrip, point) <= radius || outputs && a.HasOutputGrip && Distance(a.OutputGrip, point) <= radius));
+    static double Distance(System.Drawing.PointF a, System.Drawing.PointF b) => Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
+    static System.Drawing.RectangleF Inflated(System.Drawing.RectangleF r, float by) { r.Inflate(by, by); return r; }
 
     /// <summary>Closes the document: every object is told that it is unloaded.</summary>
     public void Dispose()
@@ -50,7 +113,8 @@ namespace Grasshopper.Kernel
         .FirstOrDefault(t => t != null);
 
     /// <summary>Writes every object (its type and its own chunk); the parameters write their sources.</summary>
-    public bool Write(GH_IWriter writer)
+    public bool Write(GH_IWriter writer) => Write(writer, objects);
+    public bool Write(GH_IWriter writer, IList<IGH_DocumentObject> objects)
     {
       writer.SetInt32("ObjectCount", objects.Count);
       for (int i = 0; i < objects.Count; i++)
@@ -78,7 +142,10 @@ namespace Grasshopper.Kernel
       foreach (var p in parameters)
         if (p is IGH_ParamInternal target)
           foreach (var id in target.SourceIds)
-            p.AddSource(parameters.First(s => s.InstanceGuid == id));
+          {
+            var source = parameters.FirstOrDefault(s => s.InstanceGuid == id);
+            if (source != null) p.AddSource(source);
+          }
       return true;
     }
 
@@ -94,6 +161,7 @@ namespace Grasshopper.Kernel
         foreach (var o in objects.OfType<IGH_ActiveObject>()) o.ExpireSolution(false);
       solving = true;
       SolvedObjects.Clear();
+      SolutionStart?.Invoke(this, new GH_SolutionEventArgs(this));
       SolutionState = GH_ProcessStep.Process;
       try
       {
@@ -105,6 +173,7 @@ namespace Grasshopper.Kernel
         } while (again && ++passes < 16);
       }
       finally { solving = false; SolutionState = GH_ProcessStep.PostProcess; }
+      SolutionEnd?.Invoke(this, new GH_SolutionEventArgs(this));
     }
 
     void Solve(GH_ActiveObject obj)

@@ -26,6 +26,7 @@ namespace Grasshopper.Kernel
     string Description { get; set; }
     string Category { get; set; }
     string SubCategory { get; set; }
+    string InstanceDescription { get; }
   }
 
   public class GH_InstanceDescription : IGH_InstanceDescription
@@ -39,6 +40,7 @@ namespace Grasshopper.Kernel
     public string Description { get; set; }
     public string Category { get; set; }
     public string SubCategory { get; set; }
+    public string InstanceDescription => $"{Name} ({NickName})\n{Description}";
   }
 
   public interface IGH_DocumentObject : IGH_InstanceDescription, GH_ISerializable
@@ -52,14 +54,37 @@ namespace Grasshopper.Kernel
     bool AppendMenuItems(ToolStripDropDown menu);
     IGH_Attributes Attributes { get; set; }
     void CreateAttributes();
+    event ObjectChangedEventHandler ObjectChanged;
+    event SolutionExpiredEventHandler SolutionExpired;
+    public delegate void ObjectChangedEventHandler(IGH_DocumentObject sender, GH_ObjectChangedEventArgs e);
+    public delegate void SolutionExpiredEventHandler(IGH_DocumentObject sender, GH_SolutionExpiredEventArgs e);
   }
 
-  /// <summary>The canvas side of an object: here only its answers to the mouse.</summary>
+  /// <summary>The canvas side of an object: its place, layout, drawing and answers to the mouse.</summary>
   public interface IGH_Attributes
   {
     IGH_DocumentObject DocObject { get; }
+    IGH_Attributes Parent { get; set; }
+    IGH_Attributes GetTopLevel { get; }
+    bool IsTopLevel { get; }
+    RectangleF Bounds { get; set; }
+    PointF Pivot { get; set; }
+    bool Selected { get; set; }
+    bool HasInputGrip { get; }
+    bool HasOutputGrip { get; }
+    PointF InputGrip { get; }
+    PointF OutputGrip { get; }
+    void ExpireLayout();
+    void PerformLayout();
+    void RenderToCanvas(GUI.Canvas.GH_Canvas canvas, GUI.Canvas.GH_CanvasChannel channel);
+    bool IsPickRegion(PointF point);
+    GUI.Canvas.GH_ObjectResponse RespondToMouseDown(GUI.Canvas.GH_Canvas sender, GUI.GH_CanvasMouseEvent e);
     GUI.Canvas.GH_ObjectResponse RespondToMouseDoubleClick(GUI.Canvas.GH_Canvas sender, GUI.GH_CanvasMouseEvent e);
+    void SetupTooltip(PointF canvasPoint, GUI.GH_TooltipDisplayEventArgs e);
   }
+
+  public class GH_ObjectChangedEventArgs : EventArgs { }
+  public class GH_SolutionExpiredEventArgs : EventArgs { }
 
   public interface IGH_ActiveObject : IGH_DocumentObject
   {
@@ -69,6 +94,8 @@ namespace Grasshopper.Kernel
     IList<string> RuntimeMessages(GH_RuntimeMessageLevel level);
     void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text);
     void ClearData();
+    void CollectData();
+    void ComputeData();
   }
 
   public abstract class GH_DocumentObject : GH_InstanceDescription, IGH_DocumentObject
@@ -82,7 +109,7 @@ namespace Grasshopper.Kernel
     public Bitmap Icon_24x24 => Icon;
     internal GH_Document document;
     public virtual GH_Document OnPingDocument() => document;
-    public abstract void ExpireSolution(bool recompute);
+    public virtual void ExpireSolution(bool recompute) { }
     /// <summary>Called by the document when this object is added to it or the document changes state.</summary>
     public virtual void DocumentContextChanged(GH_Document document, GH_DocumentContext context) { }
     /// <summary>Asks the canvas to redraw the object; the stand-in has no canvas.</summary>
@@ -92,6 +119,12 @@ namespace Grasshopper.Kernel
     protected IGH_Attributes m_attributes;
     public IGH_Attributes Attributes { get => m_attributes; set => m_attributes = value; }
     public virtual void CreateAttributes() { }
+    public event IGH_DocumentObject.ObjectChangedEventHandler ObjectChanged;
+    public event IGH_DocumentObject.SolutionExpiredEventHandler SolutionExpired;
+    /// <summary>Called by the document once the object is in it.</summary>
+    public virtual void AddedToDocument(GH_Document document) { }
+    /// <summary>Called by the document when the object is taken out of it.</summary>
+    public virtual void RemovedFromDocument(GH_Document document) { }
 
     /// <summary>Fills the object's context menu (the host's right click).</summary>
     public virtual bool AppendMenuItems(ToolStripDropDown menu)
@@ -107,6 +140,7 @@ namespace Grasshopper.Kernel
       return item;
     }
     public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click) => Menu_AppendItem(menu, text, click, true, false);
+    public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled) => Menu_AppendItem(menu, text, click, enabled, false);
     public static void Menu_AppendSeparator(ToolStrip menu) => menu.Items.Add(new ToolStripSeparator());
 
     /// <summary>Writes the object into its chunk of the document's archive.</summary>
@@ -142,6 +176,9 @@ namespace Grasshopper.Kernel
       messages.Add(new KeyValuePair<GH_RuntimeMessageLevel, string>(level, text));
     public void ClearRuntimeMessages() => messages.Clear();
     public virtual void ClearData() => ClearRuntimeMessages();
+    /// <summary>Gathers the data the object computes from (a component: its inputs; a parameter: its sources).</summary>
+    public virtual void CollectData() { }
+    public virtual void ComputeData() { Phase = GH_SolutionPhase.Computed; Expired = false; }
 
     /// <summary>True until the document has solved the object again.</summary>
     internal bool Expired = true;

@@ -26,7 +26,10 @@ namespace Grasshopper.Kernel
     void AddSource(IGH_Param source);
     void RemoveSource(IGH_Param source);
     void RemoveAllSources();
-    void CollectData();
+    void IsolateObject();
+    void AddVolatileData(GH_Path path, int index, object data);
+    void AddVolatileDataList(GH_Path path, System.Collections.IEnumerable list);
+    void AddVolatileDataTree(IGH_Structure tree);
   }
 
   /// <summary>A parameter whose data can be set by hand (persistent data), as the host's editor does.</summary>
@@ -159,8 +162,21 @@ namespace Grasshopper.Kernel
       ExpireSolution(false);
     }
     public void RemoveAllSources() { foreach (var s in sources.ToList()) RemoveSource(s); }
+    /// <summary>Cuts every wire of the parameter, to its sources and to its recipients.</summary>
+    public void IsolateObject()
+    {
+      RemoveAllSources();
+      foreach (var r in recipients.ToList()) r.RemoveSource(this);
+    }
+    public void AddVolatileData(GH_Path path, int index, object data) => m_data.Insert(Convert(data), path, index);
+    public void AddVolatileDataList(GH_Path path, System.Collections.IEnumerable list) => m_data.AppendRange(list.Cast<object>().Select(Convert), path);
+    public void AddVolatileDataTree(IGH_Structure tree)
+    {
+      foreach (var path in tree.Paths) AddVolatileDataList(path, tree.get_Branch(path));
+    }
 
     public override void ClearData() { base.ClearData(); m_data = new GH_Structure<T>(); }
+    public override void CreateAttributes() => m_attributes = new Attributes.GH_FloatingParamAttributes(this);
 
     /// <summary>An input parameter expires its component; any other expires itself and its recipients.</summary>
     public override void ExpireSolution(bool recompute)
@@ -171,7 +187,7 @@ namespace Grasshopper.Kernel
     protected override void ExpireDownStreamObjects() { foreach (var r in recipients) r.ExpireSolution(false); }
 
     /// <summary>Data from the sources, each item cast to T; without sources, the persistent data.</summary>
-    public virtual void CollectData()
+    public override void CollectData()
     {
       ClearData();
       if (sources.Count == 0) CollectPersistentData();

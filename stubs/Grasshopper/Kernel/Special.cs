@@ -26,11 +26,45 @@ namespace Grasshopper.Kernel.Special
       Slider.Changed = () => ExpireSolution(false);
     }
     public GH_SliderBase Slider { get; } = new GH_SliderBase();
+    public decimal CurrentValue => Slider.Value;
     public override Guid ComponentGuid => new Guid("1b8b0bb3-2e52-4a44-9d2c-9f8b0e7d51a6");
     public override void CollectData()
     {
       ClearData();
       m_data.Append(new GH_Number((double)Slider.Value), new GH_Path(0));
+    }
+  }
+}
+
+namespace GalapagosComponents
+{
+  using System.Collections.Generic;
+  using System.Linq;
+  using Grasshopper.Kernel;
+
+  /// <summary>The host's gene pool (from its evolutionary solver): a floating parameter of Count numbers between
+  /// Minimum and Maximum, each kept as a normalised value in [0, 1].</summary>
+  public class GalapagosGeneListObject : GH_Param<GH_Number>
+  {
+    readonly List<decimal> normalised = new List<decimal>();
+    public GalapagosGeneListObject() : base("Gene Pool", "Genome", "A list of numeric genes", "Params", "Util", GH_ParamAccess.list)
+    {
+      Count = 10;
+    }
+    public override Guid ComponentGuid => new Guid("e2a7b0f4-6c3d-4b9a-8e15-2d7c9f0a4b36");
+    public decimal Minimum { get; set; }
+    public decimal Maximum { get; set; } = 1;
+    public int Count
+    {
+      get => normalised.Count;
+      set { while (normalised.Count < value) normalised.Add(0.5m); normalised.RemoveRange(value, normalised.Count - value); }
+    }
+    public decimal get_NormalisedValue(int index) => normalised[index];
+    public void set_NormalisedValue(int index, decimal value) { normalised[index] = Math.Max(0, Math.Min(1, value)); ExpireSolution(false); }
+    public override void CollectData()
+    {
+      ClearData();
+      m_data.AppendRange(normalised.Select(v => new GH_Number((double)(Minimum + v * (Maximum - Minimum)))), new GH_Path(0));
     }
   }
 }

@@ -235,12 +235,25 @@ namespace Grasshopper.Kernel.Types
   }
 
   /// <summary>Geometry goo: a goo whose value is a geometric object.</summary>
-  public interface IGH_GeometricGoo : IGH_Goo { }
+  public interface IGH_GeometricGoo : IGH_Goo
+  {
+    bool IsReferencedGeometry { get; }
+    IGH_GeometricGoo DuplicateGeometry();
+  }
 
   public abstract class GH_GeometricGoo<T> : GH_Goo<T>, IGH_GeometricGoo
   {
     protected GH_GeometricGoo() { }
     protected GH_GeometricGoo(T value) : base(value) { }
+    /// <summary>Geometry here is never referenced from a host document.</summary>
+    public bool IsReferencedGeometry => false;
+    public IGH_GeometricGoo DuplicateGeometry() => (IGH_GeometricGoo)Duplicate();
+  }
+
+  /// <summary>The host's goo types by name.</summary>
+  public static class GH_TypeLib
+  {
+    public static readonly Type t_gh_goo = typeof(GH_Goo<>);
   }
 
   public class GH_Point : GH_GeometricGoo<Point3d>
@@ -408,9 +421,16 @@ namespace Grasshopper.Kernel.Types
     public override bool CastFrom(object source) { m_value = Unwrap(source); return true; }
   }
 
-  /// <summary>The host's conversion of plain values into goo.</summary>
+}
+
+namespace Grasshopper.Kernel
+{
+  using Grasshopper.Kernel.Types;
+
+  /// <summary>The host's conversions: plain values into goo, canvas rectangles to whole numbers.</summary>
   public static class GH_Convert
   {
+    public static Rectangle ToRectangle(RectangleF rectangle) => Rectangle.Round(rectangle);
     public static IGH_Goo ToGoo(object value)
     {
       switch (value)

@@ -15,6 +15,8 @@ using Grasshopper.GUI.Canvas.Interaction;
 using Grasshopper.Kernel.Undo.Actions;
 using GH_IO.Serialization;
 
+using Octopus.ghSharpNeatLib.Iterator;
+
 namespace Octopus.Loop
 {
     /// <summary>

@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Octopus.OctopusOriginal.graph;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Toolbar;
 using Param = Grasshopper.Kernel.Parameters;
+
+using Octopus.ghSharpNeatLib.Iterator;
 
 namespace Octopus.Loop
 {
@@ -148,12 +149,12 @@ namespace Octopus.Loop
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loop's main evaluation unit is invalid");
                         return;
                     }
-                    else if (mainEUnit.State != EvaluationUnit.EvalUnitState.ready)
+                    else if (mainEUnit.State != EvaluationUnit.UnitState.Ready)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Loop's evaluation unit is not ready to execute");
                         return;
                     }
-                    else if (mainEUnit.State != EvaluationUnit.EvalUnitState.ready || mainEUnit.Messages.ContainsError)
+                    else if (mainEUnit.State != EvaluationUnit.UnitState.Ready || mainEUnit.Messages.ContainsError)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loop's main evaluation contains errors an cannot be executed");
                         return;

@@ -58,7 +58,7 @@ namespace Octopus.ghSharpNeatLib
 			{
 				System.Drawing.Graphics g=args.g;
 
-				if(args.channel==IterCanvasRenderArgs.CHANNEL.BACKGROUND)
+				if(args.channel==IteratorCanvas.Render_Channel.FIRST)
 				{
 					Pen b=new Pen(new SolidBrush(Color.Black),3);
 					g.FillRectangle(new SolidBrush(Color.FromArgb(150,0,0,0)),bouding_box);

@@ -339,7 +339,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
             {
                 IterNode pred = (IterNode)preds[i];
                 // evaluate the state of the node
-                if (eval_context.NodeStates[pred.Id] == EvaluationContext.NodeEvalState.Active)
+                if (eval_context.NodeStates[pred.Id] == EvaluationContext.NodeEvalState.Eval)
                 {
                     pred_active_count++;
                     continue; // this predecessor has to be executed first
@@ -383,7 +383,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
                     // Only active targets are seeded, and each one once even when several
                     // propagates or controllers feed it; already_scheduled keeps waiting_for.Add
                     // from throwing on a duplicate id.
-                    if (eval.NodeStates[trg.Id] == EvaluationContext.NodeEvalState.Active && !already_scheduled.Contains(trg.Id))
+                    if (eval.NodeStates[trg.Id] == EvaluationContext.NodeEvalState.Eval && !already_scheduled.Contains(trg.Id))
                     {
                         int dependents = getDependents(trg, data_providers);
                         // Targets with no active predecessors can start right away; the others
@@ -408,7 +408,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
                     // Controller targets are document objects, so they are looked up in the graph
                     // by instance guid, while propagate targets already carry their owning node.
                     var target = eval.Document.Graph.getNodeByData(sctr_targets[j].InstanceGuid);
-                    if (eval.NodeStates[target.Id] == EvaluationContext.NodeEvalState.Active && !already_scheduled.Contains(target.Id))
+                    if (eval.NodeStates[target.Id] == EvaluationContext.NodeEvalState.Eval && !already_scheduled.Contains(target.Id))
                     {
                         int dependents = getDependents(target, data_providers);
                         if (dependents == 0)
@@ -445,7 +445,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
                 for (int j = 0; j < succ.Count; ++j)
                 {
                     var target = graph.getNodeById(succ[j].Id);
-                    if (eval.NodeStates[target.Id] == EvaluationContext.NodeEvalState.Active) // only active nodes get executed
+                    if (eval.NodeStates[target.Id] == EvaluationContext.NodeEvalState.Eval) // only active nodes get executed
                     {
                         if (!waiting_for.ContainsKey(target.Id))
                         {

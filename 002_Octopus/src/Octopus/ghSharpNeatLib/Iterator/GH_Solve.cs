@@ -134,7 +134,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
 
                 EvaluationUnit evalUnit = query.EvalUnit;
 
-                if( (int)evalUnit.State != (int)EvaluationUnit.EvaluationState.READY )
+                if( (int)evalUnit.State != (int)EvaluationUnit.UnitState.Ready )
                     return;
 
                 if (evalUnit.ExecutionContext != null)
@@ -187,7 +187,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
                         curr_node.GHObject.ComputeData();
 
                         //clear propagates
-                        if (curr_node.Type != graph.IterNode.RuntimeNodeType.PARAM)
+                        if (curr_node.Type != graph.IterNode.NodeType.PARAM)
                         {
                             for (int j = 0; j < curr_node.InParams.Length; j++)
                             {

@@ -36,7 +36,7 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "If evaluation unit is invalid");
                 return;
             }
-            if (ev_if.State != EvaluationUnit.EvaluationUnitState.OK || ev_if.Messages.ContainsError)
+            if (ev_if.State != EvaluationUnit.UnitState.Ready || ev_if.Messages.ContainsError)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "If evaluation contains errors an cannot be executed");
                 return;
@@ -48,7 +48,7 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
                 return;
             }
 
-            if (ev_else.State != EvaluationUnit.EvaluationUnitState.OK || ev_else.Messages.ContainsError)
+            if (ev_else.State != EvaluationUnit.UnitState.Ready || ev_else.Messages.ContainsError)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Else evaluation contains errors an cannot be executed");
                 return;

@@ -734,7 +734,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
 
                             // States map to 1 for inputs, 2 for data providers and 3 for no
                             // dependents; any other state stays 0 and is drawn red.
-                            if (node.EvalState == EvaluationContext.NodeEvalState.Inputs)
+                            if (node.EvalState == EvaluationContext.NodeEvalState.Eval)
                             {
                                 ghobjstate.state = 1;
                             }

@@ -37,6 +37,20 @@ namespace Octopus.ghSharpNeatLib.Iterator.cil.expr
     {
         Type getResType();
     }
+
+    /// <summary>
+    /// A node of a decompiled method body: its value has a result type.
+    /// </summary>
+    public interface Expression : Typeable
+    {
+    }
+
+    /// <summary>
+    /// An expression that can stand on the left side of an Assignment.
+    /// </summary>
+    public interface Assignable : Expression
+    {
+    }
 }
 
 namespace Octopus.ghSharpNeatLib.Iterator.constraint

@@ -96,7 +96,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
                 case EvaluationContext.NodeEvalState.DataProvider:
                     e.Description = "Status:\n This node is a DATAPROVIDER. It will be executed only once at beginning since no iterator output is depending on this node.";
                     break;
-                case EvaluationContext.NodeEvalState.Execute:
+                case EvaluationContext.NodeEvalState.Eval:
                     e.Description = "Status:\n This node must be evaluated.";
                     break;
                 case EvaluationContext.NodeEvalState.NoDependents:

@@ -389,16 +389,16 @@ namespace Octopus.ghSharpNeatLib.Iterator
                 p.ClearData();
             }
 
-            if (dataStructure == Iterator.Query.DataStructure.ITEM)
+            if (dataStructure == Query.DataStructure.ITEM)
             {
 
                 p.AddVolatileData(new GH_Path(0), 0, data);
             }
-            else if (dataStructure == Iterator.Query.DataStructure.LIST)
+            else if (dataStructure == Query.DataStructure.LIST)
             {
                 p.AddVolatileDataList(new GH_Path(0), (IEnumerable)data);
             }
-            else if (dataStructure == Iterator.Query.DataStructure.TREE)
+            else if (dataStructure == Query.DataStructure.TREE)
             {
                 p.AddVolatileDataTree((IGH_Structure)data);
             }

@@ -576,7 +576,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.cil
             }
             else if (instr.Code == OpCodes.Dup)
             {
-                Assignment asn = stack.top();                                
+                Assignment asn = stack.push(new Dup(stack.top()), block.Index);                                
             }
             else if (instr.Code == OpCodes.Initobj)
             {

@@ -6,7 +6,6 @@ using Rhino;
 using Grasshopper.Kernel;
 using System.Reflection.Emit;
 using System.Reflection;
-using Octopus.ghSharpNeatLib.VM;
 
 namespace Octopus.ghSharpNeatLib.Iterator.cil
 {

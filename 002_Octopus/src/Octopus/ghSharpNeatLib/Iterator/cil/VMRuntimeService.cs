@@ -81,6 +81,21 @@ namespace Octopus.ghSharpNeatLib.Iterator.cil
             return res;
         }
 
+        /// <summary>
+        /// Copies the value of every field of source's type chain (getAllFields) into target, which
+        /// must be of that type or derived from it. Constants are left out.
+        /// </summary>
+        public static void copyFieldValues(Object source, Object target)
+        {
+            foreach (FieldInfo field in getAllFields(source.GetType()).Values)
+            {
+                if (!field.IsLiteral)
+                {
+                    field.SetValue(target, field.GetValue(source));
+                }
+            }
+        }
+
         const long COUNT = 1024 * 4096;
 
         /// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Types;
 
 using Octopus.ghSharpNeatLib.Iterator.cil;
 
@@ -27,7 +29,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph
         /// <summary>
         /// Evaluation state of this node
         /// </summary>
-        private EvaluationContext.NodeEvalState eval_state = EvaluationContext.NodeEvalState.NotEvaluated;
+        private EvaluationContext.NodeEvalState eval_state = EvaluationContext.NodeEvalState.Eval;
         
 
         /// <summary>

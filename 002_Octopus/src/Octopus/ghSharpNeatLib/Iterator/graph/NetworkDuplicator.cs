@@ -210,6 +210,13 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph
             return working_obj;
         }
 
+        /// <summary>
+        /// A copy of a parameter with no wires, for the private document.
+        /// </summary>
+        public static IGH_Param DuplicateParameter(IGH_Param p) {
+            return (IGH_Param)duplicateObject(p);
+        }
+
         public static IterNode duplicateNode(IterNode n) {
             // The copy keeps the node Id, so both nodes map to the same key in Id-based markers
             // and sets.

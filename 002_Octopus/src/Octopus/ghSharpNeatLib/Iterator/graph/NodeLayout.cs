@@ -94,7 +94,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph
             if (((IterNode)owner).EvalState == EvaluationContext.NodeEvalState.NoEval)
                 return Color.FromArgb(alpha, 255, 60, 60);
 
-            if (((IterNode)owner).EvalState == EvaluationContext.NodeEvalState.NotEvaluated)
+            if (((IterNode)owner).EvalState == EvaluationContext.NodeEvalState.Eval)
                 return Color.FromArgb(alpha, 150, 255, 0);
 
             if (((IterNode)owner).EvalState == EvaluationContext.NodeEvalState.NoDependents)

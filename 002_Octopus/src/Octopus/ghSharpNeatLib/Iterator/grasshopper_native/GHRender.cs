@@ -118,7 +118,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.grasshopper_native
             // returns without drawing anything.
             switch (args.channel)
             {
-                case IteratorCanvas.Render_Channel.BACKGROUND:
+                case IteratorCanvas.Render_Channel.FIRST:
                     channel = GH_CanvasChannel.Background;
                     break;
                 case IteratorCanvas.Render_Channel.WIRES:
@@ -152,7 +152,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.grasshopper_native
 
             switch (args.channel)
             {
-                case IteratorCanvas.Render_Channel.BACKGROUND:
+                case IteratorCanvas.Render_Channel.FIRST:
                     channel = GH_CanvasChannel.Background;
                     break;
                 case IteratorCanvas.Render_Channel.WIRES:
