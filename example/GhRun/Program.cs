@@ -154,6 +154,20 @@ namespace GhRun
         if (Document.SolvedObjects.Count > 0) Report();
         return;
       }
+      if ((m = Regex.Match(line, @"^drag\s+(\w+)\.(\S+)\s*->\s*(\w+)\.(\S+)$")).Success)
+      {
+        Drag(m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value, m.Groups[4].Value);
+        return;
+      }
+      if ((m = Regex.Match(line, @"^render\s+(.+)$")).Success)
+      {
+        string file = Path.Combine(Path.GetDirectoryName(Document.FilePath), m.Groups[1].Value.Trim().Trim('"'));
+        var canvas = Grasshopper.Instances.ActiveCanvas;
+        canvas.Document = Document;
+        using (var picture = canvas.Render()) picture.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+        output.WriteLine($"render {file}");
+        return;
+      }
       if ((m = Regex.Match(line, @"^(save|load)\s+(.+)$")).Success)
       {
         string file = Path.Combine(Path.GetDirectoryName(Document.FilePath), m.Groups[2].Value.Trim().Trim('"'));
@@ -178,9 +192,49 @@ namespace GhRun
         var obj = parts.Create(m.Groups[2].Value.Trim());
         Objects[m.Groups[1].Value] = obj;
         Document.AddObject(obj, false);
+        // Placed side by side on the canvas, one column each.
+        obj.Attributes.Pivot = new PointF(20 + 250 * (Objects.Count - 1), 20);
         return;
       }
       throw new DefinitionException($"cannot read '{line}'");
+    }
+
+    /// <summary>
+    /// The user's drag on the canvas: the user finds the slot by hovering (its tooltip names it) and presses there until
+    /// a drag starts; the mouse moves onto the target parameter and is released there. "D0#2" is the second slot named
+    /// D0, counted from the left.
+    /// </summary>
+    void Drag(string sourceName, string slot, string targetName, string param)
+    {
+      int nth = 1;
+      var numbered = Regex.Match(slot, @"^(.+)#(\d+)$");
+      if (numbered.Success) { slot = numbered.Groups[1].Value; nth = int.Parse(numbered.Groups[2].Value); }
+      var canvas = Grasshopper.Instances.ActiveCanvas;
+      canvas.Document = Document;
+      canvas.LayoutObjects();
+      var source = Objects.TryGetValue(sourceName, out var o) ? o : throw new DefinitionException($"nothing named '{sourceName}'");
+      var bounds = source.Attributes.Bounds;
+      var hits = new List<KeyValuePair<string, PointF>>();
+      for (float x = bounds.Left; x <= bounds.Right; x++)
+        for (float y = bounds.Top; y <= bounds.Bottom; y++)
+        {
+          var tip = new Grasshopper.GUI.GH_TooltipDisplayEventArgs();
+          source.Attributes.SetupTooltip(new PointF(x, y), tip);
+          if (tip.Title != null && tip.Title.StartsWith(slot + " (")) hits.Add(new KeyValuePair<string, PointF>(tip.Title, new PointF(x, y)));
+        }
+      var title = hits.Select(h => h.Key).Distinct().ElementAtOrDefault(nth - 1) ?? throw new DefinitionException($"{sourceName} shows no slot '{slot}' #{nth}");
+      var target = Floating(targetName) ?? Component(targetName).Params.Input.Concat(Component(targetName).Params.Output)
+        .FirstOrDefault(p => p.NickName == param || p.Name == param) ?? throw new DefinitionException($"no parameter '{param}'");
+      var box = target.Attributes.Bounds;
+      var end = new PointF(box.Left + box.Width / 2, box.Top + box.Height / 2);
+      var left = System.Windows.Forms.MouseButtons.Left;
+      foreach (var start in hits.Where(h => h.Key == title).Select(h => h.Value))
+        if (canvas.MouseDown(new Grasshopper.GUI.GH_CanvasMouseEvent(start, left)) != Grasshopper.GUI.Canvas.GH_ObjectResponse.Ignore
+            && canvas.ActiveInteraction != null) break;
+      if (canvas.ActiveInteraction == null) { output.WriteLine($"drag {sourceName}.{slot}: no drag started"); return; }
+      canvas.MouseMove(new Grasshopper.GUI.GH_CanvasMouseEvent(end, left));
+      var up = canvas.MouseUp(new Grasshopper.GUI.GH_CanvasMouseEvent(end, left));
+      output.WriteLine($"drag {sourceName}.{slot} -> {targetName}.{param}: {up}");
     }
 
     IGH_Component Component(string name) =>

@@ -83,6 +83,8 @@ namespace Grasshopper.GUI.Canvas
     public Bitmap Render()
     {
       LayoutObjects();
+      var all = Document.Objects.Select(o => o.Attributes.Bounds).DefaultIfEmpty(RectangleF.Empty).Aggregate(RectangleF.Union);
+      Size = new Size(Math.Max(Width, (int)all.Right + 40), Math.Max(Height, (int)all.Bottom + 40));
       var bitmap = new Bitmap(Width, Height);
       using (m_graphics = Graphics.FromImage(bitmap))
       {

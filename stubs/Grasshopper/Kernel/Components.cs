@@ -1,5 +1,5 @@
 // Stand-in for a few of the host's own plain components, which definitions use around the plug-ins' components:
-// curve length, list length, the sum of a list, and merging two trees branch by branch.
+// curve length, list length, the sum of a list, addition, comparison, and merging two trees branch by branch.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,6 +48,40 @@ namespace Grasshopper.Kernel.Components
       DA.SetData(0, values.Sum());
     }
     public override Guid ComponentGuid => new Guid("d3b7e5a1-8c2f-4a6d-b0e9-7f1c4a2e8b53");
+  }
+
+  public class Component_Addition : GH_Component
+  {
+    public Component_Addition() : base("Addition", "A+B", "Mathematical addition", "Maths", "Operators") { }
+    protected override void RegisterInputParams(GH_InputParamManager pManager)
+    {
+      pManager.AddNumberParameter("A", "A", "First item for addition", GH_ParamAccess.item);
+      pManager.AddNumberParameter("B", "B", "Second item for addition", GH_ParamAccess.item);
+    }
+    protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddNumberParameter("Result", "R", "Result of addition", GH_ParamAccess.item);
+    protected override void SolveInstance(IGH_DataAccess DA)
+    {
+      double a = 0, b = 0;
+      if (DA.GetData(0, ref a) && DA.GetData(1, ref b)) DA.SetData(0, a + b);
+    }
+    public override Guid ComponentGuid => new Guid("6abff9e0-f6f2-4b0d-88c7-97316815490b");
+  }
+
+  public class Component_LargerThan : GH_Component
+  {
+    public Component_LargerThan() : base("Larger Than", "Larger", "Larger than (or equal to)", "Maths", "Operators") { }
+    protected override void RegisterInputParams(GH_InputParamManager pManager)
+    {
+      pManager.AddNumberParameter("First Number", "A", "Number to test", GH_ParamAccess.item);
+      pManager.AddNumberParameter("Second Number", "B", "Number to test against", GH_ParamAccess.item);
+    }
+    protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddBooleanParameter("Larger than", ">", "True if A > B", GH_ParamAccess.item);
+    protected override void SolveInstance(IGH_DataAccess DA)
+    {
+      double a = 0, b = 0;
+      if (DA.GetData(0, ref a) && DA.GetData(1, ref b)) DA.SetData(0, a > b);
+    }
+    public override Guid ComponentGuid => new Guid("4433340a-73a6-451e-8e17-043f7b03479e");
   }
 
   /// <summary>Merges two trees: each branch of the result holds the items of D1, then those of D2, on the same path.</summary>

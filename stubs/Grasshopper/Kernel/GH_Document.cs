@@ -47,6 +47,13 @@ namespace Grasshopper.Kernel
     public bool AddObject(IGH_DocumentObject obj, bool update) => AddObject(obj, update, objects.Count);
     public bool AddObject(IGH_DocumentObject obj, bool update, int index)
     {
+      if (!Insert(obj, index)) return false;
+      Added(obj);
+      if (update) NewSolution(false);
+      return true;
+    }
+    bool Insert(IGH_DocumentObject obj, int index)
+    {
       if (objects.Contains(obj)) return false;
       objects.Insert(Math.Min(index, objects.Count), obj);
       if (obj.Attributes == null) obj.CreateAttributes();
@@ -55,12 +62,19 @@ namespace Grasshopper.Kernel
         d.document = this;
         if (d is GH_Component c)
           foreach (var p in c.Params.Input.Concat(c.Params.Output)) ((GH_DocumentObject)p).document = this;
+        if (d.SavedPivot.HasValue) d.Attributes.Pivot = d.SavedPivot.Value;
+      }
+      return true;
+    }
+    /// <summary>Tells the object and who listens that it is in the document.</summary>
+    void Added(IGH_DocumentObject obj)
+    {
+      if (obj is GH_DocumentObject d)
+      {
         d.AddedToDocument(this);
         d.DocumentContextChanged(this, GH_DocumentContext.Loaded);
       }
       ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { obj }));
-      if (update) NewSolution(false);
-      return true;
     }
 
     /// <summary>Takes objects out of the document: their wires are cut and the document tells who listens.</summary>
@@ -135,7 +149,7 @@ namespace Grasshopper.Kernel
         var type = FindType(chunk.GetString("TypeName")) ?? throw new InvalidOperationException("unknown object type " + chunk.GetString("TypeName"));
         var obj = (IGH_DocumentObject)Activator.CreateInstance(type);
         obj.Read(chunk.FindChunk("Container"));
-        AddObject(obj, false);
+        Insert(obj, objects.Count);
       }
       var parameters = objects.SelectMany(o => o is IGH_Component c ? c.Params.Input.Concat(c.Params.Output) : new[] { o as IGH_Param })
         .Where(p => p != null).ToList();
@@ -146,6 +160,8 @@ namespace Grasshopper.Kernel
             var source = parameters.FirstOrDefault(s => s.InstanceGuid == id);
             if (source != null) p.AddSource(source);
           }
+      // Once every object is in and wired, each is told it is loaded.
+      foreach (var obj in objects.ToList()) Added(obj);
       return true;
     }
 

@@ -149,13 +149,22 @@ namespace Grasshopper.Kernel
       writer.SetString("Name", Name);
       writer.SetString("NickName", NickName);
       writer.SetString("InstanceGuid", InstanceGuid.ToString());
+      if (m_attributes != null && m_attributes.IsTopLevel)
+      {
+        writer.SetDouble("PivotX", m_attributes.Pivot.X);
+        writer.SetDouble("PivotY", m_attributes.Pivot.Y);
+      }
       return true;
     }
+    /// <summary>Where the object stood on the canvas when it was saved; the document puts it there again.</summary>
+    internal PointF? SavedPivot;
     public virtual bool Read(GH_IReader reader)
     {
       string text = null;
       if (reader.TryGetString("NickName", ref text)) NickName = text;
       if (reader.TryGetString("InstanceGuid", ref text)) InstanceGuid = new Guid(text);
+      double x = 0, y = 0;
+      if (reader.TryGetDouble("PivotX", ref x) && reader.TryGetDouble("PivotY", ref y)) SavedPivot = new PointF((float)x, (float)y);
       return true;
     }
     public override string ToString() => NickName;

@@ -284,7 +284,8 @@ namespace Grasshopper.Kernel
       PersistentData = tree;
       return true;
     }
-    public GH_Structure<T> PersistentData { get; private set; } = new GH_Structure<T>();
+    GH_Structure<T> m_dataPersistent = new GH_Structure<T>();
+    public GH_Structure<T> PersistentData { get => m_dataPersistent; private set => m_dataPersistent = value; }
     public void SetPersistentData(params object[] values)
     {
       PersistentData = new GH_Structure<T>();
