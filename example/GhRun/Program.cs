@@ -159,6 +159,7 @@ namespace GhRun
         Drag(m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value, m.Groups[4].Value);
         return;
       }
+      if ((m = Regex.Match(line, @"^add input\s+(\w+)$")).Success) { AddInput(m.Groups[1].Value); return; }
       if ((m = Regex.Match(line, @"^render\s+(.+)$")).Success)
       {
         string file = Path.Combine(Path.GetDirectoryName(Document.FilePath), m.Groups[1].Value.Trim().Trim('"'));
@@ -202,13 +203,15 @@ namespace GhRun
     /// <summary>
     /// The user's drag on the canvas: the user finds the slot by hovering (its tooltip names it) and presses there until
     /// a drag starts; the mouse moves onto the target parameter and is released there. "D0#2" is the second slot named
-    /// D0, counted from the left.
+    /// D0, counted from the left; "@x,y" presses at that point of the object's box (from its top left corner).
     /// </summary>
     void Drag(string sourceName, string slot, string targetName, string param)
     {
+      var at = Regex.Match(slot, @"^@(-?[\d.]+),(-?[\d.]+)$");
       int nth = 1;
       var numbered = Regex.Match(slot, @"^(.+)#(\d+)$");
       if (numbered.Success) { slot = numbered.Groups[1].Value; nth = int.Parse(numbered.Groups[2].Value); }
+      var spot = at.Success ? new PointF(float.Parse(at.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(at.Groups[2].Value, CultureInfo.InvariantCulture)) : (PointF?)null;
       var canvas = Grasshopper.Instances.ActiveCanvas;
       canvas.Document = Document;
       canvas.LayoutObjects();
@@ -222,6 +225,7 @@ namespace GhRun
           source.Attributes.SetupTooltip(new PointF(x, y), tip);
           if (tip.Title != null && tip.Title.StartsWith(slot + " (")) hits.Add(new KeyValuePair<string, PointF>(tip.Title, new PointF(x, y)));
         }
+      if (spot.HasValue) hits = new List<KeyValuePair<string, PointF>> { new KeyValuePair<string, PointF>(slot, new PointF(bounds.Left + spot.Value.X, bounds.Top + spot.Value.Y)) };
       var title = hits.Select(h => h.Key).Distinct().ElementAtOrDefault(nth - 1) ?? throw new DefinitionException($"{sourceName} shows no slot '{slot}' #{nth}");
       var target = Floating(targetName) ?? Component(targetName).Params.Input.Concat(Component(targetName).Params.Output)
         .FirstOrDefault(p => p.NickName == param || p.Name == param) ?? throw new DefinitionException($"no parameter '{param}'");
@@ -235,6 +239,21 @@ namespace GhRun
       canvas.MouseMove(new Grasshopper.GUI.GH_CanvasMouseEvent(end, left));
       var up = canvas.MouseUp(new Grasshopper.GUI.GH_CanvasMouseEvent(end, left));
       output.WriteLine($"drag {sourceName}.{slot} -> {targetName}.{param}: {up}");
+    }
+
+    /// <summary>The host's "insert parameter" on a component with variable inputs: one more input at the end.</summary>
+    void AddInput(string name)
+    {
+      var component = Component(name);
+      int index = component.Params.Input.Count;
+      if (!(component is IGH_VariableParameterComponent variable) || !variable.CanInsertParameter(GH_ParameterSide.Input, index))
+        throw new DefinitionException($"{name} takes no further input");
+      var param = variable.CreateParameter(GH_ParameterSide.Input, index);
+      component.Params.RegisterInputParam(param, index);
+      variable.VariableParameterMaintenance();
+      component.Params.OnParametersChanged();
+      component.ExpireSolution(false);
+      output.WriteLine($"{name} input {param.NickName} added");
     }
 
     IGH_Component Component(string name) =>
@@ -272,17 +291,35 @@ namespace GhRun
     /// <summary>Clicks an item of a component's context menu, as a user of the host does.</summary>
     void Menu(string name, string item)
     {
-      IGH_DocumentObject obj = Floating(name) ?? (IGH_DocumentObject)Component(name);
+      IGH_DocumentObject obj = Objects.TryGetValue(name, out var placed) ? placed : throw new DefinitionException($"nothing named '{name}'");
       Document.SolvedObjects.Clear();
       using (var menu = new System.Windows.Forms.ToolStripDropDown())
       {
         obj.AppendMenuItems(menu);
-        var entry = menu.Items.OfType<System.Windows.Forms.ToolStripItem>().FirstOrDefault(i => i.Text == item)
+        var entry = menu.Items.OfType<System.Windows.Forms.ToolStripItem>().FirstOrDefault(i => i.Text == item) ?? RightClickMenu(obj, item)
           ?? throw new DefinitionException($"no menu item '{item}' on {name}");
+        if (!entry.Enabled) item += " (disabled)";
         entry.PerformClick();
+        entry.Owner?.Hide();
       }
       output.WriteLine($"menu {name}: {item}" + (obj is GH_Component c ? "; message: " + c.Message : ""));
       if (Document.SolvedObjects.Count > 0) Report();
+    }
+
+    /// <summary>An object that shows a menu of its own: the right click on it on the canvas, and the item in the
+    /// pop-up menu that is then open (the window system's list of tool strips).</summary>
+    System.Windows.Forms.ToolStripItem RightClickMenu(IGH_DocumentObject obj, string item)
+    {
+      var canvas = Grasshopper.Instances.ActiveCanvas;
+      canvas.Document = Document;
+      canvas.LayoutObjects();
+      var box = obj.Attributes.Bounds;
+      obj.Attributes.RespondToMouseDown(canvas, new Grasshopper.GUI.GH_CanvasMouseEvent(
+        new PointF(box.Left + box.Width / 2, box.Top + box.Height / 2), System.Windows.Forms.MouseButtons.Right));
+      var strips = typeof(System.Windows.Forms.ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static)
+        ?.GetValue(null) as System.Collections.IEnumerable;
+      return strips?.Cast<WeakReference>().Select(r => r.Target).OfType<System.Windows.Forms.ToolStripDropDown>().Where(d => d.Visible)
+        .SelectMany(d => d.Items.OfType<System.Windows.Forms.ToolStripItem>()).FirstOrDefault(i => i.Text == item);
     }
 
     /// <summary>Writes the document into the host's archive file.</summary>

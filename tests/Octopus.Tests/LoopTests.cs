@@ -1,0 +1,89 @@
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Grasshopper.Kernel;
+using Xunit;
+
+using PluginTests;
+
+namespace Octopus.Tests
+{
+  /// <summary>The Iterator machinery (J20): Octopus Loop, the Iterator Receiver and the If and Controller rigs, each linked
+  /// to its body by dragging from its slots.</summary>
+  public class LoopTests
+  {
+    // D0 goes into A of an addition with B = 1 and comes back from its result.
+    static readonly string[] AddOne =
+    {
+      "Loop = Octopus Loop", "Add = Addition", "Loop.D0 = 0", "Add.B = 1", "drag Loop.D0 -> Add.A", "drag Loop.D0#2 -> Add.R"
+    };
+
+    static string[] Warnings(GhRun.Definition d, string name) =>
+      ((IGH_ActiveObject)d.Objects[name]).RuntimeMessages(GH_RuntimeMessageLevel.Warning).ToArray();
+
+    [Fact]
+    public void LoopRunsTheBodyNTimesAndKeepsItsLinksThroughSaveAndLoad()
+    {
+      var d = Host.Run(AddOne.Concat(new[] { "Loop.N = 10", "solve" }).ToArray());
+      Assert.Equal(new[] { "10" }, Host.Out(d, "Loop", "D0"));
+      Assert.Equal(10, Host.Out(d, "Loop", "T").Length);
+      d.Run(new[] { "save loop-test.gha", "load loop-test.gha", "Loop.N = 4", "solve" });
+      Assert.Equal(new[] { "4" }, Host.Out(d, "Loop", "D0"));
+    }
+
+    [Fact]
+    public void TheExitStopsTheLoopAfterTheIterationThatSetsItAndTheHistoryKeepsEachRound()
+    {
+      var d = Host.Run(AddOne.Concat(new[] { "More = Larger Than", "More.A <- Add.R", "More.B = 4.5", "drag Loop.E -> More.>",
+                                             "Loop.N = 10", "Loop.R = true", "solve" }).ToArray());
+      Assert.Equal(new[] { "0", "1", "2", "3", "4", "5" }, Host.Out(d, "Loop", "D0"));
+    }
+
+    [Fact]
+    public void TheCopiedBodyIsSolvedUpstreamFirstWhateverTheOrderOnTheCanvas()
+    {
+      // The second addition stands before the first in the document.
+      var d = Host.Run("Loop = Octopus Loop", "Ten = Addition", "One = Addition", "Ten.A <- One.R", "Ten.B = 10", "One.B = 1",
+        "Loop.D0 = 0", "drag Loop.D0 -> One.A", "drag Loop.D0#2 -> Ten.R", "Loop.N = 2", "solve");
+      Assert.Equal(new[] { "22" }, Host.Out(d, "Loop", "D0"));
+    }
+
+    [Fact]
+    public void ALoopLinkedToNothingWarnsAndRepeatsNothing()
+    {
+      var d = Host.Run("Loop = Octopus Loop", "Loop.N = 3", "solve");
+      Assert.Contains("Loop's evaluation unit is not ready to execute", Warnings(d, "Loop"));
+      Assert.Empty(Host.Out(d, "Loop", "T"));
+    }
+
+    [Fact]
+    public void IfRunsTheUnitItsConditionChooses()
+    {
+      var d = Host.Run("If = If", "Plus = Addition", "Minus = Addition", "Plus.B = 1", "Minus.B = -1", "add input If", "If.II0 = 10",
+        "drag If.II0 -> Plus.A", "drag If.IO0 -> Plus.R", "drag If.EI0 -> Minus.A", "drag If.EO0 -> Minus.R", "If.cond = true", "solve");
+      Assert.Equal(new[] { "11" }, Host.Out(d, "If", "IO0"));
+      d.Run(new[] { "If.cond = false", "solve" });
+      Assert.Equal(new[] { "9" }, Host.Out(d, "If", "IO0"));
+    }
+
+    [Fact]
+    public void ControllerRunsItsUnitRepsTimesAndPushesValuesIntoTheSlider()
+    {
+      var d = Host.Run("Ctl = ControllerComponent", "M = Merge", "S = Number Slider", "M.D2 <- S.N", "Ctl.R = 3",
+        "drag Ctl.Propagate1 -> M.D1", "drag Ctl.Receiver1 -> M.R", "drag Ctl.@34,86 -> S.N", "solve");
+      Assert.Equal(new[] { "0", "0", "0" }, Host.Out(d, "Ctl", "Cp"));
+      Assert.Equal(1m, ((Grasshopper.Kernel.Special.GH_NumberSlider)d.Objects["S"]).Slider.Value);
+    }
+
+    [Fact]
+    public void TheReceiverListensOnItsPortOnThisMachine()
+    {
+      Host.Run("Recv = Iterator Receiver", "menu Recv \"Listen\"");
+      using (var client = new TcpClient(Dns.GetHostEntry("").AddressList[0].AddressFamily))
+      {
+        client.Connect(Dns.GetHostEntry("").AddressList[0], 4510);
+        Assert.True(client.Connected);
+      }
+    }
+  }
+}
