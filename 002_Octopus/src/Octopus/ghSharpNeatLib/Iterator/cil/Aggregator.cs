@@ -261,7 +261,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.cil
                         // A successor already queued or processed must have an entry height equal
                         // to this block's exit height. Every path into a block has to leave the
                         // same number of values on the stack.
-                        if (block_stack_entry_height[nb.Index] != block_stack_exit_height[entering_block.Index])
+                        if (block_stack_exit_height[nb.Index] != -1 && block_stack_entry_height[nb.Index] != block_stack_exit_height[entering_block.Index])
                         {
                             throw new System.ArgumentException("Stack size of predecessors not equal");                            
                         }
@@ -290,18 +290,18 @@ namespace Octopus.ghSharpNeatLib.Iterator.cil
             
             variables = new Dictionary<int, Variable>();
             arguments = new Dictionary<int, Argument>();
-            // Slot 0 is registered as the declaring type, for the instance reference.
-            arguments.Add(0, new Argument(0, md.Method.DeclaringType));
+            // Slot 0 of an instance method is the instance reference, of the declaring type.
+            if (!md.Method.IsStatic)
+                arguments.Add(0, new Argument(0, md.Method.DeclaringType));
             ParameterInfo[] parameters = md.Method.GetParameters();
             if (parameters != null && parameters.Length != 0)
             {
                 for (int i = 0; i < parameters.Length; i++)
                 {
                     ParameterInfo pi = parameters[i];
-                    // Parameters are keyed by ParameterInfo.Position. That is zero-based, so the
-                    // first parameter also has key 0 and Add throws on the duplicate key once a
-                    // method has any parameter.
-                    Argument arg = new Argument(pi.Position, pi.ParameterType);
+                    // Parameters are keyed by their argument slot: ParameterInfo.Position, after
+                    // the instance reference of an instance method.
+                    Argument arg = new Argument(pi.Position + (md.Method.IsStatic ? 0 : 1), pi.ParameterType);
                     arguments.Add(arg.Index, arg);
                 }                
             }
@@ -470,9 +470,8 @@ namespace Octopus.ghSharpNeatLib.Iterator.cil
                     to = (int)instr.Operand;
                 } else if (instr.Code == OpCodes.Brfalse_S)
                 {
-                    // The short form's operand is read as a byte here, while the long form's is
-                    // read as an int.
-                    to = (byte)instr.Operand;
+                    // Branch targets of both forms are absolute offsets, as for every other branch.
+                    to = (int)instr.Operand;
                 } else
                 {
                     to = -1;
@@ -616,8 +615,8 @@ namespace Octopus.ghSharpNeatLib.Iterator.cil
             }
             else if (instr.Code == OpCodes.Ldarg_S)
             {
-                // The short ldarg operand is read as a signed byte.
-                int index = (sbyte)instr.Operand;
+                // The short ldarg operand is an unsigned byte, as for the short local loads.
+                int index = (byte)instr.Operand;
                 this.load_arg(index, stack, block, statements);
             }
             else if (instr.Code == OpCodes.Ldc_I4)
