@@ -32,7 +32,7 @@ namespace Grasshopper
   }
 }
 
-// The host's namespaces Grasshopper.Kernel.Parameters.Hints, .Undo(.Actions) and GH_IO.Types are imported by
+// The host's namespaces Grasshopper.Kernel.Parameters.Hints, .Undo(.Actions), GH_IO.Types and Galapagos are imported by
 // the plug-ins, which call nothing of them; they are declared so that the imports resolve.
 namespace Grasshopper.Kernel.Parameters.Hints { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Kernel.Types.Transforms
@@ -47,6 +47,7 @@ namespace Grasshopper.Kernel.Types.Transforms
 }
 namespace Grasshopper.Kernel.Undo { internal static class NamespaceDeclaration { } }
 namespace GH_IO.Types { internal static class NamespaceDeclaration { } }
+namespace Galapagos { internal static class NamespaceDeclaration { } }
 
 namespace Grasshopper.Kernel.Undo.Actions { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Kernel.Toolbar { internal static class NamespaceDeclaration { } }

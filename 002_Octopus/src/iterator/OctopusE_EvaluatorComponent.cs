@@ -13,6 +13,8 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Runtime.InteropServices;
 
+using Octopus.ghSharpNeatLib.Iterator;
+
 namespace iterator
 {
     /// <summary>
@@ -138,12 +140,12 @@ namespace iterator
                         return;
                     }
                     // The run stops if the unit is not Ready or holds any error message.
-                    if (mainEval.State != EvaluationUnit.ExecutionState.Ready)
+                    if (mainEval.State != EvaluationUnit.UnitState.Ready)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Loop's evaluation unit is not ready to execute");
                         return;
                     }
-                    if (mainEval.State != EvaluationUnit.ExecutionState.Ready || mainEval.Messages.ContainsError)
+                    if (mainEval.State != EvaluationUnit.UnitState.Ready || mainEval.Messages.ContainsError)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loop's main evaluation contains errors an cannot be executed");
                         return;

@@ -23,6 +23,8 @@ using Octopus;   //for the geometry goo
 
 
 
+using Octopus.ghSharpNeatLib.Iterator;
+
 namespace iterator
 {
     /// <summary>
@@ -129,16 +131,16 @@ namespace iterator
                         return;
                     }
 
-                    // Checking for a complete state first returns a warning rather than an error,
+                    // Checking for a ready state first returns a warning rather than an error,
                     // so the combined check below only catches the error messages.
-                    if (eu.State != EvaluationUnit.EvaluationUnitState.Complete)
+                    if (eu.State != EvaluationUnit.UnitState.Ready)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Loop's evaluation unit is not ready to execute");
                         return;
                     }
 
                     // check the state flag first then the message content
-                    if (eu.State != EvaluationUnit.EvaluationUnitState.Complete || eu.Messages.ContainsError)
+                    if (eu.State != EvaluationUnit.UnitState.Ready || eu.Messages.ContainsError)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loop's main evaluation contains errors an cannot be executed");
                         return;

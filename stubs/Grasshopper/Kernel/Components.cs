@@ -1,5 +1,5 @@
 // Stand-in for a few of the host's own plain components, which definitions use around the plug-ins' components:
-// curve length, list length, the sum of a list, addition, comparison, and merging two trees branch by branch.
+// curve length, list length, the sum and the product of a list, addition, comparison, and merging two trees branch by branch.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,6 +48,20 @@ namespace Grasshopper.Kernel.Components
       DA.SetData(0, values.Sum());
     }
     public override Guid ComponentGuid => new Guid("d3b7e5a1-8c2f-4a6d-b0e9-7f1c4a2e8b53");
+  }
+
+  public class Component_MassMultiplication : GH_Component
+  {
+    public Component_MassMultiplication() : base("Mass Multiplication", "MM", "Perform mass multiplication of a list of items", "Maths", "Operators") { }
+    protected override void RegisterInputParams(GH_InputParamManager pManager) => pManager.AddNumberParameter("Input", "I", "Input values for mass multiplication", GH_ParamAccess.list);
+    protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddNumberParameter("Result", "R", "Result of mass multiplication", GH_ParamAccess.item);
+    protected override void SolveInstance(IGH_DataAccess DA)
+    {
+      var values = new List<double>();
+      DA.GetDataList(0, values);
+      DA.SetData(0, values.Aggregate(1.0, (product, v) => product * v));
+    }
+    public override Guid ComponentGuid => new Guid("d94c7803-d257-43f9-8a2f-ca4adbed0502");
   }
 
   public class Component_Addition : GH_Component
