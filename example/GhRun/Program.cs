@@ -176,9 +176,9 @@ namespace GhRun
         return;
       }
       if ((m = Regex.Match(line, @"^print\s+(\w+)(?:\.(\S+))?$")).Success) { Print(m.Groups[1].Value, m.Groups[2].Value); return; }
-      if ((m = Regex.Match(line, @"^(\w+)\.(\S+)\s*<-\s*(\w+)\.(\S+)$")).Success)
+      if ((m = Regex.Match(line, @"^(\w+)\.(""[^""]+""|\S+)\s*<-\s*(\w+)\.(""[^""]+""|\S+)$")).Success)
       {
-        Input(m.Groups[1].Value, m.Groups[2].Value).AddSource(Output(m.Groups[3].Value, m.Groups[4].Value));
+        Input(m.Groups[1].Value, m.Groups[2].Value.Trim('"')).AddSource(Output(m.Groups[3].Value, m.Groups[4].Value.Trim('"')));
         return;
       }
       if ((m = Regex.Match(line, @"^(\w+)\.(\S+)\s*=\s*(.*)$")).Success)

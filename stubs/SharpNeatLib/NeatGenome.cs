@@ -207,6 +207,95 @@ namespace SharpNeatLib.NeatGenome
                 && !ConnectionGeneList.Any(c => c.SourceNeuronId == neuronId || c.TargetNeuronId == neuronId);
         }
 
+        /// <summary>A copy under a new genome id, keeping the fitness and the species.</summary>
+        public IGenome Clone(EvolutionAlgorithm ea) =>
+            new NeatGenome(this, ea.Population.IdGenerator.NextGenomeId) { Fitness = Fitness, RealFitness = RealFitness, EvaluationCount = EvaluationCount, SpeciesId = SpeciesId };
+
+        /// <summary>
+        /// Crossover: connections with the same innovation id come from either parent at random, the others from the
+        /// fitter parent (from both when they are equally fit); the neurons are the fitter parent's and the hidden neurons
+        /// the inherited connections need.
+        /// </summary>
+        public IGenome CreateOffspring_Sexual(EvolutionAlgorithm ea, IGenome parent)
+        {
+            var other = (NeatGenome)parent;
+            var random = ea.NeatParameters.fastRandom;
+            bool equal = Fitness == other.Fitness;
+            var (fitter, weaker) = Fitness >= other.Fitness ? (this, other) : (other, this);
+            var weakerGenes = weaker.ConnectionGeneList.ToDictionary(c => c.InnovationId);
+            var neurons = new NeuronGeneList();
+            neurons.AddRange(fitter.NeuronGeneList.Select(n => new NeuronGene(n)));
+            var connections = new ConnectionGeneList();
+            foreach (var gene in fitter.ConnectionGeneList)
+                connections.Add(new ConnectionGene(weakerGenes.TryGetValue(gene.InnovationId, out var match) && random.NextDouble() < 0.5 ? match : gene));
+            if (equal)
+                connections.AddRange(weaker.ConnectionGeneList.Where(c => !connections.Any(k => k.InnovationId == c.InnovationId)).Select(c => new ConnectionGene(c)));
+            foreach (var c in connections)
+                foreach (var id in new[] { c.SourceNeuronId, c.TargetNeuronId })
+                    if (neurons.GetNeuronById(id) == null && weaker.NeuronGeneList.GetNeuronById(id) is NeuronGene extra) neurons.Add(new NeuronGene(extra));
+            var child = new NeatGenome(ea.Population.IdGenerator.NextGenomeId, neurons, connections, InputNeuronCount, OutputNeuronCount)
+            {
+                ParentSpeciesId1 = SpeciesId, ParentSpeciesId2 = other.SpeciesId
+            };
+            return child;
+        }
+
+        /// <summary>One mutation, drawn by the parameters' probabilities: a new neuron, a new connection, a deleted
+        /// connection, or changed weights; while pruning only connections are deleted.</summary>
+        public void Mutate(EvolutionAlgorithm ea)
+        {
+            var np = ea.NeatParameters;
+            if (ea.IsInPruningMode) { Mutate_DeleteConnection(np); return; }
+            double[] p = { np.pMutateAddNode, np.pMutateAddConnection, np.pMutateDeleteConnection, np.pMutateConnectionWeights };
+            double pick = np.fastRandom.NextDouble() * p.Sum();
+            int kind = 0;
+            while (kind < p.Length - 1 && pick >= p[kind]) pick -= p[kind++];
+            if (kind == 0) Mutate_AddNode(ea);
+            else if (kind == 1) Mutate_AddConnection(ea);
+            else if (kind == 2) Mutate_DeleteConnection(np);
+            else Mutate_ConnectionWeights(np);
+        }
+
+        /// <summary>Joins two neurons not yet joined (the target being no bias or input) with a random weight.</summary>
+        public void Mutate_AddConnection(EvolutionAlgorithm ea)
+        {
+            var np = ea.NeatParameters;
+            var targets = NeuronGeneList.Where(n => n.NeuronType == NeuronType.Output || n.NeuronType == NeuronType.Hidden).ToList();
+            var source = NeuronGeneList[np.fastRandom.Next(NeuronGeneList.Count)];
+            var target = targets[np.fastRandom.Next(targets.Count)];
+            if (ConnectionGeneList.Any(c => c.SourceNeuronId == source.InnovationId && c.TargetNeuronId == target.InnovationId)) return;
+            var ids = ea.Population.IdGenerator;
+            ids.EnsureInnovationIdAbove(NeuronGeneList.Select(n => n.InnovationId).Concat(ConnectionGeneList.Select(c => c.InnovationId)).Max());
+            ConnectionGeneList.Add(new ConnectionGene(ids.NextInnovationId, source.InnovationId, target.InnovationId, (np.fastRandom.NextDouble() * 2 - 1) * np.connectionWeightRange / 2));
+        }
+
+        /// <summary>Removes a random connection, and the hidden neurons left without connections.</summary>
+        public void Mutate_DeleteConnection(NeatParameters np)
+        {
+            if (ConnectionGeneList.Count < 2) return;
+            ConnectionGeneList.RemoveAt(np.fastRandom.Next(ConnectionGeneList.Count));
+            NeuronGeneList.RemoveAll(n => IsNeuronRedundant(n.InnovationId));
+        }
+
+        /// <summary>The compatibility distance: excess and disjoint connections (by innovation id) and the mean weight
+        /// difference of the matching ones, each by its coefficient.</summary>
+        public double CompatibilityDistance(NeatGenome other, NeatParameters np)
+        {
+            var mine = ConnectionGeneList.ToDictionary(c => c.InnovationId);
+            var theirs = other.ConnectionGeneList.ToDictionary(c => c.InnovationId);
+            uint limit = Math.Min(mine.Count == 0 ? 0 : mine.Keys.Max(), theirs.Count == 0 ? 0 : theirs.Keys.Max());
+            int excess = 0, disjoint = 0, matching = 0;
+            double weightDelta = 0;
+            foreach (var id in mine.Keys.Union(theirs.Keys))
+            {
+                if (mine.TryGetValue(id, out var a) && theirs.TryGetValue(id, out var b)) { matching++; weightDelta += Math.Abs(a.Weight - b.Weight); }
+                else if (id > limit) excess++;
+                else disjoint++;
+            }
+            return np.compatibilityExcessCoeff * excess + np.compatibilityDisjointCoeff * disjoint
+                + np.compatibilityWeightDeltaCoeff * (matching == 0 ? 0 : weightDelta / matching);
+        }
+
         public override string ToString() =>
             $"NeatGenome {GenomeId}: {InputNeuronCount} inputs, {OutputNeuronCount} outputs, {NeuronGeneList.Count - 1 - InputNeuronCount - OutputNeuronCount} hidden, {ConnectionGeneList.Count} connections";
     }
@@ -229,6 +318,23 @@ namespace SharpNeatLib.NeatGenome
                     if (np.fastRandom.NextDouble() < connectionProportion)
                         connections.Add(new ConnectionGene(idGenerator.NextInnovationId, source.InnovationId, target.InnovationId, (np.fastRandom.NextDouble() * 2 - 1) * half));
             return new NeatGenome(idGenerator.NextGenomeId, neurons, connections, inputNeuronCount, outputNeuronCount);
+        }
+
+        /// <summary>A population of genomes that share one structure (the same neuron and connection ids), each keeping a
+        /// connection with probability connectionProportion, at random weights.</summary>
+        public static GenomeList CreateGenomeList(NeatParameters np, IdGenerator idGenerator, int inputNeuronCount, int outputNeuronCount, float connectionProportion, int length)
+        {
+            var template = (NeatGenome)CreateGenome(np, idGenerator, inputNeuronCount, outputNeuronCount, 1f);
+            var list = new GenomeList();
+            double half = np.connectionWeightRange / 2;
+            for (int i = 0; i < length; i++)
+            {
+                var genome = new NeatGenome(template, idGenerator.NextGenomeId);
+                genome.ConnectionGeneList.RemoveAll(c => np.fastRandom.NextDouble() >= connectionProportion);
+                foreach (var c in genome.ConnectionGeneList) c.Weight = (np.fastRandom.NextDouble() * 2 - 1) * half;
+                list.Add(genome);
+            }
+            return list;
         }
 
         /// <summary>A function drawn from the parameters' functions by their probabilities.</summary>

@@ -65,6 +65,7 @@ namespace Grasshopper.Kernel.Data
     public T get_FirstItem(bool skipNulls) => AllData(skipNulls).FirstOrDefault();
     IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);
     public bool PathExists(GH_Path path) => data.ContainsKey(path);
+    public bool RemovePath(GH_Path path) => data.Remove(path);
     public List<T> EnsurePath(GH_Path path)
     {
       if (!data.TryGetValue(path, out var b)) data.Add(path, b = new List<T>());

@@ -22,6 +22,20 @@ namespace Grasshopper.Kernel
     public GH_Document Document { get; }
   }
 
+  /// <summary>Saves a document into its file (the host's archive, under the name "Definition").</summary>
+  public class GH_DocumentIO
+  {
+    public GH_DocumentIO(GH_Document document) { Document = document; }
+    public GH_Document Document { get; }
+    public bool Save()
+    {
+      if (string.IsNullOrEmpty(Document.FilePath)) return false;
+      var archive = new GH_Archive();
+      archive.AppendObject(Document, "Definition");
+      return archive.WriteToFile(Document.FilePath, true, false);
+    }
+  }
+
   public class GH_Document : GH_ISerializable, IDisposable
   {
     public delegate void ObjectsAddedEventHandler(object sender, GH_DocObjectEventArgs e);

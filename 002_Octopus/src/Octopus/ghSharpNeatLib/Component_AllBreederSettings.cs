@@ -4,7 +4,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using SharpNeatLib.Evolution;
 using Octopus.Properties;
-using Octopus.ghGalapagosLib;
 using Grasshopper.Kernel.Data;
 
 namespace Octopus.ghSharpNeatLib

@@ -244,14 +244,14 @@ namespace Octopus.ghSharpNeatLib
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loop's main evaluation unit is invalid");
                     return;
                 }
-                if (ghEval.State != GH_SolveProgressState.Succeeded)
+                if (ghEval.State != EvaluationUnit.UnitState.Ready)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Blank,
                         "Loop's evaluation unit is not ready to execute");
                     return;
                 }
 
-                if (ghEval.State != GH_SolveProgressState.Succeeded || ghEval.Messages.ContainsError)
+                if (ghEval.State != EvaluationUnit.UnitState.Ready || ghEval.Messages.ContainsError)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error,
                         "Loop's main evaluation contains errors an cannot be executed");

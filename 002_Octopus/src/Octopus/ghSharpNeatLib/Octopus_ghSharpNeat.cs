@@ -74,7 +74,6 @@ namespace Octopus.ghSharpNeatLib
             return np;
         }
 
-#if OCTOPUS_BREEDER // ReevalGenomeList takes the Breeder and the Iterator's Query, which are not in the build yet (README).
         public int ReevalGenomeList(GenomeList gl, Iterator.Query q, Octopus_ANN_Breeder parent)
         {
 
@@ -116,7 +115,6 @@ namespace Octopus.ghSharpNeatLib
             return returnVal;
         }
 
-#endif
         public bool compareTwoGenomeLists(GenomeList p1, GenomeList p2)
         {
             bool retVal = true;
