@@ -443,3 +443,8 @@ namespace Encog.Neural.Networks.Training.Propagation.Resilient
     }
   }
 }
+
+// Namespaces of the library that the project imports and calls nothing of.
+namespace Encog.Neural.NEAT { internal static class NamespaceDeclaration { } }
+namespace Encog.Neural.RBF { internal static class NamespaceDeclaration { } }
+namespace Encog.Neural.Flat.NetworkTypes { internal static class NamespaceDeclaration { } }

@@ -19,6 +19,8 @@ namespace Grasshopper
     public List<T> Branch(GH_Path path) => data.TryGetValue(path, out var b) ? b : null;
     public List<T> Branch(params int[] path) => Branch(new GH_Path(path));
     IList IGH_Structure.get_Branch(GH_Path path) => Branch(path);
+    IList IGH_Structure.get_Branch(int index) => data.Values[index];
+    public IEnumerable<IGH_Goo> AllData(bool skipNulls) => AllGoo.Where(g => !skipNulls || g != null);
     public List<T> EnsurePath(GH_Path path)
     {
       if (!data.TryGetValue(path, out var b)) data.Add(path, b = new List<T>());
@@ -56,3 +58,4 @@ namespace Grasshopper.Kernel.Graphs { internal static class NamespaceDeclaration
 namespace Grasshopper.Kernel.Attributes.Defaults { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.Documentation { internal static class NamespaceDeclaration { } }
 namespace Grasshopper.GUI.Base { internal static class NamespaceDeclaration { } }
+namespace Grasshopper.Kernel.Geometry.Delaunay { internal static class NamespaceDeclaration { } }

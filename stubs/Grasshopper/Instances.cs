@@ -11,11 +11,21 @@ namespace Grasshopper
     /// <summary>The canvas of the editor; the host's part sets its document.</summary>
     public static GUI.Canvas.GH_Canvas ActiveCanvas => activeCanvas ?? (activeCanvas = new GUI.Canvas.GH_Canvas());
     static GUI.Canvas.GH_Canvas activeCanvas;
+    public static GUI.GH_CursorServer CursorServer { get; } = new GUI.GH_CursorServer();
   }
 }
 
 namespace Grasshopper.GUI
 {
+  /// <summary>The host's cursors by name: a control shows the one attached last (here the names are kept, there are
+  /// no cursor images).</summary>
+  public class GH_CursorServer
+  {
+    public string Attached { get; private set; }
+    public void AttachCursor(Control control, string name) => Attached = name;
+    public void ResetCursor(Control control) => Attached = null;
+  }
+
   /// <summary>The editor window: here only an owner for dialogs (no window of its own) that can be locked and freed.</summary>
   public class GH_DocumentEditor : IWin32Window
   {

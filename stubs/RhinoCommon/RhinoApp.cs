@@ -13,6 +13,7 @@ namespace Rhino
   }
 }
 
-// The host's namespaces Rhino.Display and Rhino.DocObjects are imported by the plug-ins, which call nothing of them.
+// The host's namespaces Rhino.Display, Rhino.DocObjects and Rhino.Runtime are imported by the plug-ins, which call nothing of them.
 namespace Rhino.Display { internal static class NamespaceDeclaration { } }
 namespace Rhino.DocObjects { internal static class NamespaceDeclaration { } }
+namespace Rhino.Runtime { internal static class NamespaceDeclaration { } }

@@ -66,7 +66,15 @@ namespace SharpNeatLib
 // Namespaces of the library that the callers import and call nothing of.
 namespace SharpNeatLib.Maths { internal static class NamespaceDeclaration { } }
 namespace SharpNeatLib.MaxMin { internal static class NamespaceDeclaration { } }
-// SharpNeat.Genomes.Neat and SharpNeat.Phenomes (the later library's namespaces) are imported by the project, which
+// SharpNeat.Genomes.Neat, .Phenomes, .Core, .Decoders and the others below (the later library's namespaces) are imported by the project, which
 // calls nothing of them.
 namespace SharpNeat.Genomes.Neat { internal static class NamespaceDeclaration { } }
 namespace SharpNeat.Phenomes { internal static class NamespaceDeclaration { } }
+namespace SharpNeat.Core { internal static class NamespaceDeclaration { } }
+namespace SharpNeat.Decoders { internal static class NamespaceDeclaration { } }
+namespace SharpNeat.DistanceMetrics { internal static class NamespaceDeclaration { } }
+namespace SharpNeat.EvolutionAlgorithms { internal static class NamespaceDeclaration { } }
+namespace SharpNeat.Genomes.HyperNeat { internal static class NamespaceDeclaration { } }
+namespace SharpNeat.Loggers { internal static class NamespaceDeclaration { } }
+namespace SharpNeat.SpeciationStrategies { internal static class NamespaceDeclaration { } }
+namespace SharpNeat.Utility { internal static class NamespaceDeclaration { } }

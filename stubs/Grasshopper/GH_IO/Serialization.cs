@@ -24,6 +24,7 @@ namespace GH_IO.Serialization
     Guid GetGuid(string name);
     Guid GetGuid(string name, int index);
     byte[] GetByteArray(string name);
+    byte[] GetByteArray(string name, int index);
     bool TryGetBoolean(string name, ref bool value);
     bool TryGetInt32(string name, ref int value);
     bool TryGetDouble(string name, ref double value);
@@ -42,6 +43,7 @@ namespace GH_IO.Serialization
     void SetGuid(string name, int index, Guid value);
     bool RemoveItem(string name);
     void SetByteArray(string name, byte[] value);
+    void SetByteArray(string name, int index, byte[] value);
     GH_IWriter CreateChunk(string name);
     GH_IWriter CreateChunk(string name, int index);
   }
@@ -63,6 +65,7 @@ namespace GH_IO.Serialization
     public void SetString(string name, string value) => items[name] = value;
     public void SetString(string name, int index, string value) => items[Key(name, index)] = value;
     public void SetByteArray(string name, byte[] value) => items[name] = value;
+    public void SetByteArray(string name, int index, byte[] value) => items[Key(name, index)] = value;
     public void SetGuid(string name, Guid value) => items[name] = value;
     public void SetGuid(string name, int index, Guid value) => items[Key(name, index)] = value;
     public bool RemoveItem(string name) => items.Remove(name);
@@ -93,6 +96,7 @@ namespace GH_IO.Serialization
     public string GetString(string name) => Get<string>(name);
     public string GetString(string name, int index) => Get<string>(Key(name, index));
     public byte[] GetByteArray(string name) => Get<byte[]>(name);
+    public byte[] GetByteArray(string name, int index) => Get<byte[]>(Key(name, index));
     public Guid GetGuid(string name) => Get<Guid>(name);
     public Guid GetGuid(string name, int index) => Get<Guid>(Key(name, index));
     public bool TryGetBoolean(string name, ref bool value) => TryGet(name, ref value);

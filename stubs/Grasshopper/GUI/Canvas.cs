@@ -182,6 +182,35 @@ namespace Grasshopper.GUI.Canvas
     public void Dispose() { }
   }
 
+  /// <summary>Drawing helpers: closest point of a box, distances, colours that fade with the zoom.</summary>
+  public static class GH_GraphicsUtil
+  {
+    public static PointF BoxClosestPoint(PointF point, RectangleF box) =>
+      new PointF(Math.Max(box.Left, Math.Min(box.Right, point.X)), Math.Max(box.Top, Math.Min(box.Bottom, point.Y)));
+    public static float Distance(PointF a, PointF b) => (float)Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
+    /// <summary>The colour, transparent at zoom low and below, opaque at high and above.</summary>
+    public static Color FadeColour(double low, double high, double zoom, Color colour) =>
+      Color.FromArgb((int)(colour.A * Math.Max(0, Math.Min(1, (zoom - low) / (high - low)))), colour);
+  }
+
+  /// <summary>The colours of a capsule in a palette and state.</summary>
+  public static class GH_CapsuleRenderEngine
+  {
+    public static GH_PaletteStyle GetPaletteStyle(GH_Palette palette, bool selected, bool locked, bool hidden) =>
+      new GH_PaletteStyle(selected ? Color.FromArgb(120, 200, 80) : GH_Capsule.Fill(palette), Color.Black, Color.Black);
+  }
+  public class GH_PaletteStyle
+  {
+    public GH_PaletteStyle(Color fill, Color edge, Color text) { Fill = fill; Edge = edge; Text = text; }
+    public Color Fill { get; }
+    public Color Edge { get; }
+    public Color Text { get; }
+  }
+  public static class GH_TextRenderingConstants
+  {
+    public static System.Drawing.Text.TextRenderingHint GH_SmoothText => System.Drawing.Text.TextRenderingHint.AntiAlias;
+  }
+
   public static class GH_FontServer
   {
     public static Font Standard { get; } = new Font(FontFamily.GenericSansSerif, 8f);
@@ -213,6 +242,8 @@ namespace Grasshopper.GUI.Canvas.Interaction
       m_canvas = canvas; m_active = active;
     }
     public GH_Canvas Canvas => m_canvas;
+    /// <summary>The keyboard's modifier keys while the drag goes on.</summary>
+    protected static Keys ModifierKeys => Control.ModifierKeys;
     public virtual GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
     public virtual GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Release;
     public virtual GH_ObjectResponse RespondToKeyDown(GH_Canvas sender, KeyEventArgs e) => GH_ObjectResponse.Ignore;
@@ -266,7 +297,7 @@ namespace Grasshopper.Kernel
     public virtual PointF InputGrip => new PointF(Bounds.Left, (Bounds.Top + Bounds.Bottom) / 2);
     public virtual PointF OutputGrip => new PointF(Bounds.Right, (Bounds.Top + Bounds.Bottom) / 2);
 
-    public void ExpireLayout() => layoutValid = false;
+    public virtual void ExpireLayout() => layoutValid = false;
     public void PerformLayout()
     {
       if (layoutValid) return;

@@ -1,5 +1,5 @@
 // Stand-in for a few of the host's own plain components, which definitions use around the plug-ins' components:
-// curve length, list length, the sum and the product of a list, addition, comparison, and merging two trees branch by branch.
+// curve length, list length, an item of a list, the sum and the product of a list, addition, comparison, and merging two trees branch by branch.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,6 +62,24 @@ namespace Grasshopper.Kernel.Components
       DA.SetData(0, values.Aggregate(1.0, (product, v) => product * v));
     }
     public override Guid ComponentGuid => new Guid("d94c7803-d257-43f9-8a2f-ca4adbed0502");
+  }
+
+  public class Component_ListItem : GH_Component
+  {
+    public Component_ListItem() : base("List Item", "Item", "Retrieve a specific item from a list", "Sets", "List") { }
+    protected override void RegisterInputParams(GH_InputParamManager pManager)
+    {
+      pManager.AddGenericParameter("List", "L", "Base list", GH_ParamAccess.list);
+      pManager.AddIntegerParameter("Index", "i", "Item index", GH_ParamAccess.item, 0);
+    }
+    protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddGenericParameter("Item", "i", "Item at {i'}", GH_ParamAccess.item);
+    protected override void SolveInstance(IGH_DataAccess DA)
+    {
+      var list = new List<IGH_Goo>();
+      int index = 0;
+      if (DA.GetDataList(0, list) && DA.GetData(1, ref index) && list.Count > 0) DA.SetData(0, list[((index % list.Count) + list.Count) % list.Count]);
+    }
+    public override Guid ComponentGuid => new Guid("61ba734c-3df4-4073-9164-564c0b07bed6");
   }
 
   public class Component_Addition : GH_Component

@@ -35,6 +35,8 @@ namespace Grasshopper.Kernel.Data
     int PathCount { get; }
     int DataCount { get; }
     IList get_Branch(GH_Path path);
+    IList get_Branch(int index);
+    IEnumerable<IGH_Goo> AllData(bool skipNulls);
     IEnumerable<IGH_Goo> AllGoo { get; }
     bool IsEmpty { get; }
     void Clear();
@@ -64,6 +66,8 @@ namespace Grasshopper.Kernel.Data
     public T get_DataItem(int index) => AllData(false).ElementAt(index);
     public T get_FirstItem(bool skipNulls) => AllData(skipNulls).FirstOrDefault();
     IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);
+    IList IGH_Structure.get_Branch(int index) => get_Branch(index);
+    IEnumerable<IGH_Goo> IGH_Structure.AllData(bool skipNulls) => AllData(skipNulls).Cast<IGH_Goo>();
     public bool PathExists(GH_Path path) => data.ContainsKey(path);
     public bool RemovePath(GH_Path path) => data.Remove(path);
     public List<T> EnsurePath(GH_Path path)

@@ -60,6 +60,7 @@ namespace GalapagosComponents
       set { while (normalised.Count < value) normalised.Add(0.5m); normalised.RemoveRange(value, normalised.Count - value); }
     }
     public decimal get_NormalisedValue(int index) => normalised[index];
+    public decimal get_Value(int index) => Minimum + normalised[index] * (Maximum - Minimum);
     public void set_NormalisedValue(int index, decimal value) { normalised[index] = Math.Max(0, Math.Min(1, value)); ExpireSolution(false); }
     public override void CollectData()
     {

@@ -125,7 +125,7 @@ namespace Octopus.OctopusOriginal
         {
             Graph graph = g._g;
             List<Node> nodes = graph.Nodes;
-            List<int> external_input = g._external_input;
+            List<Node> external_input = g._external_input;
             //validate
             //check that external node outputs are not connect to iterator components
             List<Node> connected_sucessors = graph.getNodeSuccessors(graph.Nodes[0].id);
@@ -212,7 +212,7 @@ namespace Octopus.OctopusOriginal
                 // so this method returns true for any list.
                 for (int h = 0; h < nodes[i].input_params.Length; h++)
                 {
-                    IGH_Param p = nodes[i].input_params[h];
+                    IGH_Param p = nodes[i].input_params[h].param;
                 }
             }
             return true;

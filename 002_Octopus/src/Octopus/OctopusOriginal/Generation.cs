@@ -17,7 +17,6 @@ using Encog.Neural.Flat;
 using Encog.Neural.Networks;
 using Encog.Neural.Flat.NetworkTypes;
 using Encog.Neural.Networks.Layers;
-using LongMemory;
 using Grasshopper.Kernel.Types;
 using Encog.Neural.Networks.Structure;
 using System.Security.Permissions;

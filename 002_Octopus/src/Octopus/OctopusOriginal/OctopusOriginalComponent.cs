@@ -340,7 +340,7 @@ namespace Octopus.OctopusOriginal
                         bool feasibilityReset = false;
 
                         int numberOfActualObjectives = ga.Outputs.Count;
-                        foreach (GHGA_NumParameters numParam in ga.Outputs) { if (numParam.objType != ObjectiveType.OBJECTIVE) { numberOfActualObjectives--; } }
+                        foreach (GHGA_NumParameters numParam in ga.Outputs) { if (numParam.objType != ObjectiveType.GH) { numberOfActualObjectives--; } }
 
                         if (newlyCalculatedObjectiveList.Count > numberOfActualObjectives)
                         {
