@@ -7,7 +7,9 @@ namespace Grasshopper
 {
   public static class Instances
   {
-    public static GUI.GH_DocumentEditor DocumentEditor { get; } = new GUI.GH_DocumentEditor();
+    /// <summary>The editor window (made when first asked for: it is a form).</summary>
+    public static GUI.GH_DocumentEditor DocumentEditor => documentEditor ?? (documentEditor = new GUI.GH_DocumentEditor());
+    static GUI.GH_DocumentEditor documentEditor;
     /// <summary>The canvas of the editor; the host's part sets its document.</summary>
     public static GUI.Canvas.GH_Canvas ActiveCanvas => activeCanvas ?? (activeCanvas = new GUI.Canvas.GH_Canvas());
     static GUI.Canvas.GH_Canvas activeCanvas;
@@ -26,10 +28,9 @@ namespace Grasshopper.GUI
     public void ResetCursor(Control control) => Attached = null;
   }
 
-  /// <summary>The editor window: here only an owner for dialogs (no window of its own) that can be locked and freed.</summary>
-  public class GH_DocumentEditor : IWin32Window
+  /// <summary>The editor window: here a form never shown, the owner of the plug-ins' dialogs, that can be locked and freed.</summary>
+  public class GH_DocumentEditor : Form
   {
-    public IntPtr Handle => IntPtr.Zero;
     public bool UIEnabled { get; private set; } = true;
     public void EnableUI() => UIEnabled = true;
     public void DisableUI() => UIEnabled = false;

@@ -5,10 +5,14 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Markup;
 using System.Windows.Media.Media3D;
+
+[assembly: XmlnsDefinition("http://helix-toolkit.org/wpf", "HelixToolkit.Wpf")]
 
 namespace HelixToolkit.Wpf
 {
+    [ContentProperty("Children")]
     public class HelixViewport3D : ContentControl
     {
         readonly Viewport3D viewport = new Viewport3D();
@@ -26,6 +30,17 @@ namespace HelixToolkit.Wpf
             set => viewport.Camera = value;
         }
         public bool ShowViewCube { get; set; }
+        /// <summary>The camera that zooming and panning start from.</summary>
+        public ProjectionCamera DefaultCamera { get; set; }
+
+        /// <summary>Turns the camera to the target, at the distance, keeping its direction.</summary>
+        public void LookAt(Point3D target, double distance, double animationTime)
+        {
+            var direction = Camera.LookDirection;
+            direction.Normalize();
+            Camera.Position = target - direction * distance;
+            Camera.LookDirection = direction * distance;
+        }
         public double CoordinateSystemHeight { get; set; }
         public double CoordinateSystemWidth { get; set; }
         public double ViewCubeHeight { get; set; }

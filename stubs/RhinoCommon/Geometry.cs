@@ -588,6 +588,9 @@ namespace Rhino.Geometry
       Max = list.Count == 0 ? Point3d.Unset : new Point3d(list.Max(p => p.X), list.Max(p => p.Y), list.Max(p => p.Z));
     }
     public Point3d Center => (Min + Max) / 2;
+    public Vector3d Diagonal => Max - Min;
+    /// <summary>A corner: each flag picks the minimum (true) or the maximum of its coordinate.</summary>
+    public Point3d Corner(bool minX, bool minY, bool minZ) => new Point3d(minX ? Min.X : Max.X, minY ? Min.Y : Max.Y, minZ ? Min.Z : Max.Z);
     public bool IsValid => Min.IsValid && Max.IsValid;
     public Point3d[] GetCorners()
     {

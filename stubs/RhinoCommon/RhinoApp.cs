@@ -10,6 +10,12 @@ namespace Rhino
     public static int ExeVersion => 7;
     public static void WriteLine(string message) => Console.Error.WriteLine(message);
     public static void WriteLine(string format, params object[] args) => Console.Error.WriteLine(format, args);
+    /// <summary>A command for the host's command line; the stand-in has no commands and only writes it down.</summary>
+    public static bool RunScript(string script, bool echo)
+    {
+      Console.Error.WriteLine("RunScript: " + script);
+      return false;
+    }
   }
 }
 

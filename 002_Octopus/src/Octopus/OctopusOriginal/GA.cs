@@ -30,8 +30,8 @@ namespace Octopus.OctopusOriginal
         [NonSerialized] public List<GalapagosGeneListObject> geneLists = new List<GalapagosGeneListObject>();
         [NonSerialized] public List<Param_Boolean> constraintContainers = new List<Param_Boolean>();
         [NonSerialized] public MainInteractionForm mainInteractionForm;
-        /// <summary>The window's view model (the window is WPF); null while no window shows this optimiser.</summary>
-        [NonSerialized] public dynamic MainViewModel1;
+        /// <summary>The window's view model; null while no window shows this optimiser.</summary>
+        [NonSerialized] public MainViewModel MainViewModel1;
         [NonSerialized] public Rhino.Geometry.Mesh currentSolutionMesh;
         [NonSerialized] Random random;
 
@@ -50,13 +50,34 @@ namespace Octopus.OctopusOriginal
         // display settings the window keeps with the optimiser
         public double scaleActual = 1.5, ReduceMeshDisplayUniformlyPercentage;
         public double MultiAxeViewLineWidth = 1.8, MultiAxeViewLineWidthMin = 0.1, MultiAxeViewColWidth = 50, MultiAxeViewScalePower = 20,
-            MultiAxeViewThicknessScalingPower = 10, MultiAxeViewPipeRes = 5;
+            MultiAxeViewThicknessScalingPower = 10;
+        public int MultiAxeViewPipeRes = 5;
         public bool KeepExtremes, DiversifyParameters;
+        public bool AutoAdaptR, DynamicSeeding, fillByRandomTries, runWithinNetwork, minimizeRhinoOnStart, DEBUG;
+        public int UpdateInterval = 1, writeHistoryInterval = 1, timeLimitPerSolution, NoOfHistorySolutions = 100, scaleTo;
+        public bool MultiAxeViewOn, MultiAxeViewScaling;
+        public double MultiAxeViewScaleHeight = 100;
+        public double FrontTransparency = 1, NonFrontTransparency = 0.5, HistoryTransparency = 0.2;
+        public bool m_showFront = true, m_showElite = true, m_showHistorySolutions = true, m_showArrows, m_showAllArrows, m_showHypEFitness,
+            m_showDelaunayFrontMesh, m_show2DFrontLine, m_showMenuOnClick = true, m_zoomOnClick;
+        public bool ShowSolutionsMeshes = true, RecordSolutionMeshes = true;
+        public double scaleSolutionMeshes = 10, ReduceMeshDisplayByDistanceSizeFactor;
+        public bool CaptureViewportToFileOnUpdate, CaptureDuringEvaluation;
+        public int FramesPerGeneration = 10, FramesBeforeStart = 10, FramesAfterStop = 10;
+        public int SensitivityFrom, SensitivityTo;
+        // export of the history: which generations, which columns; the last export's text
+        public int ExportFrom, ExportTo;
+        public bool ExportParameters = true, ExportObjectives = true, ExportFront = true, ExportNonFront = true, ExportGeneration = true;
+        public string ExportContent = "";
+        /// <summary>The window's two status boxes.</summary>
+        [NonSerialized] public object GAstat, GAstat2;
 
         // the population, the archive and the history
         public List<Genome> m_evaluationPool = new List<Genome>();
         public List<Genome> lastEvalPool = new List<Genome>();
         public List<Genome> m_failedToEvaluate = new List<Genome>();
+        /// <summary>The generation the view shows (the timeline's, or the current one).</summary>
+        public List<Genome> m_thisGeneration = new List<Genome>();
         public List<Genome> m_preferedCollection_genetic = new List<Genome>(), m_preferedCollection_objective = new List<Genome>(),
             m_markedCollection = new List<Genome>();
         [NonSerialized] public List<List<Genome>> m_solutionsArchive_history = new List<List<Genome>>();
@@ -101,9 +122,11 @@ namespace Octopus.OctopusOriginal
             while (running && noOfGens < Generations)
             {
                 ComputeObjectives(m_evaluationPool, false);
+                ComputeDerivedObjectives(m_evaluationPool);
                 var pool = archive.Concat(m_evaluationPool.Where(g => g.evaluated)).ToList();
                 archive = GAtype == 1 ? SelectByHypervolume(pool) : SelectSPEA2(pool);
                 if (noOfGens % Math.Max(1, recordHistoryInterval) == 0) Record(archive);
+                m_thisGeneration = deepCopy(archive);
                 lastEvalPool = deepCopy(m_evaluationPool);
                 m_evaluationPool = Breed(archive);
                 noOfGens++;
@@ -146,10 +169,16 @@ namespace Octopus.OctopusOriginal
                         pool.set_NormalisedValue(w.PoolIndex, (decimal)((value - w.MinSlider) / (w.MaxSlider - w.MinSlider)));
                 }
                 doc.NewSolution(false);
+                if (RecordSolutionMeshes) genome.solutionMesh = currentSolutionMesh;
                 bool feasible = constraintContainers.All(c => c.VolatileData.AllGoo.OfType<GH_Boolean>().All(b => b.Value));
                 genome._objectives.Clear();
                 foreach (GHGA_NumParameters objective in Outputs)
                 {
+                    if (objective.objType == ObjectiveType.GeneticDiversity || objective.objType == ObjectiveType.GeneticSimilarity)
+                    {
+                        genome._objectives.Add(new Objective(0, objective.givenName, objective.objType));
+                        continue;
+                    }
                     var values = (doc.FindObject(objective.ID, false) as Param_Number)?.VolatileData.AllGoo.OfType<GH_Number>().ToList();
                     if (values == null || objective.ListIndex >= values.Count || double.IsNaN(values[objective.ListIndex].Value)) { feasible = false; break; }
                     genome._objectives.Add(new Objective(values[objective.ListIndex].Value, objective.givenName, ObjectiveType.GH));
@@ -171,10 +200,203 @@ namespace Octopus.OctopusOriginal
             }
         }
 
+        /// <summary>Adds the parameter diversity objective: minus a genome's mean gene distance to the others of its
+        /// pool (and of the history generations SensitivityFrom to SensitivityTo), so diverse genomes are preferred.</summary>
+        public void AddParameterDiversityObj()
+        {
+            if (Outputs.Any(o => o.objType == ObjectiveType.GeneticDiversity)) return;
+            Outputs.Add(new GHGA_NumParameters(Guid.Empty, "Parameter Diversity", -1, this) { objType = ObjectiveType.GeneticDiversity });
+            numOfObj = Outputs.Count;
+        }
+
+        public void RemoveParameterDiversityGoal() => RemoveGoals(ObjectiveType.GeneticDiversity);
+
+        /// <summary>Removes the parametric similarity objective (the distance to the genomes marked preferred) and those
+        /// marks.</summary>
+        public void RemoveGeneticSimilarityGoal()
+        {
+            RemoveGoals(ObjectiveType.GeneticSimilarity);
+            m_preferedCollection_genetic.Clear();
+        }
+
+        void RemoveGoals(ObjectiveType type)
+        {
+            for (int k = Outputs.Count - 1; k >= 0; k--)
+                if (Outputs[k].objType == type)
+                {
+                    Outputs.RemoveAt(k);
+                    foreach (Genome g in AllGenomes()) if (k < g._objectives.Count) g._objectives.RemoveAt(k);
+                }
+            numOfObj = Outputs.Count;
+            RedrawSolutions(-1);
+        }
+
+        /// <summary>The objectives computed from the genes rather than read: parameter diversity and parametric
+        /// similarity, in the places of their outputs.</summary>
+        void ComputeDerivedObjectives(List<Genome> pool)
+        {
+            var others = pool.Concat(m_solutionsArchive_history.Skip(SensitivityFrom).Take(Math.Max(0, SensitivityTo - SensitivityFrom)).SelectMany(g => g)).ToList();
+            foreach (Genome g in pool.Where(x => x.evaluated))
+                for (int k = 0; k < Outputs.Count && k < g._objectives.Count; k++)
+                {
+                    if (Outputs[k].objType == ObjectiveType.GeneticDiversity)
+                        g._objectives[k].value = -others.Where(o => o != g).Select(o => GeneDistance(g, o)).DefaultIfEmpty(0).Average();
+                    else if (Outputs[k].objType == ObjectiveType.GeneticSimilarity)
+                        g._objectives[k].value = m_preferedCollection_genetic.Select(o => GeneDistance(g, o)).DefaultIfEmpty(0).Min();
+                }
+        }
+
+        /// <summary>The distance of two genomes' genes, each gene scaled to its domain.</summary>
+        public double GeneDistance(Genome a, Genome b)
+        {
+            double sum = 0;
+            for (int i = 0; i < Math.Min(Inputs.Count, Math.Min(a.m_genes.Count, b.m_genes.Count)); i++)
+            {
+                double range = Inputs[i].MaxSlider - Inputs[i].MinSlider;
+                double d = range > 0 ? (a.m_genes[i].value - b.m_genes[i].value) / range : 0;
+                sum += d * d;
+            }
+            return Math.Sqrt(sum);
+        }
+
+        IEnumerable<Genome> AllGenomes() => m_evaluationPool.Concat(archive).Concat(lastEvalPool).Concat(m_thisGeneration)
+            .Concat(m_solutionsArchive_history.SelectMany(g => g)).Concat(m_failedToEvaluate).Distinct();
+
+        /// <summary>Deletes solution meshes: of all genomes (0), of the hidden ones (1), or of those shown in the view (2).</summary>
+        public void DeleteSolutionMeshes(int mode, Dictionary<System.Windows.Media.Media3D.ModelUIElement3D, Genome> shown)
+        {
+            IEnumerable<Genome> genomes = mode == 2 ? (IEnumerable<Genome>)(shown?.Values ?? Enumerable.Empty<Genome>())
+                : mode == 1 ? AllGenomes().Where(g => !g.showSolutionMesh) : AllGenomes();
+            foreach (Genome g in genomes.ToList()) g.solutionMesh = null;
+            RedrawSolutions(-1);
+        }
+
+        /// <summary>Shows the solution meshes of all genomes (1), hides them (0) or toggles each (-1).</summary>
+        public void ToggleShowSolutionMeshForAll(int mode)
+        {
+            foreach (Genome g in AllGenomes()) g.showSolutionMesh = mode == 1 || mode == -1 && !g.showSolutionMesh;
+            RedrawSolutions(-1);
+        }
+
+        /// <summary>The Pareto ranks of the archive again (0 for its non-dominated genomes).</summary>
+        public void RecalcFront()
+        {
+            var rest = archive.ToList();
+            for (int rank = 0; rest.Count > 0; rank++)
+            {
+                var front = new List<Genome>();
+                var dominated = new List<Genome>();
+                PartitionIntoParetoFront(rest.ToArray(), front, dominated);
+                foreach (Genome g in front) g.rank = rank;
+                rest = dominated;
+            }
+        }
+
+        /// <summary>The parameter diversity of the archive again, against the history generations SensitivityFrom to
+        /// SensitivityTo.</summary>
+        public void SensitivityAnalysis()
+        {
+            ComputeDerivedObjectives(archive);
+            RedrawSolutions(-1);
+        }
+
+        /// <summary>Shows a generation of the history (after a run): it becomes the generation of the view.</summary>
+        public void SetTimeLine(int generation)
+        {
+            if (m_solutionsArchive_history.Count == 0) return;
+            m_thisGeneration = deepCopy(m_solutionsArchive_history[Math.Max(0, Math.Min(generation, m_solutionsArchive_history.Count - 1))]);
+            RedrawSolutions(-1);
+        }
+
+        /// <summary>Mutates the present values of the linked objects (one gene, or all) and evaluates the result.</summary>
+        public void TestMutation(bool allParameters)
+        {
+            if (owner_ == null || Inputs.Count == 0) return;
+            if (random == null) random = new Random(1);
+            var current = MakeGenome(Inputs.Select(w => w.ParamObject is GH_NumberSlider s ? (double)s.Slider.Value
+                : w.ParamObject is GalapagosGeneListObject p ? (double)p.get_Value(w.PoolIndex) : w.Value));
+            var mutant = ToSolution(current);
+            int only = random.Next(Inputs.Count);
+            var before = mutant.Parameters.Select(p => p.value).ToList();
+            Mutate(mutant);
+            if (!allParameters)
+                for (int i = 0; i < before.Count; i++) if (i != only) mutant.Parameters[i].value = before[i];
+            ComputeObjectives(new List<Genome> { FromSolution(mutant, false) }, true);
+        }
+
+        /// <summary>All genomes of the history become the evaluation pool.</summary>
+        public void makeEvalPoolOutOfAllHistory()
+        {
+            m_evaluationPool = deepCopy(m_solutionsArchive_history.SelectMany(g => g).ToList());
+            RedrawSolutions(-1);
+        }
+
+        /// <summary>Evaluates the evaluation pool again (all genomes, or those not evaluated yet).</summary>
+        public void recalcEvalPool(bool all, bool redraw)
+        {
+            ComputeObjectives(m_evaluationPool, all);
+            ComputeDerivedObjectives(m_evaluationPool);
+            if (redraw) RedrawSolutions(-1);
+        }
+
+        /// <summary>Writes the history generations ExportFrom to ExportTo as tab-separated text (generation, front flag,
+        /// parameters, objectives, as chosen) into the definition's folder, in one file or one file a generation; the text
+        /// of the last export stays in ExportContent.</summary>
+        public void exportHistory(bool toFiles)
+        {
+            var all = new System.Text.StringBuilder();
+            int to = ExportTo > 0 ? Math.Min(ExportTo, m_solutionsArchive_history.Count) : m_solutionsArchive_history.Count;
+            for (int gen = Math.Max(0, ExportFrom); gen < to; gen++)
+            {
+                var generation = m_solutionsArchive_history[gen];
+                var front = new List<Genome>();
+                PartitionIntoParetoFront(generation.ToArray(), front, new List<Genome>());
+                var text = new System.Text.StringBuilder();
+                foreach (Genome g in generation)
+                {
+                    bool onFront = front.Contains(g);
+                    if (onFront ? !ExportFront : !ExportNonFront) continue;
+                    var columns = new List<string>();
+                    if (ExportGeneration) columns.Add((gen < genNo_history.Count ? genNo_history[gen] : gen).ToString());
+                    columns.Add(onFront ? "front" : "dominated");
+                    if (ExportParameters) columns.AddRange(g.m_genes.Select(x => x.value.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+                    if (ExportObjectives) columns.AddRange(g._objectives.Select(x => x.value.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+                    text.AppendLine(string.Join("\t", columns));
+                }
+                if (toFiles) File.WriteAllText(Path.Combine(getHistoryDir(), getGHFilename() + "_generation" + gen + ".txt"), text.ToString());
+                all.Append(text);
+            }
+            ExportContent = all.ToString();
+            if (!toFiles) File.WriteAllText(Path.Combine(getHistoryDir(), getGHFilename() + "_history.txt"), ExportContent);
+        }
+
+        /// <summary>Draws the genetic distances of the view's generation (to the chosen genome, or to the first) against
+        /// their first objective on the window's distance canvas.</summary>
+        public void UpdateGeneticDistanceGraph(Genome chosen = null)
+        {
+            var canvas = (mainInteractionForm?.view as UserControl2)?.GeneticDistancesCanvas;
+            if (canvas == null) return;
+            canvas.Children.Clear();
+            var generation = m_thisGeneration.Count > 0 ? m_thisGeneration : archive;
+            if (generation.Count == 0 || generation[0]._objectives.Count == 0) return;
+            Genome reference = chosen ?? generation[0];
+            var distances = generation.Select(g => GeneDistance(reference, g)).ToList();
+            var values = generation.Select(g => g._objectives[0].value).ToList();
+            double maxD = Math.Max(distances.Max(), 1e-9), minV = values.Min(), spanV = Math.Max(values.Max() - minV, 1e-9);
+            double width = Math.Max(canvas.ActualWidth, 100), height = Math.Max(canvas.ActualHeight, 50);
+            for (int i = 0; i < generation.Count; i++)
+            {
+                var dot = new System.Windows.Shapes.Ellipse { Width = 4, Height = 4, Fill = System.Windows.Media.Brushes.Black };
+                System.Windows.Controls.Canvas.SetLeft(dot, distances[i] / maxD * (width - 4));
+                System.Windows.Controls.Canvas.SetTop(dot, (1 - (values[i] - minV) / spanV) * (height - 4));
+                canvas.Children.Add(dot);
+            }
+        }
+
         public List<Genome> deepCopy(List<Genome> genomes) => genomes == null ? null : genomes.Select(g => g.Copy()).ToList();
 
         /// <summary>Asks the window to draw the solutions again (no window: nothing to draw).</summary>
-        public void RedrawSolutions(int index)
+        public void RedrawSolutions(int index = -1)
         {
             if (MainViewModel1 != null) MainViewModel1.UpdateSolutionGraphics(index);
         }
@@ -258,6 +480,21 @@ namespace Octopus.OctopusOriginal
                 .Select(s => ((Genome)s.Phenotype[0]).Copy()).ToList();
         }
 
+        /// <summary>Mutation of MutationType on genes normalised to [0, 1].</summary>
+        void Mutate(OctoSolution c)
+        {
+            var helper = new Helper();
+            switch (MutationType)
+            {
+                case 0: helper.PolynomialMutate(random, ref c, MutationRate, MutationProbability, false, true, 0, 1); break;
+                case 1: helper.PolynomialMutate(random, ref c, MutationRate, MutationProbability, true, true, 0, 1); break;
+                case 2: helper.mutation_ETH_HypE(random, ref c, MutationProbability, MutationRate, 1); break;
+                default:
+                    foreach (var gene in c.Parameters) if (random.NextDouble() < MutationProbability) gene.value = random.NextDouble();
+                    break;
+            }
+        }
+
         /// <summary>The next population: the elite share of the archive, then children of tournament winners by
         /// crossover and mutation.</summary>
         List<Genome> Breed(List<Genome> parents)
@@ -268,22 +505,18 @@ namespace Octopus.OctopusOriginal
             var pool = parents.Select(ToSolution).ToList();
             while (next.Count < PopulationSize)
             {
-                OctoSolution a = pool[helper.ParetoTournamentSelection(pool, 2, random)].DeepCopy();
-                OctoSolution b = pool[helper.ParetoTournamentSelection(pool, 2, random)].DeepCopy();
+                OctoSolution parentA = pool[helper.ParetoTournamentSelection(pool, 2, random)];
+                OctoSolution parentB = pool[helper.ParetoTournamentSelection(pool, 2, random)];
+                OctoSolution a = parentA.DeepCopy(), b = parentB.DeepCopy();
                 if (random.NextDouble() < CrossoverRate) helper.SimulatedBinaryCrossover(random, ref a, ref b, 20, 1.0);
                 foreach (OctoSolution child in new[] { a, b })
                 {
-                    OctoSolution c = child;
-                    switch (MutationType)
-                    {
-                        case 0: helper.PolynomialMutate(random, ref c, MutationRate, MutationProbability, false, true, 0, 1); break;
-                        case 1: helper.PolynomialMutate(random, ref c, MutationRate, MutationProbability, true, true, 0, 1); break;
-                        case 2: helper.mutation_ETH_HypE(random, ref c, MutationProbability, MutationRate, 1); break;
-                        default:
-                            foreach (var gene in c.Parameters) if (random.NextDouble() < MutationProbability) gene.value = random.NextDouble();
-                            break;
-                    }
-                    if (next.Count < PopulationSize) next.Add(FromSolution(c, false));
+                    Mutate(child);
+                    if (next.Count >= PopulationSize) break;
+                    Genome genome = FromSolution(child, false);
+                    genome.parentGenome1 = parentA.Objectives.Select(o => o.value).ToList();
+                    genome.parentGenome2 = parentB.Objectives.Select(o => o.value).ToList();
+                    next.Add(genome);
                 }
             }
             return next;

@@ -13,6 +13,17 @@ namespace Octopus.OctopusOriginal
         public List<Gene> m_genes;
         public List<Objective> _objectives;
         public bool evaluated;
+        /// <summary>Its Pareto rank in its generation (0: non-dominated) and its hypervolume fitness.</summary>
+        public int rank;
+        public double HypeFitness;
+        /// <summary>The objectives of its parents (children of crossover).</summary>
+        public List<double> parentGenome1, parentGenome2;
+        /// <summary>Where the view draws it (three coordinates, size and fitness) and its line in the multi-axis view.</summary>
+        public double[] displayPos;
+        [NonSerialized] public List<System.Windows.Media.Media3D.Point3D> MultiAxeTubePts;
+        /// <summary>The phenotype mesh recorded when it was evaluated, and whether the view shows it.</summary>
+        [NonSerialized] public Rhino.Geometry.Mesh solutionMesh;
+        public bool showSolutionMesh = true, showSolutionMeshByDistanceFactor = true;
 
         public Genome(int genes, int objectives)
         {

@@ -1,17 +1,23 @@
 using System.Drawing;
 using System.Windows.Forms;
+using System.Windows.Forms.Integration;
 
 namespace Octopus.OctopusOriginal
 {
     /// <summary>
-    /// The optimiser's window, opened by a double-click on the "Octopus" component; it belongs to the component and
-    /// its GA. stateInconsistent is true while the linked constraint flags do not allow a valid start.
+    /// The optimiser's window, opened by a double-click on the "Octopus" component: a form hosting the WPF view
+    /// (UserControl2 with its MainViewModel) of the component's GA. A click on a solution in the view shows the
+    /// solution menu at that point (showMenu), a click elsewhere hides it. stateInconsistent is true while the
+    /// linked constraint flags do not allow a valid start.
     /// </summary>
     public class MainInteractionForm : Form
     {
         public OctopusOriginalComponent owner;
         public GA ga;
         public bool stateInconsistent;
+        /// <summary>The hosted view (a UserControl2; kept untyped so the form's type loads where WPF is missing).</summary>
+        public readonly object view;
+        readonly ContextMenuStrip solutionMenu = new ContextMenuStrip();
 
         public MainInteractionForm(OctopusOriginalComponent owner_, GA ga_)
         {
@@ -20,6 +26,16 @@ namespace Octopus.OctopusOriginal
             ga.mainInteractionForm = this;
             Text = "Octopus";
             Size = new Size(1000, 700);
+            var control = new UserControl2(ga);
+            control.setMenu(this);
+            ga.MainViewModel1 = control.mainViewModel_;
+            view = control;
+            Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = control });
+            FormClosed += (s, e) => { ga.MainViewModel1 = null; owner.interfaceWindow = null; };
         }
+
+        public void showMenu(double x, double y) => solutionMenu.Show(this, new Point((int)x, (int)y));
+
+        public void hideMenu() => solutionMenu.Hide();
     }
 }
