@@ -96,7 +96,7 @@ namespace Octopus.OctopusOriginal
             GAActuallyEnded = true;
             noOfGens = 0;
             random = null;
-            foreach (var list in new[] { m_evaluationPool, lastEvalPool, m_failedToEvaluate, archive }) list.Clear();
+            foreach (var list in new[] { m_evaluationPool, lastEvalPool, m_failedToEvaluate, archive, m_thisGeneration }) list.Clear();
             m_solutionsArchive_history = new List<List<Genome>>();
             genNo_history.Clear();
             objRange_history_min.Clear();
@@ -321,7 +321,7 @@ namespace Octopus.OctopusOriginal
             Mutate(mutant);
             if (!allParameters)
                 for (int i = 0; i < before.Count; i++) if (i != only) mutant.Parameters[i].value = before[i];
-            ComputeObjectives(new List<Genome> { FromSolution(mutant, false) }, true);
+            ComputeObjectives(new List<Genome> { FromSolution(mutant) }, true);
         }
 
         /// <summary>All genomes of the history become the evaluation pool.</summary>
@@ -438,25 +438,23 @@ namespace Octopus.OctopusOriginal
             return s;
         }
 
-        Genome FromSolution(OctoSolution s, bool evaluated)
-        {
-            var genome = MakeGenome(s.Parameters.Select((p, i) => Inputs[i].MinSlider + Math.Max(0, Math.Min(1, p.value)) * (Inputs[i].MaxSlider - Inputs[i].MinSlider)));
-            if (evaluated)
-            {
-                for (int k = 0; k < s.Objectives.Count; k++) genome._objectives.Add(new Objective(s.Objectives[k].value, Outputs[k].givenName, ObjectiveType.GH));
-                genome.evaluated = true;
-            }
-            return genome;
-        }
+        Genome FromSolution(OctoSolution s) =>
+            MakeGenome(s.Parameters.Select((p, i) => Inputs[i].MinSlider + Math.Max(0, Math.Min(1, p.value)) * (Inputs[i].MaxSlider - Inputs[i].MinSlider)));
 
         List<Genome> SelectSPEA2(List<Genome> pool)
         {
             var helper = new Helper();
-            var solutions = pool.Select(ToSolution).ToArray();
+            var solutions = pool.Select(g =>
+            {
+                var s = ToSolution(g);
+                s.Phenotype.Add(g);
+                return s;
+            }).ToArray();
             helper.ComputeSPEA2AuxiliaryData(solutions, null);
             var nonFront = new List<OctoSolution>();
             var front = new List<OctoSolution>();
-            return helper.BuildSPEA2Archive(solutions, ref nonFront, ref front, Math.Min(ArchiveSize, solutions.Length)).Select(s => FromSolution(s, true)).ToList();
+            return helper.BuildSPEA2Archive(solutions, ref nonFront, ref front, Math.Min(ArchiveSize, solutions.Length))
+                .Select(s => ((Genome)s.Phenotype[0]).Copy()).ToList();
         }
 
         /// <summary>HypE's reduction: the fronts are kept whole while they fit, the last one is thinned by hypervolume
@@ -513,7 +511,7 @@ namespace Octopus.OctopusOriginal
                 {
                     Mutate(child);
                     if (next.Count >= PopulationSize) break;
-                    Genome genome = FromSolution(child, false);
+                    Genome genome = FromSolution(child);
                     genome.parentGenome1 = parentA.Objectives.Select(o => o.value).ToList();
                     genome.parentGenome2 = parentB.Objectives.Select(o => o.value).ToList();
                     next.Add(genome);

@@ -40,6 +40,13 @@ namespace Octopus.OctopusOriginal
             foreach (Gene g in m_genes) copy.m_genes.Add(new Gene(g.ParamType, g.PoolIndex, null, g.ID, g.Name, 0, 0, g.value));
             foreach (Objective o in _objectives) copy._objectives.Add(new Objective(o.value, o.Name, o.objType));
             copy.evaluated = evaluated;
+            copy.rank = rank;
+            copy.HypeFitness = HypeFitness;
+            copy.parentGenome1 = parentGenome1;
+            copy.parentGenome2 = parentGenome2;
+            copy.solutionMesh = solutionMesh;
+            copy.showSolutionMesh = showSolutionMesh;
+            copy.showSolutionMeshByDistanceFactor = showSolutionMeshByDistanceFactor;
             return copy;
         }
     }
