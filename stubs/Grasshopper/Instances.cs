@@ -19,13 +19,11 @@ namespace Grasshopper
 
 namespace Grasshopper.GUI
 {
-  /// <summary>The host's cursors by name: a control shows the one attached last (here the names are kept, there are
-  /// no cursor images).</summary>
+  /// <summary>The host's cursors by name, shown over a control; the canvas here is never shown, so none is.</summary>
   public class GH_CursorServer
   {
-    public string Attached { get; private set; }
-    public void AttachCursor(Control control, string name) => Attached = name;
-    public void ResetCursor(Control control) => Attached = null;
+    public void AttachCursor(Control control, string name) { }
+    public void ResetCursor(Control control) { }
   }
 
   /// <summary>The editor window: here a form never shown, the owner of the plug-ins' dialogs, that can be locked and freed.</summary>

@@ -67,11 +67,10 @@ namespace Grasshopper.GUI.Canvas
     public Kernel.GH_Document Document { get; set; }
     public Graphics Graphics => m_graphics;
     public GH_Viewport Viewport { get; } = new GH_Viewport();
-    public IEnumerable<IGH_Widget> Widgets => m_widgets;
     public IGH_MouseInteraction ActiveInteraction { get; set; }
-    public bool AutoPanning { get; private set; }
-    public void StartAutoPan() => AutoPanning = true;
-    public void StopAutoPan() => AutoPanning = false;
+    /// <summary>Scrolling the view while a drag nears its edge; the canvas here is never shown, so there is none.</summary>
+    public void StartAutoPan() { }
+    public void StopAutoPan() { }
 
     /// <summary>Lays out every object of the document; the canvas does so before it paints or is clicked.</summary>
     public void LayoutObjects()
@@ -214,8 +213,6 @@ namespace Grasshopper.GUI.Canvas
   public static class GH_FontServer
   {
     public static Font Standard { get; } = new Font(FontFamily.GenericSansSerif, 8f);
-    public static Font Small { get; } = new Font(FontFamily.GenericSansSerif, 6f);
-    public static Font StandardBold { get; } = new Font(FontFamily.GenericSansSerif, 8f, FontStyle.Bold);
     public static int StringWidth(string text, Font font) => TextRenderer.MeasureText(text ?? "", font).Width;
   }
 }

@@ -125,13 +125,12 @@ namespace Grasshopper.Kernel
     /// <summary>The attributes of the parameter whose input or output grip lies within the radius of the point.</summary>
     public IGH_Attributes FindAttributeByGrip(System.Drawing.PointF point, bool snap, bool inputs, bool outputs, int radius) =>
       AllParams.Select(p => p.Attributes).LastOrDefault(a => a != null &&
-        (inputs && a.HasInputGrip && Distance(a.InputGrip, point) <= radius || outputs && a.HasOutputGrip && Distance(a.OutputGrip, point) <= radius));
+        (inputs && a.HasInputGrip && GUI.Canvas.GH_GraphicsUtil.Distance(a.InputGrip, point) <= radius || outputs && a.HasOutputGrip && GUI.Canvas.GH_GraphicsUtil.Distance(a.OutputGrip, point) <= radius));
     public IGH_Attributes FindAttributeByGrip(System.Drawing.PointF point, bool snap, int radius) => FindAttributeByGrip(point, snap, true, true, radius);
     /// <summary>The attributes of the topmost parameter or object whose box holds the point.</summary>
     public IGH_Attributes FindAttribute(System.Drawing.PointF point, bool topLevelOnly) =>
       (topLevelOnly ? null : AllParams.Select(p => p.Attributes).LastOrDefault(a => a != null && a.Bounds.Contains(point)))
       ?? objects.Select(o => o.Attributes).LastOrDefault(a => a != null && a.Bounds.Contains(point));
-    static double Distance(System.Drawing.PointF a, System.Drawing.PointF b) => Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
     static System.Drawing.RectangleF Inflated(System.Drawing.RectangleF r, float by) { r.Inflate(by, by); return r; }
 
     /// <summary>Closes the document: every object is told that it is unloaded.</summary>

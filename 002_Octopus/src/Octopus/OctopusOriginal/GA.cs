@@ -193,10 +193,11 @@ namespace Octopus.OctopusOriginal
         public void PartitionIntoParetoFront(Genome[] genomes, List<Genome> front, List<Genome> dominated)
         {
             var helper = new Helper();
-            foreach (Genome g in genomes)
+            var objectives = genomes.Select(g => ToSolution(g).Objectives).ToArray();
+            for (int i = 0; i < genomes.Length; i++)
             {
-                if (genomes.Any(o => o != g && helper.ParetoDominates(ToSolution(o).Objectives, ToSolution(g).Objectives))) dominated.Add(g);
-                else front.Add(g);
+                if (Enumerable.Range(0, genomes.Length).Any(j => j != i && helper.ParetoDominates(objectives[j], objectives[i]))) dominated.Add(genomes[i]);
+                else front.Add(genomes[i]);
             }
         }
 
@@ -438,18 +439,21 @@ namespace Octopus.OctopusOriginal
             return s;
         }
 
+        /// <summary>The helper's solution of a genome, carrying the genome itself, so a selection gives it back.</summary>
+        OctoSolution Tagged(Genome g)
+        {
+            var s = ToSolution(g);
+            s.Phenotype.Add(g);
+            return s;
+        }
+
         Genome FromSolution(OctoSolution s) =>
             MakeGenome(s.Parameters.Select((p, i) => Inputs[i].MinSlider + Math.Max(0, Math.Min(1, p.value)) * (Inputs[i].MaxSlider - Inputs[i].MinSlider)));
 
         List<Genome> SelectSPEA2(List<Genome> pool)
         {
             var helper = new Helper();
-            var solutions = pool.Select(g =>
-            {
-                var s = ToSolution(g);
-                s.Phenotype.Add(g);
-                return s;
-            }).ToArray();
+            var solutions = pool.Select(Tagged).ToArray();
             helper.ComputeSPEA2AuxiliaryData(solutions, null);
             var nonFront = new List<OctoSolution>();
             var front = new List<OctoSolution>();
@@ -467,9 +471,8 @@ namespace Octopus.OctopusOriginal
             double[] max = Enumerable.Range(0, count).Select(k => pool.Max(g => g._objectives[k].value)).ToArray();
             var solutions = pool.Select(g =>
             {
-                var s = ToSolution(g);
+                var s = Tagged(g);
                 for (int k = 0; k < count; k++) s.Objectives[k].value = max[k] > min[k] ? (s.Objectives[k].value - min[k]) / (max[k] - min[k]) : 0;
-                s.Phenotype.Add(g);
                 return s;
             }).ToArray();
             var helper = new Helper();

@@ -7,24 +7,29 @@ namespace Octopus.Utilities
 {
     /// <summary>
     /// Stop window of a long computation that reports through a State (the SVM grid search): its Stop button clears
-    /// state.running, and the text box shows state.text1. Unlike the network dialogs it has no error graph.
+    /// state.running, and the text box shows state.text1. Unlike the network dialogs it has no error graph. The
+    /// optimiser's stop window is this window with its own stop and status.
     /// </summary>
     public class StopDialog : Form
     {
-        private State state;
+        private Action stop;
         private IContainer components;
         private Button StopButton;
         private TextBox parWindowStatusTextBox;
 
-        public StopDialog(State state_)
+        public StopDialog(State state_) : this(() => state_.running = false, () => state_.text1) { }
+
+        /// <summary>A stop window whose Stop button calls stop_, showing status_'s text when there is one.</summary>
+        protected StopDialog(Action stop_, Func<string> status_)
         {
             // Exceptions are written to the Rhino command line and not rethrown, as in the other stop dialogs.
             try
             {
-                state = state_;
+                stop = stop_;
                 InitializeComponent();
-                if (!string.IsNullOrEmpty(state.text1))
-                    parWindowStatusTextBox.Text = state.text1;
+                string status = status_();
+                if (!string.IsNullOrEmpty(status))
+                    parWindowStatusTextBox.Text = status;
             }
             catch (Exception exc)
             {
@@ -38,7 +43,7 @@ namespace Octopus.Utilities
             try
             {
                 StopButton.Text = "Stopping ...";
-                state.running = false;
+                stop();
             }
             catch (Exception) { }
             this.Close();
