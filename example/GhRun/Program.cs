@@ -183,6 +183,12 @@ namespace GhRun
       }
       if ((m = Regex.Match(line, @"^(\w+)\.(\S+)\s*=\s*(.*)$")).Success)
       {
+        // A number slider is set as the user drags it: its value, kept within its range.
+        if (Floating(m.Groups[1].Value) is Grasshopper.Kernel.Special.GH_NumberSlider slider)
+        {
+          slider.Slider.Value = Convert.ToDecimal(Values.Parse(m.Groups[3].Value.Trim()), CultureInfo.InvariantCulture);
+          return;
+        }
         if (!(Input(m.Groups[1].Value, m.Groups[2].Value) is IGH_PersistentParam param))
           throw new DefinitionException($"input {m.Groups[2].Value} takes no persistent data");
         param.SetPersistentData(Values.ParseTree(m.Groups[3].Value));
@@ -202,7 +208,7 @@ namespace GhRun
 
     /// <summary>
     /// The user's drag on the canvas: the user finds the slot by hovering (its tooltip names it) and presses there until
-    /// a drag starts; the mouse moves onto the target parameter and is released there. "D0#2" is the second slot named
+    /// a drag starts (from the slot's centre outwards); the mouse moves onto the target parameter and is released there. "D0#2" is the second slot named
     /// D0, counted from the left; "@x,y" presses at that point of the object's box (from its top left corner).
     /// </summary>
     void Drag(string sourceName, string slot, string targetName, string param)
@@ -232,7 +238,10 @@ namespace GhRun
       var box = target.Attributes.Bounds;
       var end = new PointF(box.Left + box.Width / 2, box.Top + box.Height / 2);
       var left = System.Windows.Forms.MouseButtons.Left;
-      foreach (var start in hits.Where(h => h.Key == title).Select(h => h.Value))
+      // The slot's spots are pressed from its centre outwards, so that the press lands on this slot first.
+      var spots = hits.Where(h => h.Key == title).Select(h => h.Value).ToList();
+      var centre = new PointF(spots.Average(p => p.X), spots.Average(p => p.Y));
+      foreach (var start in spots.OrderBy(p => Grasshopper.GUI.Canvas.GH_GraphicsUtil.Distance(p, centre)))
         if (canvas.MouseDown(new Grasshopper.GUI.GH_CanvasMouseEvent(start, left)) != Grasshopper.GUI.Canvas.GH_ObjectResponse.Ignore
             && canvas.ActiveInteraction != null) break;
       if (canvas.ActiveInteraction == null) { output.WriteLine($"drag {sourceName}.{slot}: no drag started"); return; }

@@ -99,6 +99,7 @@ namespace Rhino.Geometry
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
   }
 
+  [Serializable]
   public struct Interval
   {
     public double T0, T1;
@@ -116,6 +117,7 @@ namespace Rhino.Geometry
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} To {1}", T0, T1);
   }
 
+  [Serializable]
   public struct Line
   {
     public Point3d From, To;
@@ -201,6 +203,7 @@ namespace Rhino.Geometry
     public static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
   }
 
+  [Serializable]
   public class Polyline : List<Point3d>
   {
     public Polyline() { }
@@ -254,6 +257,7 @@ namespace Rhino.Geometry
   }
 
   /// <summary>A curve; the stand-in's curves are polylines (a line is a two-point polyline).</summary>
+  [Serializable]
   public abstract partial class Curve : GeometryBase
   {
     /// <summary>The curve's points; parameter t runs over the domain, segment i covers [i, i+1] scaled to it.</summary>
@@ -416,6 +420,7 @@ namespace Rhino.Geometry
     public override string ToString() => string.Join(" > ", Points.Select(p => "{" + p + "}"));
   }
 
+  [Serializable]
   public class PolylineCurve : Curve
   {
     readonly Polyline points;
@@ -432,6 +437,7 @@ namespace Rhino.Geometry
   }
 
   /// <summary>The stand-in's NURBS curve: degree 1 through its points.</summary>
+  [Serializable]
   public partial class NurbsCurve : PolylineCurve
   {
     public NurbsCurve(IEnumerable<Point3d> points) : base(points) { }
@@ -440,6 +446,7 @@ namespace Rhino.Geometry
     public override GeometryBase Duplicate() => new NurbsCurve(Points) { Domain = Domain };
   }
 
+  [Serializable]
   public class LineCurve : Curve
   {
     readonly Polyline points;

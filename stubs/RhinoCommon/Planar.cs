@@ -14,6 +14,7 @@ namespace Rhino.Geometry
   public enum Continuity { None = 0, C0_continuous = 1, C1_continuous = 2, C0_locus_continuous = 11, C1_locus_continuous = 12 }
 
   /// <summary>Curves joined end to start; each appended piece stays a segment of its own.</summary>
+  [Serializable]
   public class PolyCurve : Curve
   {
     readonly Polyline points = new Polyline();
@@ -64,6 +65,7 @@ namespace Rhino.Geometry
   }
 
   /// <summary>An arc as the stand-in holds it: the polyline through points on it.</summary>
+  [Serializable]
   public class ArcCurve : PolylineCurve
   {
     public ArcCurve(IEnumerable<Point3d> points) : base(points) { }

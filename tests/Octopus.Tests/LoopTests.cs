@@ -24,11 +24,23 @@ namespace Octopus.Tests
     [Fact]
     public void LoopRunsTheBodyNTimesAndKeepsItsLinksThroughSaveAndLoad()
     {
-      var d = Host.Run(AddOne.Concat(new[] { "Loop.N = 10", "solve" }).ToArray());
+      // An added input D1 goes into an addition with the counter C and comes back from its result.
+      var d = Host.Run(AddOne.Concat(new[] { "add input Loop", "Plus = Addition", "Loop.D1 = 100", "drag Loop.D1 -> Plus.A",
+                                             "drag Loop.C -> Plus.B", "drag Loop.D1#2 -> Plus.R", "Loop.N = 10", "solve" }).ToArray());
       Assert.Equal(new[] { "10" }, Host.Out(d, "Loop", "D0"));
+      Assert.Equal(new[] { "145" }, Host.Out(d, "Loop", "D1"));
       Assert.Equal(10, Host.Out(d, "Loop", "T").Length);
-      d.Run(new[] { "save loop-test.gha", "load loop-test.gha", "Loop.N = 4", "solve" });
+      d.Run(new[] { "save loop-test.gha", "load loop-test.gha", "Loop.N = 4", "Loop.D1 = 5", "solve" });
       Assert.Equal(new[] { "4" }, Host.Out(d, "Loop", "D0"));
+      Assert.Equal(new[] { "11" }, Host.Out(d, "Loop", "D1"));
+    }
+
+    [Fact]
+    public void ACopiedBodyReadsItsSliderAtTheValueItWasSetTo()
+    {
+      var d = Host.Run("Loop = Octopus Loop", "Add = Addition", "S = Number Slider", "S.N = 1", "Add.B <- S.N", "Loop.D0 = 0",
+        "drag Loop.D0 -> Add.A", "drag Loop.D0#2 -> Add.R", "Loop.N = 5", "solve");
+      Assert.Equal(new[] { "5" }, Host.Out(d, "Loop", "D0"));
     }
 
     [Fact]
@@ -37,6 +49,9 @@ namespace Octopus.Tests
       var d = Host.Run(AddOne.Concat(new[] { "More = Larger Than", "More.A <- Add.R", "More.B = 4.5", "drag Loop.E -> More.>",
                                              "Loop.N = 10", "Loop.R = true", "solve" }).ToArray());
       Assert.Equal(new[] { "0", "1", "2", "3", "4", "5" }, Host.Out(d, "Loop", "D0"));
+      // Solving on increments, a larger N goes on after the rounds that were run.
+      d.Run(new[] { "menu Loop \"Solve On Trigger or Increments only\"", "Loop.N = 12", "solve" });
+      Assert.Equal(new[] { "0", "1", "2", "3", "4", "5", "6" }, Host.Out(d, "Loop", "D0"));
     }
 
     [Fact]

@@ -71,6 +71,10 @@ namespace Octopus.Tests
                        "g.Objectives = 0.3; 0.7", "g.BC = 1; 2; 3", "o = DeconNObj (octEvoLearn)", "o.N <- g.N", "solve");
       Assert.Equal(new[] { "0.3", "0.7" }, Host.Out(d, "o", "O"));
       Assert.Equal(new[] { "1", "2", "3" }, Host.Out(d, "o", "BC"));
+      // The internalised points and curve are kept with the definition.
+      string file = Path.Combine(Path.GetTempPath(), "neat-" + Path.GetRandomFileName() + ".gha");
+      d.Run(new[] { "dn = DeconN (octEvoLearn)", "dn.N <- g.N", "save " + file, "load " + file, "solve" });
+      Assert.Equal(new[] { "2" }, Host.Out(d, "dn", "W"));
     }
 
     [Fact]

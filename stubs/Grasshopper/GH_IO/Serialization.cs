@@ -19,6 +19,7 @@ namespace GH_IO.Serialization
     bool GetBoolean(string name);
     int GetInt32(string name);
     double GetDouble(string name);
+    double GetDouble(string name, int index);
     string GetString(string name);
     string GetString(string name, int index);
     Guid GetGuid(string name);
@@ -37,6 +38,7 @@ namespace GH_IO.Serialization
     void SetBoolean(string name, bool value);
     void SetInt32(string name, int value);
     void SetDouble(string name, double value);
+    void SetDouble(string name, int index, double value);
     void SetString(string name, string value);
     void SetString(string name, int index, string value);
     void SetGuid(string name, Guid value);
@@ -62,6 +64,7 @@ namespace GH_IO.Serialization
     public void SetBoolean(string name, bool value) => items[name] = value;
     public void SetInt32(string name, int value) => items[name] = value;
     public void SetDouble(string name, double value) => items[name] = value;
+    public void SetDouble(string name, int index, double value) => items[Key(name, index)] = value;
     public void SetString(string name, string value) => items[name] = value;
     public void SetString(string name, int index, string value) => items[Key(name, index)] = value;
     public void SetByteArray(string name, byte[] value) => items[name] = value;
@@ -93,6 +96,7 @@ namespace GH_IO.Serialization
     public bool GetBoolean(string name) => Get<bool>(name);
     public int GetInt32(string name) => Get<int>(name);
     public double GetDouble(string name) => Get<double>(name);
+    public double GetDouble(string name, int index) => Get<double>(Key(name, index));
     public string GetString(string name) => Get<string>(name);
     public string GetString(string name, int index) => Get<string>(Key(name, index));
     public byte[] GetByteArray(string name) => Get<byte[]>(name);

@@ -105,23 +105,38 @@ namespace Grasshopper.Kernel
     protected override void AppendAdditionalMenuItems(ToolStripDropDown menu) => AppendAdditionalComponentMenuItems(menu);
     protected virtual void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { }
 
-    /// <summary>Writes the component with its input and output parameters.</summary>
+    /// <summary>Writes the component with its input and output parameters, each with its type.</summary>
     public override bool Write(GH_IWriter writer)
     {
       base.Write(writer);
-      for (int i = 0; i < Params.Input.Count; i++) Params.Input[i].Write(writer.CreateChunk("param_input", i));
-      for (int i = 0; i < Params.Output.Count; i++) Params.Output[i].Write(writer.CreateChunk("param_output", i));
+      for (int i = 0; i < Params.Input.Count; i++) WriteParam(Params.Input[i], writer.CreateChunk("param_input", i));
+      for (int i = 0; i < Params.Output.Count; i++) WriteParam(Params.Output[i], writer.CreateChunk("param_output", i));
       return true;
     }
+    static void WriteParam(IGH_Param param, GH_IWriter chunk)
+    {
+      chunk.SetString("TypeName", param.GetType().FullName);
+      param.Write(chunk);
+    }
+    /// <summary>Reads the parameters; a variable-parameter component first makes again those it lacks.</summary>
     public override bool Read(GH_IReader reader)
     {
       base.Read(reader);
+      if (this is IGH_VariableParameterComponent variable)
+      {
+        for (int i = Params.Input.Count; reader.ChunkExists("param_input", i); i++)
+          Params.RegisterInputParam(variable.CreateParameter(GH_ParameterSide.Input, i) ?? NewParam(reader.FindChunk("param_input", i)), i);
+        for (int i = Params.Output.Count; reader.ChunkExists("param_output", i); i++)
+          Params.RegisterOutputParam(variable.CreateParameter(GH_ParameterSide.Output, i) ?? NewParam(reader.FindChunk("param_output", i)), i);
+        variable.VariableParameterMaintenance();
+      }
       for (int i = 0; i < Params.Input.Count; i++)
         if (reader.ChunkExists("param_input", i)) Params.Input[i].Read(reader.FindChunk("param_input", i));
       for (int i = 0; i < Params.Output.Count; i++)
         if (reader.ChunkExists("param_output", i)) Params.Output[i].Read(reader.FindChunk("param_output", i));
       return true;
     }
+    static IGH_Param NewParam(GH_IReader chunk) => (IGH_Param)Activator.CreateInstance(GH_Document.FindType(chunk.GetString("TypeName")));
 
     public override void ClearData()
     {

@@ -183,8 +183,9 @@ namespace Grasshopper.Kernel
       return true;
     }
 
+    /// <summary>The object of that id; unless topLevelOnly, also the parameters of components.</summary>
     public IGH_DocumentObject FindObject(Guid instanceGuid, bool topLevelOnly) =>
-      objects.FirstOrDefault(o => o.InstanceGuid == instanceGuid);
+      objects.FirstOrDefault(o => o.InstanceGuid == instanceGuid) ?? (topLevelOnly ? null : FindParameter(instanceGuid));
 
     /// <summary>Solves every expired object; when an object asks for a new solution while one runs, another pass follows.</summary>
     public void NewSolution(bool expireAllObjects)

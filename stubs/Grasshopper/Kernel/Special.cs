@@ -1,6 +1,7 @@
 // Stand-in for the host's special objects (Grasshopper.Kernel.Special): the number slider, a floating parameter
 // whose one value is set by its slider. Written from the project's calls.
 using System;
+using GH_IO.Serialization;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 
@@ -33,6 +34,23 @@ namespace Grasshopper.Kernel.Special
       ClearData();
       m_data.Append(new GH_Number((double)Slider.Value), new GH_Path(0));
     }
+    /// <summary>Writes the slider's range and value with the parameter.</summary>
+    public override bool Write(GH_IWriter writer)
+    {
+      base.Write(writer);
+      writer.SetDouble("Minimum", (double)Slider.Minimum);
+      writer.SetDouble("Maximum", (double)Slider.Maximum);
+      writer.SetDouble("Value", (double)Slider.Value);
+      return true;
+    }
+    public override bool Read(GH_IReader reader)
+    {
+      base.Read(reader);
+      Slider.Minimum = (decimal)reader.GetDouble("Minimum");
+      Slider.Maximum = (decimal)reader.GetDouble("Maximum");
+      Slider.Value = (decimal)reader.GetDouble("Value");
+      return true;
+    }
   }
 }
 
@@ -62,6 +80,25 @@ namespace GalapagosComponents
     public decimal get_NormalisedValue(int index) => normalised[index];
     public decimal get_Value(int index) => Minimum + normalised[index] * (Maximum - Minimum);
     public void set_NormalisedValue(int index, decimal value) { normalised[index] = Math.Max(0, Math.Min(1, value)); ExpireSolution(false); }
+    /// <summary>Writes the pool's range and its genes (normalised) with the parameter.</summary>
+    public override bool Write(GH_IWriter writer)
+    {
+      base.Write(writer);
+      writer.SetDouble("Minimum", (double)Minimum);
+      writer.SetDouble("Maximum", (double)Maximum);
+      writer.SetInt32("Count", Count);
+      for (int i = 0; i < Count; i++) writer.SetDouble("Gene", i, (double)normalised[i]);
+      return true;
+    }
+    public override bool Read(GH_IReader reader)
+    {
+      base.Read(reader);
+      Minimum = (decimal)reader.GetDouble("Minimum");
+      Maximum = (decimal)reader.GetDouble("Maximum");
+      Count = reader.GetInt32("Count");
+      for (int i = 0; i < Count; i++) normalised[i] = (decimal)reader.GetDouble("Gene", i);
+      return true;
+    }
     public override void CollectData()
     {
       ClearData();

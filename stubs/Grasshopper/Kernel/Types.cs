@@ -3,6 +3,8 @@
 using System;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using GH_IO.Serialization;
 using Rhino.Geometry;
 
@@ -248,6 +250,20 @@ namespace Grasshopper.Kernel.Types
     /// <summary>Geometry here is never referenced from a host document.</summary>
     public bool IsReferencedGeometry => false;
     public IGH_GeometricGoo DuplicateGeometry() => (IGH_GeometricGoo)Duplicate();
+
+    /// <summary>Writes the geometry into the archive as bytes, as the host does; for the goos whose geometry is serialisable.</summary>
+    protected bool WriteGeometry(GH_IWriter writer)
+    {
+      if (m_value == null) return true;
+      using (var stream = new MemoryStream()) { new BinaryFormatter().Serialize(stream, m_value); writer.SetByteArray("geometry", stream.ToArray()); }
+      return true;
+    }
+    protected bool ReadGeometry(GH_IReader reader)
+    {
+      if (!reader.ItemExists("geometry")) return true;
+      using (var stream = new MemoryStream(reader.GetByteArray("geometry"))) m_value = (T)new BinaryFormatter().Deserialize(stream);
+      return true;
+    }
   }
 
   /// <summary>The host's goo types by name.</summary>
@@ -264,6 +280,8 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Point";
     public override string TypeDescription => "A 3D point";
     public override IGH_Goo Duplicate() => new GH_Point(m_value);
+    public override bool Write(GH_IWriter writer) => WriteGeometry(writer);
+    public override bool Read(GH_IReader reader) => ReadGeometry(reader);
     public override bool CastFrom(object source)
     {
       source = Unwrap(source);
@@ -306,6 +324,8 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Line";
     public override string TypeDescription => "A line segment";
     public override IGH_Goo Duplicate() => new GH_Line(m_value);
+    public override bool Write(GH_IWriter writer) => WriteGeometry(writer);
+    public override bool Read(GH_IReader reader) => ReadGeometry(reader);
     public override bool CastFrom(object source)
     {
       source = Unwrap(source);
@@ -332,6 +352,8 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Curve";
     public override string TypeDescription => "A curve";
     public override IGH_Goo Duplicate() => new GH_Curve(m_value?.DuplicateCurve());
+    public override bool Write(GH_IWriter writer) => WriteGeometry(writer);
+    public override bool Read(GH_IReader reader) => ReadGeometry(reader);
     public override bool CastFrom(object source)
     {
       source = Unwrap(source);

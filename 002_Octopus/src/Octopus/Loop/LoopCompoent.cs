@@ -271,6 +271,8 @@ namespace Octopus.Loop
                             // that sets E is still part of the history.
                             query.getDataItem(0, ref exitLoop);
                             if(exitLoop){
+                                // The rounds run are recorded, so an incremental run resumes after them.
+                                noOfIterations = iters + 1;
                                 break;
                             }
                         }
@@ -294,8 +296,6 @@ namespace Octopus.Loop
                     DA.SetData(0, null);
 
                 }
-                // After an early exit this still records the requested count, not the number of
-                // iterations actually run.
                 lastNoOfIterations = noOfIterations;
                 lastTriggerData = new GH_Structure<IGH_Goo>(input_trigger, false);
             };
