@@ -317,9 +317,11 @@ namespace Rhino.Geometry
       pts.AddRange(kept);
       return changed;
     }
+    /// <summary>False for an empty curve, as in the host.</summary>
     public bool IsLinear()
     {
       var pts = Points;
+      if (pts.Count == 0) return false;
       var far = pts.OrderByDescending(p => p.DistanceTo(pts[0])).First();
       var line = new Line(pts[0], far);
       return line.Length == 0 || pts.All(p => line.DistanceTo(p, false) <= 1e-9);

@@ -56,6 +56,8 @@ namespace UrbanFabricSynthesis.Tests
       var areas = Curves(Areas(Plots + "; {30,40,0}>{50,40,0}>{50,55,0}>{30,55,0}>{30,40,0}"), "ba", "BA");
       AssertBox(areas[0], 5, 18, 5, 28);
       AssertBox(areas[4], 34, 46, 44, 51);
+      // a street edge of two segments (a vertex at x = 30) leaves the back edge its back setback
+      AssertBox(Curves(Areas("{20,0,0}>{30,0,0}>{40,0,0}>{40,30,0}>{20,30,0}>{20,0,0}"), "ba", "BA")[0], 22, 38, 5, 26);
     }
 
     [Fact]
@@ -64,6 +66,14 @@ namespace UrbanFabricSynthesis.Tests
       var d = Areas(Plots.Substring(0, Plots.LastIndexOf('>')));
       Assert.Equal(3, Curves(d, "ba", "BA").Count);
       Assert.Contains(((IGH_Component)d.Objects["ba"]).RuntimeMessages(GH_RuntimeMessageLevel.Warning), m => m.Contains("not closed"));
+    }
+
+    [Fact]
+    public void APlotTheSideSetbacksUseUpIsLeftOutWithAWarning()
+    {
+      var d = Areas("{20,0,0}>{23,0,0}>{23,30,0}>{20,30,0}>{20,0,0}; {23,0,0}>{43,0,0}>{43,30,0}>{23,30,0}>{23,0,0}");
+      AssertBox(Curves(d, "ba", "BA").Single(), 25, 41, 5, 26);
+      Assert.Contains(((IGH_Component)d.Objects["ba"]).RuntimeMessages(GH_RuntimeMessageLevel.Warning), m => m.Contains("could not be computed"));
     }
 
     [Fact]
@@ -90,6 +100,9 @@ namespace UrbanFabricSynthesis.Tests
       Assert.True(centre.DistanceTo(new Point3d(30, 18, 0)) < 1e-6);
       Assert.Equal(96, Area(footprint), 4);
       Assert.Equal(0.5, Math.Atan2(footprint[1].Y - footprint[2].Y, footprint[1].X - footprint[2].X) % Math.PI, 6);
+      // points given in one list: each plot takes the point inside it
+      var first = Curves(Buildings(0, "bg.L = {45,18,0}; {12,18,0}"), "bg", "B")[0];
+      Assert.True(first.Take(4).Aggregate(Point3d.Origin, (c, q) => c + q / 4).DistanceTo(new Point3d(12, 18, 0)) < 1e-6);
     }
 
     [Fact]
@@ -102,6 +115,11 @@ namespace UrbanFabricSynthesis.Tests
       var corner = Curves(perimeter, "bg", "B")[0];
       Assert.Equal(13 * 8 + 8 * 15, Area(corner), 4);   // an L along the two road edges
       Assert.Equal("4", Host.Out(perimeter, "bg", "F")[0]);   // ceil(720 / 224)
+      // a plot with road edges on both sides gets two blocks; the next plot keeps its own figures
+      const string Through = "{20,0,0}>{40,0,0}>{40,60,0}>{20,60,0}>{20,0,0}; {40,0,0}>{60,0,0}>{60,30,0}>{40,30,0}>{40,0,0}";
+      var two = Buildings(2, "ba.Pl = " + Through, "bg.Pl = " + Through);
+      Assert.Equal(new[] { "6", "6" }, Host.Out(two, "bg", "F"));   // ceil(1440 / 256), ceil(720 / 128)
+      Assert.Equal(new[] { "1536", "768" }, Host.Out(two, "bg", "GFA"));
     }
   }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
+using Rhino.Geometry.Intersect;
 using Xunit;
 
 using PluginTests;
@@ -71,6 +72,19 @@ namespace UrbanFabricSynthesis.Tests
       var border = new Polyline { new Point3d(0, 0, 0), new Point3d(1000, 0, 0), new Point3d(1000, 800, 0), new Point3d(0, 800, 0), new Point3d(0, 0, 0) };
       Assert.All(streets, l => Assert.True(Inside(l.From, border) && Inside(l.To, border)));
       Assert.Contains(streets, l => l.From == new Point3d(300, 400, 0) || l.To == new Point3d(300, 400, 0));
+    }
+
+    [Fact]
+    public void AStreetJoinedToANearbyJunctionCrossesNoOtherStreet()
+    {
+      var d = Host.Run("n = SNGen", "n.B = {500,0,0}>{1000,350,0}>{800,900,0}>{200,900,0}>{0,350,0}>{500,0,0}",
+                       "n.IS = {300,400,0}>{700,400,0}; {500,250,0}>{500,550,0}", "n.MinL = 60", "n.LR = 60", "n.MinD = 40", "n.TD = 4", "n.S = 21", "solve");
+      var streets = Lines(d, "n", "S");
+      // the two initial streets cross each other as given; no other pair crosses
+      Func<Line, bool> initial = l => l.FromY == 400 && l.ToY == 400 || l.FromX == 500 && l.ToX == 500;
+      foreach (var a in streets)
+        foreach (var b in streets.Where(b => !(initial(a) && initial(b))))
+          Assert.False(Intersection.LineLine(a, b, out double ta, out double tb) && ta > 1e-6 && ta < 1 - 1e-6 && tb > 1e-6 && tb < 1 - 1e-6, $"{a} crosses {b}");
     }
 
     [Fact]

@@ -338,7 +338,7 @@ namespace BuildableArea
                                                         }
                                                         // A plot with no road edges takes this branch, so
                                                         // all of its edges receive the back setback.
-                                                        if (sideIndices.Count == 0 || (_180 / sideIndices.Count >= (1 / sideIndices.Count) && _90CCW / sideIndices.Count < (1 / sideIndices.Count) && _90CW / sideIndices.Count < (1 / sideIndices.Count)))
+                                                        if (sideIndices.Count == 0 || ((double)_180 / sideIndices.Count >= (1.0 / sideIndices.Count) && (double)_90CCW / sideIndices.Count < (1.0 / sideIndices.Count) && (double)_90CW / sideIndices.Count < (1.0 / sideIndices.Count)))
                                                         {
                                                             if (backSB != 0)
                                                             {
@@ -352,7 +352,7 @@ namespace BuildableArea
                                                             }
                                                             asignStrings[i] = "b";
                                                         }
-                                                        else if (_90CCW / sideIndices.Count >= (1 / sideIndices.Count))
+                                                        else if ((double)_90CCW / sideIndices.Count >= (1.0 / sideIndices.Count))
                                                         {
                                                             if (bufferSB != 0)
                                                             {
@@ -366,7 +366,7 @@ namespace BuildableArea
                                                             }
                                                             asignStrings[i] = "l";
                                                         }
-                                                        else if (_90CW / sideIndices.Count >= (1 / sideIndices.Count))
+                                                        else if ((double)_90CW / sideIndices.Count >= (1.0 / sideIndices.Count))
                                                         {
                                                             if (bufferSB != 0)
                                                             {

@@ -281,10 +281,11 @@ namespace BuildingGeneration
 
 									if (blocks.Count != 0) 
 									{
+										// One footprint entry per plot, holding all its blocks
+										bMasse.Add (blocks.ToArray());
 										// Create the maximum number of blocks
 										for (int k = 0; k < blocks.Count; k++) 
 										{
-											bMasse.Add (blocks.ToArray());
 											buildingVolumeTree.Append (blocks[k], path);
 										}
 									} 
@@ -294,6 +295,11 @@ namespace BuildingGeneration
 										// so this plot adds no area.
 										bMasse.Add( new GH_Curve[] {new GH_Curve()} );
 									}
+								}
+								else
+								{
+									// A plot without road edges gets no block and adds no area.
+									bMasse.Add( new GH_Curve[] {new GH_Curve()} );
 								}
 							}
 
@@ -2170,10 +2176,9 @@ namespace BuildingGeneration
 						Polyline poly = new Polyline ();
 						if (item.Value.TryGetPolyline (out poly)) 
 						{
-							// get_DataItem(j) takes a flat item index, so this loop assumes one
-							// point per path. It indexes items by path count, and the first point
-							// inside the plot is used.
-							for (int j = 0; j < c.PathCount; j++)
+							// get_DataItem(j) takes a flat item index, so the loop runs over all
+							// the items, and the first point inside the plot is used.
+							for (int j = 0; j < c.DataCount; j++)
 							{
 								Point3d pt = c.get_DataItem (j).Value;
 

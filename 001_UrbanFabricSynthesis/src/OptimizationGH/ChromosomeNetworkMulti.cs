@@ -140,9 +140,11 @@ namespace OptimizationGH
                 return at;
             }
 
-            // A junction nearer than MinDistance: it joins that one.
+            // A junction nearer than MinDistance: it joins that one, unless the joining street would cross another.
             foreach (var v in graph.Vertices)
-                if (!v.Equals(from) && (v - to).Length < MinDistance && !graph.AdjacentVertices(from).Contains(v))
+                if (!v.Equals(from) && (v - to).Length < MinDistance && !graph.AdjacentVertices(from).Contains(v)
+                    && !graph.Edges.Any(e => !new[] { e.Source, e.Target }.Any(x => x.Equals(from) || x.Equals(v))
+                                             && PolygonMath.Intersect(from, v, e.Source, e.Target, out _, out _)))
                 {
                     graph.AddVerticesAndEdge(new UndirectedEdge<Vector2d>(from, v));
                     stopped = true;

@@ -276,7 +276,7 @@ Implementation by Jane Doe - Example University - Example Department.
             if (pumpHead.Count != pumpIds.Count)
             {
                 if (pumpHead.Count > 1)
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Pump Head must have value for each pump. Default \"1.0\" is used.");
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Pump Power must have value for each pump. Default \"1.0\" is used.");
                 pumpHead.Clear();
                 for (int i = 0; i < pumpIds.Count; i++)
                     pumpHead.Add(1d);
