@@ -49,6 +49,10 @@ namespace Octopus.Tests
       Assert.Equal(new[] { "1,5", "2,3", "4,1" }, Objectives(d, "elite", "E").OrderBy(s => s));
       Assert.Equal(4, Host.Out(d, "ts", "W").Length);
       Assert.DoesNotContain("4", Host.Out(d, "ts", "i"));   // S4 is dominated by every other, it never wins
+      // the last solution, which dominates the three others, is reachable and wins
+      var last = Host.Run("cs = Construct Solution", "cs.P = 0.1 | 0.2 | 0.3 | 0.4", "cs.O = 3; 4 | 4; 3 | 5; 5 | 1; 1", "ts = TS",
+                          "ts.OS <- cs.OS", "flatten ts.OS", "ts.R = 5", "ts.N = 10", "ts.S = 9", "solve");
+      Assert.Contains("3", Host.Out(last, "ts", "i"));
 
       d.Run(new[] { "menu pf \"Get All Fronts\"" });
       var ranks = ((IGH_Component)d.Objects["pf"]).Params.Output[1].VolatileData;
@@ -69,7 +73,12 @@ namespace Octopus.Tests
       Assert.Empty(mutant.Objectives);
       Assert.NotEqual(new[] { 0.2, 0.8, 0.5, 0.3 }, child.getParameterList());
       Assert.NotEqual(new[] { 0.2, 0.8, 0.5, 0.3 }, mutant.getParameterList());
-      Assert.All(mutant.getParameterList(), v => Assert.InRange(v, 0.2, 0.8));
+      Assert.All(mutant.getParameterList(), v => Assert.InRange(v, 0, 1));
+      // values within [0;1] are mutated within [0;1], so a lone solution moves by small steps, not at random
+      var lone = Host.Run("m = Mutate an Octopus Solution", "s = Construct Solution", "s.P = 0.5; 0.5; 0.5", "s.O = 1; 2", "m.OS <- s.OS",
+                          "m.P = 1", "m.R = 0.9", "solve");
+      var moved = ((GH_OctoSolution)((IGH_Component)lone.Objects["m"]).Params.Output[0].VolatileData.AllGoo.Single()).Value;
+      Assert.All(moved.getParameterList(), v => Assert.InRange(v, 0.4, 0.6));
     }
 
     [Fact]
@@ -91,6 +100,16 @@ namespace Octopus.Tests
       Assert.Equal(new[] { "1" }, Host.Out(d, "dup", "i"));
       d.Run(new[] { "dup.t = 0.01", "solve" });
       Assert.Equal(new[] { "2", "1" }, Host.Out(d, "dup", "i"));
+    }
+
+    [Fact]
+    public void Spea2EliteOfACrowdedFrontDropsTheMostCrowded()
+    {
+      var d = Host.Run("cs = Construct Solution", "cs.P = 0.1 | 0.2 | 0.3 | 0.4 | 0.5 | 0.6 | 0.7 | 0.8 | 0.9 | 1",
+                       "cs.O = 2; 9 | 3; 6 | 6; 3 | 9; 1 | 4; 7 | 3; 6 | 7; 8 | 8; 4 | 10; 10 | 5; 5", "elite = Cull Elite",
+                       "elite.OS <- cs.OS", "flatten elite.OS", "elite.S = 3", "solve");
+      // the front (2,9) (3,6) (5,5) (6,3) (9,1): (5,5) goes first, then (3,6)
+      Assert.Equal(new[] { "2,9", "6,3", "9,1" }, Objectives(d, "elite", "E").OrderBy(s => s));
     }
 
     [Fact]

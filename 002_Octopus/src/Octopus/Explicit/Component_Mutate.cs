@@ -77,12 +77,12 @@ namespace Octopus.Explicit
                 upper += 2 * (range);
                 lower -= 2 * (range);
 
-                //never smaller than 1 or greater than 0 if no value outside outside of 1;0
-                upper = Math.Max(upper, 1);
-                lower = Math.Min(lower, 0);
-
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Parameter values are >1 or <0. Mutation works best within these bounds, it is adviced to keep the parameters within this range. \n\n For the mutation of the current parameter values outside of [0;1], the following bounds have been estimated:" + "\n" + "" + lower + " to " + upper + "" + "\n" + "\n" + " If you want the bounds to be limited smaller, you have to do it manually.");
             }
+
+            //never smaller than 1 or greater than 0 if no value outside outside of 1;0
+            upper = Math.Max(upper, 1);
+            lower = Math.Min(lower, 0);
 
             foreach (GH_OctoSolution ghi in ghPool)
             {

@@ -1266,7 +1266,7 @@ namespace Octopus.Explicit
                                 foreach (List<int> NCz in nearestNeighbor)
                                 {
                                     double dist;
-                                    if (prefs.Count == 0)
+                                    if (prefs == null || prefs.Count == 0)
                                     {
                                         dist =
                                             SumPoweredDistanceNormalized(
@@ -2326,12 +2326,12 @@ namespace Octopus.Explicit
             int j = 0;
 
             // var about which champion we are talking
-            i = (int)(r.NextDouble() * (pool.Count() - 1));
+            i = (int)(r.NextDouble() * pool.Count());
 
             // this is the amount of 'rounds' taken in every tournament, 
             for (int round = 0; round < rounds; round++)
             {
-                j = (int)(r.NextDouble() * (pool.Count() - 1));
+                j = (int)(r.NextDouble() * pool.Count());
 
                 // The challenger replaces the champion only when it Pareto-dominates it. Mutually
                 // non-dominated challengers leave the champion in place.
@@ -2365,12 +2365,12 @@ namespace Octopus.Explicit
             int j = 0;
 
             // var about which champion we are talking
-            i = (int)(r.NextDouble() * (pool.Count() - 1));
+            i = (int)(r.NextDouble() * pool.Count());
 
             // this is the amount of 'rounds' taken in every tournament, 
             for (int round = 0; round < rounds; round++)
             {
-                j = (int)(r.NextDouble() * (pool.Count() - 1));
+                j = (int)(r.NextDouble() * pool.Count());
 
                 // Single-objective variant: a smaller first objective wins, matching the
                 // minimisation used by ParetoDominates.
