@@ -158,9 +158,9 @@ namespace SharpNeatLib.NeatGenome
                     case ConnectionPerturbationType.Reset: w = (random.NextDouble() * 2 - 1) * half; break;
                     case ConnectionPerturbationType.JigglyNormalDist:
                         double gauss = Math.Sqrt(-2 * Math.Log(1 - random.NextDouble())) * Math.Cos(2 * Math.PI * random.NextDouble());
-                        w = c.Weight + gauss * group.Sigma * half;
+                        w = c.Weight + gauss * group.Sigma;
                         break;
-                    default: w = c.Weight + (random.NextDouble() * 2 - 1) * group.PerturbationFactor * half; break;
+                    default: w = c.Weight + (random.NextDouble() * 2 - 1) * group.PerturbationFactor; break;
                 }
                 c.Weight = Math.Max(-half, Math.Min(half, w));
             }
@@ -207,9 +207,10 @@ namespace SharpNeatLib.NeatGenome
                 && !ConnectionGeneList.Any(c => c.SourceNeuronId == neuronId || c.TargetNeuronId == neuronId);
         }
 
-        /// <summary>A copy under a new genome id, keeping the fitness and the species.</summary>
+        /// <summary>A copy under a new genome id, keeping the fitness and the species; it counts as not evaluated, so a
+        /// run that starts from it evaluates it against its own fitness.</summary>
         public IGenome Clone(EvolutionAlgorithm ea) =>
-            new NeatGenome(this, ea.Population.IdGenerator.NextGenomeId) { Fitness = Fitness, RealFitness = RealFitness, EvaluationCount = EvaluationCount, SpeciesId = SpeciesId };
+            new NeatGenome(this, ea.Population.IdGenerator.NextGenomeId) { Fitness = Fitness, RealFitness = RealFitness, SpeciesId = SpeciesId };
 
         /// <summary>
         /// Crossover: connections with the same innovation id come from either parent at random, the others from the

@@ -37,6 +37,11 @@ namespace Octopus.Tests
       var outputs = Host.Out(d, "check", "O").Select(double.Parse).ToArray();
       double expected = 4 - Enumerable.Range(0, 4).Sum(i => Math.Pow(outputs[i] - Xor[i], 2));
       Assert.Equal(expected, double.Parse(Host.Out(d, "best", "O").First()), 6);
+      // the task changes to XNOR (targets 1 0 0 1): the kept population is evaluated against it
+      d.Run(new[] { "err.B = -1 | 0 | 0 | -1", "neat.Generations = 1", "solve" });
+      outputs = Host.Out(d, "check", "O").Select(double.Parse).ToArray();
+      expected = 4 - Enumerable.Range(0, 4).Sum(i => Math.Pow(outputs[i] - (1 - Xor[i]), 2));
+      Assert.Equal(expected, double.Parse(Host.Out(d, "best", "O").First()), 6);
     }
 
     [Fact]

@@ -51,6 +51,10 @@ namespace Octopus.Tests
       Assert.Equal(before.Length, after.Length);
       Assert.Contains(Enumerable.Range(0, before.Length), i => before[i] != after[i]);
       Assert.All(after, w => Assert.InRange(w, -5, 5));
+      // settings that jiggle every weight evenly by 0.1 move each by 0.1 at most
+      d.Run(new[] { "set = SetAll (octEvoLearn)", "set.connectionMutationParams = 1; 0; 0; 1; 0; 0.1; 0", "mw.Settings <- set.Settings", "solve" });
+      var jiggled = Numbers(d, "b", "W");
+      Assert.All(Enumerable.Range(0, before.Length), i => Assert.InRange(jiggled[i] - before[i], -0.1, 0.1));
     }
 
     [Fact]
