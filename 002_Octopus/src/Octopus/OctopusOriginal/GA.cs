@@ -53,8 +53,13 @@ namespace Octopus.OctopusOriginal
             MultiAxeViewThicknessScalingPower = 10;
         public int MultiAxeViewPipeRes = 5;
         public bool KeepExtremes, DiversifyParameters;
-        public bool AutoAdaptR, DynamicSeeding, fillByRandomTries, runWithinNetwork, minimizeRhinoOnStart, DEBUG;
-        public int UpdateInterval = 1, writeHistoryInterval = 1, timeLimitPerSolution, NoOfHistorySolutions = 100, scaleTo;
+        public bool AutoAdaptR, fillByRandomTries, runWithinNetwork, minimizeRhinoOnStart, DEBUG;
+        /// <summary>True: each generation is bred from the archive; false: from the marked genomes, where some are marked.</summary>
+        public bool DynamicSeeding = true;
+        /// <summary>The view is fed every UpdateInterval generations; the history is written to the definition's folder every
+        /// writeHistoryInterval generations (0: never); a solution taking longer than timeLimitPerSolution seconds (0: no
+        /// limit) counts as failed.</summary>
+        public int UpdateInterval = 1, writeHistoryInterval, timeLimitPerSolution, NoOfHistorySolutions = 100, scaleTo;
         public bool MultiAxeViewOn, MultiAxeViewScaling;
         public double MultiAxeViewScaleHeight = 100;
         public double FrontTransparency = 1, NonFrontTransparency = 0.5, HistoryTransparency = 0.2;
@@ -106,35 +111,67 @@ namespace Octopus.OctopusOriginal
         }
 
         /// <summary>
-        /// Runs generations until Generations are done or running is set false (the window's Stop); with SingleStepping
-        /// one generation a call. The first population is random; with presets its first genome holds the linked
-        /// objects' present values.
+        /// Runs generations until Generations are done or running is set false (the window's Stop, which takes effect
+        /// after the current solution; the genomes not evaluated yet are evaluated on the next start); with SingleStepping
+        /// one generation a call. The first population is random (with fillByRandomTries its failed genomes are replaced
+        /// by further random ones); with presets its first genome holds the linked objects' present values.
         /// </summary>
         public void Go(bool withPresets)
         {
             if (owner_ == null || Inputs.Count == 0 || Outputs.Count == 0) return;
-            if (random == null) random = new Random(1);
+            if (random == null) random = new Random();
             running = true;
             GAActuallyEnded = false;
             if (m_evaluationPool.Count == 0 && archive.Count == 0)
                 for (int i = 0; i < PopulationSize; i++)
-                    m_evaluationPool.Add(MakeGenome(Inputs.Select(w => withPresets && i == 0 ? w.Value : w.MinSlider + random.NextDouble() * (w.MaxSlider - w.MinSlider))));
+                    m_evaluationPool.Add(RandomGenome(withPresets && i == 0));
             while (running && noOfGens < Generations)
             {
                 ComputeObjectives(m_evaluationPool, false);
-                ComputeDerivedObjectives(m_evaluationPool);
-                var pool = archive.Concat(m_evaluationPool.Where(g => g.evaluated)).ToList();
+                for (int tries = 0; fillByRandomTries && noOfGens == 0 && running && tries < 10 * PopulationSize; tries++)
+                {
+                    int failed = m_evaluationPool.FindIndex(g => !g.evaluated);
+                    if (failed < 0) break;
+                    m_evaluationPool[failed] = RandomGenome(false);
+                    ComputeObjectives(new List<Genome> { m_evaluationPool[failed] }, false);
+                }
+                if (!running) break;
+                // The elite copies in the population are the archive's genomes again: each genome enters the selection once.
+                var pool = archive.Concat(m_evaluationPool.Where(g => g.evaluated))
+                    .GroupBy(g => string.Join(" ", g.m_genes.Select(x => x.value.ToString("R")))).Select(d => d.First()).ToList();
+                ComputeDerivedObjectives(pool);
+                // The reference point of normalised objectives for a front of ArchiveSize points: 1 + 1 / (size - 1).
+                if (AutoAdaptR) bound = 1 + 1.0 / Math.Max(1, ArchiveSize - 1);
                 archive = GAtype == 1 ? SelectByHypervolume(pool) : SelectSPEA2(pool);
+                if (KeepExtremes) KeepExtremeGenomes(pool);
                 if (noOfGens % Math.Max(1, recordHistoryInterval) == 0) Record(archive);
                 m_thisGeneration = deepCopy(archive);
                 lastEvalPool = deepCopy(m_evaluationPool);
-                m_evaluationPool = Breed(archive);
+                m_evaluationPool = Breed(DynamicSeeding || m_markedCollection.Count == 0 ? archive : m_markedCollection);
                 noOfGens++;
+                if (writeHistoryInterval > 0 && noOfGens % writeHistoryInterval == 0) exportHistory(false);
+                if (MainViewModel1 != null && noOfGens % Math.Max(1, UpdateInterval) == 0) ShowGeneration();
                 if (SingleStepping) break;
             }
             running = false;
             GAActuallyEnded = true;
             RedrawSolutions(-1);
+        }
+
+        Genome RandomGenome(bool presets) =>
+            MakeGenome(Inputs.Select(w => presets ? w.Value : w.MinSlider + random.NextDouble() * (w.MaxSlider - w.MinSlider)));
+
+        /// <summary>Keeps in the archive, first in line for elitism, the genome of the pool that is best in each objective.</summary>
+        void KeepExtremeGenomes(List<Genome> pool)
+        {
+            for (int k = 0; pool.Count > 0 && k < pool[0]._objectives.Count; k++)
+            {
+                Genome best = pool.OrderBy(g => g._objectives[k].value).First();
+                Genome kept = archive.FirstOrDefault(g => g._objectives[k].value <= best._objectives[k].value);
+                archive.Remove(kept);
+                archive.Insert(0, kept ?? best.Copy());
+            }
+            if (archive.Count > ArchiveSize) archive.RemoveRange(ArchiveSize, archive.Count - ArchiveSize);
         }
 
         Genome MakeGenome(IEnumerable<double> values)
@@ -151,8 +188,9 @@ namespace Octopus.OctopusOriginal
 
         /// <summary>
         /// Evaluates the genomes (those not evaluated yet, or all when forced): the linked sliders and gene pools take
-        /// the genes, the document is solved, and the linked objectives are read. A false constraint flag or a missing
-        /// objective puts the genome into m_failedToEvaluate.
+        /// the genes, the document is solved, and the linked objectives are read. A false constraint flag, a missing
+        /// objective or a solution over the time limit puts the genome into m_failedToEvaluate; a failed genome that
+        /// evaluates now (the window's Restore) joins the pools.
         /// </summary>
         public void ComputeObjectives(List<Genome> genomes, bool force)
         {
@@ -160,17 +198,17 @@ namespace Octopus.OctopusOriginal
             if (doc == null) return;
             foreach (Genome genome in genomes.Where(g => force || !g.evaluated).ToList())
             {
-                for (int i = 0; i < Inputs.Count; i++)
-                {
-                    var w = Inputs[i];
-                    double value = Math.Max(w.MinSlider, Math.Min(w.MaxSlider, genome.m_genes[i].value));
-                    if (w.ParamObject is GH_NumberSlider slider) slider.Slider.Value = (decimal)value;
-                    else if (w.ParamObject is GalapagosGeneListObject pool && w.MaxSlider > w.MinSlider)
-                        pool.set_NormalisedValue(w.PoolIndex, (decimal)((value - w.MinSlider) / (w.MaxSlider - w.MinSlider)));
-                }
+                if (!GAActuallyEnded && !running) break;
+                SetGenes(genome);
+                var watch = System.Diagnostics.Stopwatch.StartNew();
                 doc.NewSolution(false);
                 if (RecordSolutionMeshes) genome.solutionMesh = currentSolutionMesh;
                 bool feasible = constraintContainers.All(c => c.VolatileData.AllGoo.OfType<GH_Boolean>().All(b => b.Value));
+                if (timeLimitPerSolution > 0 && watch.Elapsed.TotalSeconds > timeLimitPerSolution)
+                {
+                    feasible = false;
+                    Rhino.RhinoApp.WriteLine("Octopus: a solution took longer than " + timeLimitPerSolution + " s and counts as failed");
+                }
                 genome._objectives.Clear();
                 foreach (GHGA_NumParameters objective in Outputs)
                 {
@@ -184,9 +222,63 @@ namespace Octopus.OctopusOriginal
                     genome._objectives.Add(new Objective(values[objective.ListIndex].Value, objective.givenName, ObjectiveType.GH));
                 }
                 genome.evaluated = feasible;
-                if (feasible) m_failedToEvaluate.Remove(genome);
-                else if (!m_failedToEvaluate.Contains(genome)) m_failedToEvaluate.Add(genome);
+                if (feasible && m_failedToEvaluate.Remove(genome) && !m_evaluationPool.Contains(genome)) AddToPools(genome);
+                else if (!feasible && !m_failedToEvaluate.Contains(genome)) m_failedToEvaluate.Add(genome);
             }
+        }
+
+        /// <summary>The linked sliders and gene pool genes take a genome's genes.</summary>
+        void SetGenes(Genome genome)
+        {
+            for (int i = 0; i < Inputs.Count; i++)
+            {
+                var w = Inputs[i];
+                double value = Math.Max(w.MinSlider, Math.Min(w.MaxSlider, genome.m_genes[i].value));
+                if (w.ParamObject is GH_NumberSlider slider) slider.Slider.Value = (decimal)value;
+                else if (w.ParamObject is GalapagosGeneListObject pool && w.MaxSlider > w.MinSlider)
+                    pool.set_NormalisedValue(w.PoolIndex, (decimal)((value - w.MinSlider) / (w.MaxSlider - w.MinSlider)));
+            }
+        }
+
+        /// <summary>A genome evaluated outside a generation (restored, or a test mutation): it joins the evaluation pool,
+        /// for the next selection, and the generation the view shows.</summary>
+        void AddToPools(Genome genome)
+        {
+            m_evaluationPool.Add(genome);
+            m_thisGeneration.Add(genome);
+            RedrawSolutions(-1);
+        }
+
+        /// <summary>The solution menu's "Reinstate Solution": the linked objects take the genome's genes and the document is
+        /// solved, the component keeping the phenotype meanwhile.</summary>
+        public void Reinstate(Genome genome)
+        {
+            reinstating = true;
+            try { SetGenes(genome); owner_?.OnPingDocument()?.NewSolution(false); }
+            finally { reinstating = false; }
+        }
+
+        /// <summary>The solution menu's "Prefer": the genome is preferred in objective space (the SPEA2 selection then
+        /// favours solutions near it) or in its parameters (the parametric similarity objective, added with the first
+        /// one, favours genes near it); a second click takes the preference back.</summary>
+        public void Prefer(Genome genome, bool parameters)
+        {
+            var preferred = parameters ? m_preferedCollection_genetic : m_preferedCollection_objective;
+            if (!preferred.Remove(genome)) preferred.Add(genome);
+            if (parameters && preferred.Count > 0 && !Outputs.Any(o => o.objType == ObjectiveType.GeneticSimilarity))
+            {
+                Outputs.Add(new GHGA_NumParameters(Guid.Empty, "Parametric Similarity", -1, this) { objType = ObjectiveType.GeneticSimilarity });
+                numOfObj = Outputs.Count;
+            }
+            RedrawSolutions(-1);
+        }
+
+        /// <summary>The solution menu's "Mark": marks the genome (or takes the mark back); marked genomes are bred from when
+        /// DynamicSeeding is off.</summary>
+        public void Mark(Genome genome)
+        {
+            if (!m_markedCollection.Remove(genome)) m_markedCollection.Add(genome);
+            RedrawSolutions(-1);
         }
 
         /// <summary>Splits genomes into the non-dominated ones (minimising every objective) and the dominated ones.</summary>
@@ -238,8 +330,11 @@ namespace Octopus.OctopusOriginal
         {
             var others = pool.Concat(m_solutionsArchive_history.Skip(SensitivityFrom).Take(Math.Max(0, SensitivityTo - SensitivityFrom)).SelectMany(g => g)).ToList();
             foreach (Genome g in pool.Where(x => x.evaluated))
-                for (int k = 0; k < Outputs.Count && k < g._objectives.Count; k++)
+                for (int k = 0; k < Outputs.Count; k++)
                 {
+                    // an objective added since the genome was evaluated (derived ones are appended)
+                    if (k == g._objectives.Count && Outputs[k].objType != ObjectiveType.GH) g._objectives.Add(new Objective(0, Outputs[k].givenName, Outputs[k].objType));
+                    if (k >= g._objectives.Count) break;
                     if (Outputs[k].objType == ObjectiveType.GeneticDiversity)
                         g._objectives[k].value = -others.Where(o => o != g).Select(o => GeneDistance(g, o)).DefaultIfEmpty(0).Average();
                     else if (Outputs[k].objType == ObjectiveType.GeneticSimilarity)
@@ -279,10 +374,10 @@ namespace Octopus.OctopusOriginal
             RedrawSolutions(-1);
         }
 
-        /// <summary>The Pareto ranks of the archive again (0 for its non-dominated genomes).</summary>
+        /// <summary>The Pareto ranks of the view's generation again (0 for its non-dominated genomes).</summary>
         public void RecalcFront()
         {
-            var rest = archive.ToList();
+            var rest = m_thisGeneration.ToList();
             for (int rank = 0; rest.Count > 0; rank++)
             {
                 var front = new List<Genome>();
@@ -293,11 +388,11 @@ namespace Octopus.OctopusOriginal
             }
         }
 
-        /// <summary>The parameter diversity of the archive again, against the history generations SensitivityFrom to
-        /// SensitivityTo.</summary>
+        /// <summary>The parameter diversity of the view's generation again, against the history generations SensitivityFrom
+        /// to SensitivityTo.</summary>
         public void SensitivityAnalysis()
         {
-            ComputeDerivedObjectives(archive);
+            ComputeDerivedObjectives(m_thisGeneration);
             RedrawSolutions(-1);
         }
 
@@ -309,11 +404,12 @@ namespace Octopus.OctopusOriginal
             RedrawSolutions(-1);
         }
 
-        /// <summary>Mutates the present values of the linked objects (one gene, or all) and evaluates the result.</summary>
+        /// <summary>Mutates the present values of the linked objects (one gene, or all) and evaluates the result, which
+        /// joins the pools.</summary>
         public void TestMutation(bool allParameters)
         {
             if (owner_ == null || Inputs.Count == 0) return;
-            if (random == null) random = new Random(1);
+            if (random == null) random = new Random();
             var current = MakeGenome(Inputs.Select(w => w.ParamObject is GH_NumberSlider s ? (double)s.Slider.Value
                 : w.ParamObject is GalapagosGeneListObject p ? (double)p.get_Value(w.PoolIndex) : w.Value));
             var mutant = ToSolution(current);
@@ -322,7 +418,9 @@ namespace Octopus.OctopusOriginal
             Mutate(mutant);
             if (!allParameters)
                 for (int i = 0; i < before.Count; i++) if (i != only) mutant.Parameters[i].value = before[i];
-            ComputeObjectives(new List<Genome> { FromSolution(mutant) }, true);
+            Genome genome = FromSolution(mutant);
+            ComputeObjectives(new List<Genome> { genome }, true);
+            if (genome.evaluated) AddToPools(genome);
         }
 
         /// <summary>All genomes of the history become the evaluation pool.</summary>
@@ -364,11 +462,11 @@ namespace Octopus.OctopusOriginal
                     if (ExportObjectives) columns.AddRange(g._objectives.Select(x => x.value.ToString(System.Globalization.CultureInfo.InvariantCulture)));
                     text.AppendLine(string.Join("\t", columns));
                 }
-                if (toFiles) File.WriteAllText(Path.Combine(getHistoryDir(), getGHFilename() + "_generation" + gen + ".txt"), text.ToString());
+                if (toFiles) File.WriteAllText(getGHFilename() + "_generation" + gen + ".txt", text.ToString());
                 all.Append(text);
             }
             ExportContent = all.ToString();
-            if (!toFiles) File.WriteAllText(Path.Combine(getHistoryDir(), getGHFilename() + "_history.txt"), ExportContent);
+            if (!toFiles) File.WriteAllText(getGHFilename() + "_history.txt", ExportContent);
         }
 
         /// <summary>Draws the genetic distances of the view's generation (to the chosen genome, or to the first) against
@@ -396,10 +494,86 @@ namespace Octopus.OctopusOriginal
 
         public List<Genome> deepCopy(List<Genome> genomes) => genomes == null ? null : genomes.Select(g => g.Copy()).ToList();
 
-        /// <summary>Asks the window to draw the solutions again (no window: nothing to draw).</summary>
+        /// <summary>Asks the window to draw the solutions again (no window: nothing to draw); the solution meshes keep their
+        /// visibility whatever the index.</summary>
         public void RedrawSolutions(int index = -1)
         {
-            if (MainViewModel1 != null) MainViewModel1.UpdateSolutionGraphics(index);
+            if (MainViewModel1 != null) FeedView();
+        }
+
+        /// <summary>
+        /// Fills the view's parallel pools as UpdateSolutionGraphics reads them, the front first: the front of the view's
+        /// generation (with the Delaunay mesh and the HypE fitness), its other genomes, up to NoOfHistorySolutions recorded
+        /// generations before the last, the preferred (objective, parameters) and the marked genomes; shown and scaled by the
+        /// window's settings. Then it sets the count of failed solutions and redraws.
+        /// </summary>
+        void FeedView()
+        {
+            var view = MainViewModel1;
+            var front = new List<Genome>();
+            var rest = new List<Genome>();
+            PartitionIntoParetoFront(m_thisGeneration.ToArray(), front, rest);
+            ComputeHypeFitness(front);
+            int older = Math.Max(0, m_solutionsArchive_history.Count - 1), shown = Math.Min(older, NoOfHistorySolutions);
+            var history = m_solutionsArchive_history.GetRange(older - shown, shown);
+            view.GenomesToDisplayClearPools();
+            var pools = new[]
+            {
+                Tuple.Create(front, MainViewModel.DisplayType.Front, m_showFront, true, FrontTransparency),
+                Tuple.Create(rest, MainViewModel.DisplayType.NonFront, m_showElite, scaleTo >= 1, NonFrontTransparency),
+                Tuple.Create(history.SelectMany(g => g).ToList(), MainViewModel.DisplayType.History, m_showHistorySolutions, scaleTo == 2, HistoryTransparency),
+                Tuple.Create(m_preferedCollection_objective, MainViewModel.DisplayType.PreferredObjective, true, false, 1.0),
+                Tuple.Create(m_preferedCollection_genetic, MainViewModel.DisplayType.PreferredGenetic, true, false, 1.0),
+                Tuple.Create(m_markedCollection, MainViewModel.DisplayType.Marked, true, false, 1.0),
+            };
+            foreach (var pool in pools)
+            {
+                bool isFront = pool.Item2 == MainViewModel.DisplayType.Front;
+                view.GenomesToDisplay.Add(pool.Item1);
+                view.GenomesDisplayType.Add(pool.Item2);
+                view.GenomesDisplayShowAtAll.Add(pool.Item3);
+                view.GenomesDisplayRescale.Add(pool.Item4);
+                view.GenomesDisplayShowDelaunay.Add(isFront);
+                view.GenomesDisplayOpacity.Add(pool.Item5);
+                view.GenomesDisplayShowHypEFitness.Add(isFront);
+                view.GenomesOfLastGens.Add(pool.Item2 == MainViewModel.DisplayType.History ? history : new List<List<Genome>> { pool.Item1 });
+            }
+            view.FailedIndexMax = m_failedToEvaluate.Count - 1;
+            view.UpdateSolutionGraphics();
+        }
+
+        /// <summary>After a generation: the timeline moves to the last recorded generation, the diagrams follow, the view is
+        /// fed.</summary>
+        void ShowGeneration()
+        {
+            MainViewModel1.SetTimeLineRaw(m_solutionsArchive_history.Count);
+            MainViewModel1.updateDiagrams();
+            RedrawSolutions(-1);
+        }
+
+        /// <summary>The HypE fitness the view shows: each front genome's exclusive hypervolume contribution, on objectives
+        /// normalised over the front, against the reference coordinate bound; 0 for the others.</summary>
+        void ComputeHypeFitness(List<Genome> front)
+        {
+            foreach (Genome g in m_thisGeneration) g.HypeFitness = 0;
+            if (front.Count == 0) return;
+            int count = front[0]._objectives.Count;
+            double[][] points = Normalised(front);
+            double[] reference = Enumerable.Repeat(bound, count).ToArray();
+            var calculator = new global::approx.HypervolumeCalculator();
+            double all = calculator.op(points.ToArray(), reference, count);
+            for (int i = 0; i < front.Count; i++)
+                front[i].HypeFitness = all - calculator.op(points.Where((p, j) => j != i).ToArray(), reference, count);
+        }
+
+        /// <summary>The genomes' objectives, each mapped to [0, 1] over the genomes.</summary>
+        static double[][] Normalised(List<Genome> genomes)
+        {
+            int count = genomes[0]._objectives.Count;
+            double[] min = Enumerable.Range(0, count).Select(k => genomes.Min(g => g._objectives[k].value)).ToArray();
+            double[] max = Enumerable.Range(0, count).Select(k => genomes.Max(g => g._objectives[k].value)).ToArray();
+            return genomes.Select(g => Enumerable.Range(0, count)
+                .Select(k => max[k] > min[k] ? (g._objectives[k].value - min[k]) / (max[k] - min[k]) : 0).ToArray()).ToArray();
         }
 
         /// <summary>The folder of the definition's file, where exports and screenshots go.</summary>
@@ -409,11 +583,11 @@ namespace Octopus.OctopusOriginal
             return string.IsNullOrEmpty(path) ? Path.GetTempPath() : Path.GetDirectoryName(path);
         }
 
-        /// <summary>The definition's file name without its extension.</summary>
+        /// <summary>The definition's file without its extension, in the definition's folder.</summary>
         public string getGHFilename()
         {
             string path = owner_?.OnPingDocument()?.FilePath;
-            return string.IsNullOrEmpty(path) ? "unnamed" : Path.GetFileNameWithoutExtension(path);
+            return Path.Combine(getHistoryDir(), string.IsNullOrEmpty(path) ? "unnamed" : Path.GetFileNameWithoutExtension(path));
         }
 
         void Record(List<Genome> generation)
@@ -454,10 +628,11 @@ namespace Octopus.OctopusOriginal
         {
             var helper = new Helper();
             var solutions = pool.Select(Tagged).ToArray();
-            helper.ComputeSPEA2AuxiliaryData(solutions, null);
+            var prefs = m_preferedCollection_objective.Count > 0 ? m_preferedCollection_objective.Select(ToSolution).ToList() : null;
+            helper.ComputeSPEA2AuxiliaryData(solutions, prefs);
             var nonFront = new List<OctoSolution>();
             var front = new List<OctoSolution>();
-            return helper.BuildSPEA2Archive(solutions, ref nonFront, ref front, Math.Min(ArchiveSize, solutions.Length))
+            return helper.BuildSPEA2Archive(solutions, ref nonFront, ref front, Math.Min(ArchiveSize, solutions.Length), prefs)
                 .Select(s => ((Genome)s.Phenotype[0]).Copy()).ToList();
         }
 
@@ -466,13 +641,11 @@ namespace Octopus.OctopusOriginal
         List<Genome> SelectByHypervolume(List<Genome> pool)
         {
             if (pool.Count <= ArchiveSize) return pool;
-            int count = pool[0]._objectives.Count;
-            double[] min = Enumerable.Range(0, count).Select(k => pool.Min(g => g._objectives[k].value)).ToArray();
-            double[] max = Enumerable.Range(0, count).Select(k => pool.Max(g => g._objectives[k].value)).ToArray();
-            var solutions = pool.Select(g =>
+            double[][] normalised = Normalised(pool);
+            var solutions = pool.Select((g, i) =>
             {
                 var s = Tagged(g);
-                for (int k = 0; k < count; k++) s.Objectives[k].value = max[k] > min[k] ? (s.Objectives[k].value - min[k]) / (max[k] - min[k]) : 0;
+                for (int k = 0; k < s.Objectives.Count; k++) s.Objectives[k].value = normalised[i][k];
                 return s;
             }).ToArray();
             var helper = new Helper();
@@ -509,7 +682,7 @@ namespace Octopus.OctopusOriginal
                 OctoSolution parentA = pool[helper.ParetoTournamentSelection(pool, 2, random)];
                 OctoSolution parentB = pool[helper.ParetoTournamentSelection(pool, 2, random)];
                 OctoSolution a = parentA.DeepCopy(), b = parentB.DeepCopy();
-                if (random.NextDouble() < CrossoverRate) helper.SimulatedBinaryCrossover(random, ref a, ref b, 20, 1.0);
+                if (random.NextDouble() < CrossoverRate) helper.SimulatedBinaryCrossover(random, ref a, ref b, 20, 0.5);
                 foreach (OctoSolution child in new[] { a, b })
                 {
                     Mutate(child);

@@ -7,8 +7,9 @@ namespace Octopus.OctopusOriginal
     /// <summary>
     /// The optimiser's window, opened by a double-click on the "Octopus" component: a form hosting the WPF view
     /// (UserControl2 with its MainViewModel) of the component's GA. A click on a solution in the view shows the
-    /// solution menu at that point (showMenu), a click elsewhere hides it. stateInconsistent is true while the
-    /// linked constraint flags do not allow a valid start.
+    /// solution menu at that point (showMenu): reinstate the solution, prefer it (objectives or parameters), mark it;
+    /// a click elsewhere hides it. stateInconsistent is true while the linked constraint flags do not allow a valid
+    /// start.
     /// </summary>
     public class MainInteractionForm : Form
     {
@@ -32,7 +33,14 @@ namespace Octopus.OctopusOriginal
             view = control;
             Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = control });
             FormClosed += (s, e) => { ga.MainViewModel1 = null; owner.interfaceWindow = null; };
+            solutionMenu.Items.Add("Reinstate Solution", null, (s, e) => ga.Reinstate(ClickedGenome()));
+            solutionMenu.Items.Add("Prefer (Objectives)", null, (s, e) => ga.Prefer(ClickedGenome(), false));
+            solutionMenu.Items.Add("Prefer (Parameters)", null, (s, e) => ga.Prefer(ClickedGenome(), true));
+            solutionMenu.Items.Add("Mark", null, (s, e) => ga.Mark(ClickedGenome()));
         }
+
+        /// <summary>The solution the menu was opened on.</summary>
+        Genome ClickedGenome() => ((UserControl2)view).currentMenuGenome;
 
         public void showMenu(double x, double y) => solutionMenu.Show(this, new Point((int)x, (int)y));
 
