@@ -74,9 +74,8 @@ namespace CreateHydrologyNet
             string path = "";
             DA.GetData(0, ref path);
             if (path == null || path.Length == 0) return;
-            // This only adds an error message and does not return, so EPANET is still opened with
-            // the bad path. A path with no dot makes LastIndexOf return -1 and Substring throw.
-            if (!File.Exists(path) || !path.Substring(path.LastIndexOf(".")).Equals(".inp")) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Please insert a valid path refering to an .inp File.");
+            // This adds an error message and returns, so EPANET is never opened with a bad path.
+            if (!File.Exists(path) || !path.EndsWith(".inp", StringComparison.Ordinal)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Please insert a valid path refering to an .inp File."); return; }
 
             int iterations = 1;
             DA.GetData(1, ref iterations);
