@@ -72,7 +72,9 @@ namespace DataDam
         {
           // Runs a fresh solve when the dam has just opened, since downstream objects were not
           // expired while it was closed.
-          ExpireSolution(m_transferPossible);
+          GH_Document doc = OnPingDocument();
+          if (doc != null)
+            doc.ScheduleSolution(1, d => ExpireSolution(false));
         }
       }
       else

@@ -42,6 +42,7 @@ namespace Grasshopper.Kernel
     public delegate void ObjectsDeletedEventHandler(object sender, GH_DocObjectEventArgs e);
     public delegate void SolutionStartEventHandler(object sender, GH_SolutionEventArgs e);
     public delegate void SolutionEndEventHandler(object sender, GH_SolutionEventArgs e);
+    public delegate void GH_ScheduleDelegate(GH_Document document);
     public event ObjectsAddedEventHandler ObjectsAdded;
     public event ObjectsDeletedEventHandler ObjectsDeleted;
     public event SolutionStartEventHandler SolutionStart;
@@ -49,6 +50,7 @@ namespace Grasshopper.Kernel
 
     readonly List<IGH_DocumentObject> objects = new List<IGH_DocumentObject>();
     bool solving, again;
+    readonly List<GH_ScheduleDelegate> scheduled = new List<GH_ScheduleDelegate>();
 
     public IList<IGH_DocumentObject> Objects => objects;
     public int ObjectCount => objects.Count;
@@ -209,6 +211,21 @@ namespace Grasshopper.Kernel
       }
       finally { solving = false; SolutionState = GH_ProcessStep.PostProcess; }
       SolutionEnd?.Invoke(this, new GH_SolutionEventArgs(this));
+      if (scheduled.Count > 0) RunScheduled();
+    }
+
+    /// <summary>Calls back once no solution runs (at once when none does; the delay is not waited), then solves.</summary>
+    public void ScheduleSolution(int delay, GH_ScheduleDelegate callback)
+    {
+      scheduled.Add(callback);
+      if (!solving) RunScheduled();
+    }
+    void RunScheduled()
+    {
+      var callbacks = scheduled.ToList();
+      scheduled.Clear();
+      foreach (var callback in callbacks) callback?.Invoke(this);
+      NewSolution(false);
     }
 
     void Solve(GH_ActiveObject obj)
