@@ -248,7 +248,7 @@ namespace Isovist2DGH
 
                         Brep[] breps = Brep.CreatePlanarBreps(crList);
                         // Only the first brep is kept per observer.
-                        isovistSurf.Add(breps[0]);
+                        isovistSurf.Add(breps != null && breps.Length > 0 ? breps[0] : null);
                     }
                     int i = 0;
                     if (showAllPeriphereLines)
