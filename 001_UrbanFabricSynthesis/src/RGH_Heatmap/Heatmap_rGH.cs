@@ -229,7 +229,7 @@ namespace RGH_Heatmap
                 engine.Evaluate("xd = sapply(xd, as.numeric)");
                 if (corr)
                 {
-                    engine.Evaluate("if(!require(\"Hmisc\")) install.packages(\"Hmisc\",dependencies = TRUE, repos = NULL, method = \"wget\")");
+                    engine.Evaluate("if(!require(\"Hmisc\")) install.packages(\"Hmisc\",dependencies = TRUE, repos = getOption(\"repos\"), method = \"wget\")");
 
                     for (int i = 0; i < dataIn2.PathCount; i++)
                     {
@@ -295,7 +295,7 @@ namespace RGH_Heatmap
                     }
                 }
                 //CREATE A COLOR BARAND OPEN A PNG FILE
-                engine.Evaluate("if(!require(\"gplots\")) install.packages(\"gplots\", repos = NULL, method = \"wget\")");
+                engine.Evaluate("if(!require(\"gplots\")) install.packages(\"gplots\", repos = getOption(\"repos\"), method = \"wget\")");
                 engine.Evaluate("if(!require(\"png\")) install.packages(\"png \", repos = NULL, method = \"wget\")");
                 engine.Evaluate("library(gplots)");
                 engine.Evaluate("library(png)");
