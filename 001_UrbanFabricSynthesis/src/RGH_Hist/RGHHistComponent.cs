@@ -252,10 +252,10 @@ namespace RGH_Hist
                 engine.SetSymbol("qList", qList);
             }
 
-            // Limits are inserted as text using the current culture's number format. A decimal
-            // comma would produce an invalid R vector.
-            engine.Evaluate("limX <- c(" + lims.T0 + "," + lims.T1 + ")");
-            engine.Evaluate("limY <- c(" + yLims.T0 + "," + yLims.T1 + ")");
+            // Limits are inserted as text using the invariant culture's number format, so the
+            // decimal separator is always a point.
+            engine.Evaluate("limX <- c(" + lims.T0.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + lims.T1.ToString(System.Globalization.CultureInfo.InvariantCulture) + ")");
+            engine.Evaluate("limY <- c(" + yLims.T0.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + yLims.T1.ToString(System.Globalization.CultureInfo.InvariantCulture) + ")");
 
             if (dcPdf)
             {
