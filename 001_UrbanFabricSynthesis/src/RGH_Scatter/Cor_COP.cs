@@ -229,7 +229,7 @@ namespace RGH_Scatter
                 }
 
                 //get the pvalue
-                engine.Evaluate("pval <- summary(fit)$coefficients[8]");
+                engine.Evaluate("pval <- summary(fit)$coefficients[2, 4]");
                 if (Plot == true)
                 {
                     engine.Evaluate("abline(fit,lwd=1, lty =2 )");
