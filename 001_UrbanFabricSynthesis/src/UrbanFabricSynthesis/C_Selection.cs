@@ -184,6 +184,8 @@ namespace UrbanFabricSynthesis
                 // no output is set at all.
                 if (seed == 0)
                 {
+                    if (_selector != null)
+                        _selector.Sel.Terminate();
                     _selector = new Selection(poolsize, generations, dim, algorithmName);
                 }
 
