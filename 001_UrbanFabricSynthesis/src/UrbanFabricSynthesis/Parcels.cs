@@ -242,9 +242,14 @@ namespace UrbanFabricSynthesis
                         // cast then passes null on.
                         Curve border1;
                         border.CastTo(out border1);
-                        // A direct cast, so any border that is not a PolylineCurve (an arc or
-                        // NURBS curve, for example) throws here.
-                        var borderCurve = (PolylineCurve)border1;
+                        // Borders that are not a PolylineCurve are read as a polyline where
+                        // possible; those that cannot be read that way are skipped.
+                        var borderCurve = border1 as PolylineCurve;
+                        Polyline borderPl;
+                        if (borderCurve == null && border1 != null && border1.TryGetPolyline(out borderPl))
+                            borderCurve = new PolylineCurve(borderPl);
+                        if (borderCurve == null)
+                            continue;
 
                         List<Vector2d> points = new List<Vector2d>();
                         // convert to Vector2d
@@ -346,9 +351,9 @@ namespace UrbanFabricSynthesis
             for (int i = 0; i < scaledSubdGraph.GetLength(0); i++)
             {
                 var pol = new Polygon(scaledSubdGraph[i]);
-                // The block polygon stays in scaled units but A is unscaled, so at scale 100 only
-                // blocks under 2000 scaled units (0.2 model units) are added.
-                if (pol.GetArea() < A)
+                // The block polygon is in scaled units, so A is scaled by scaleFact squared to
+                // match.
+                if (pol.GetArea() < A * scaleFact * scaleFact)
                 {
 
 
