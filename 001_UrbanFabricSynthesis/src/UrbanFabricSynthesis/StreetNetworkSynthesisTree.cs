@@ -488,11 +488,10 @@ namespace UrbanFabricSynthesis
                     if (pointPaths.Count > 0)
                     {
                         // Drops one more row and one more point: 3 kept paths of 5 points give a 4
-                        // by 2 array. If a later path has fewer points than the first, this
-                        // throws.
+                        // by 2 array. The point count comes from the shortest path that is used.
                         zCount = pointPaths.Count - 1;
 
-                        ptCount = pointPaths[0].Count - 1;
+                        ptCount = pointPaths.Take(zCount).Select(p => p.Count).DefaultIfEmpty(pointPaths[0].Count).Min() - 1;
 
                         _topoPoints = new Vector3d[ptCount, zCount];
                         for (int pi = 0; pi < zCount; pi++)
