@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+using System.Globalization;
 
 using Grasshopper.Kernel;
 using Rhino.Geometry;
@@ -418,7 +419,12 @@ Implementation by Jane Doe - Example University - Example Department.
             for (int i = 0; i < idDoubles.Count; i++)
             {
                 int rId = idDoubles[i];
-                ReservoirText += string.Format("{0,-6}\t{1,-20}\t{2,-8}\t;\n", rId, nodes[rId].Z.ToString(), " ");
+                if (rId < 0)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Some reservoirs could not be assigned to a node and were left out.");
+                    continue;
+                }
+                ReservoirText += string.Format("{0,-6}\t{1,-20}\t{2,-8}\t;\n", rId, nodes[rId].Z.ToString(CultureInfo.InvariantCulture), " ");
             }
             
 
@@ -427,6 +433,11 @@ Implementation by Jane Doe - Example University - Example Department.
             for (int i = 0; i < closestTID.Count; i++)
             {
                 int tankId = closestTID[i];
+                if (tankId < 0)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Some tanks could not be assigned to a free node and were left out.");
+                    continue;
+                }
                 double tHeight = tankHeight[i];
                 // Treats the tank as a cylinder, V = π/4 · d² · h, solved for d from the largest
                 // volume. For example, Vmax 100 at height 5 gives d = sqrt(100 / 3.927) ≈ 5.05.
@@ -437,7 +448,7 @@ Implementation by Jane Doe - Example University - Example Department.
                 double tankMinHeight = tHeight * (tankVolume[i].Min / tankVolume[i].Max);
 
 
-                tankText += string.Format("{0,-6}\t{1,-20}\t{2,-12}\t{3,-12}\t{4,-12}\t{5,-12}\t;\n", tankId, nodes[tankId].Z.ToString(), tHeight, tankMinHeight, tHeight, tankDiameter);
+                tankText += string.Format(CultureInfo.InvariantCulture, "{0,-6}\t{1,-20}\t{2,-12}\t{3,-12}\t{4,-12}\t{5,-12}\t;\n", tankId, nodes[tankId].Z, tHeight, tankMinHeight, tHeight, tankDiameter);
             }
 
             string junctionText = string.Format("{0,-6}\t{1,-20}\t{2,-20}\t{3,-20}\n", ";ID", "Elev", "Demand", "Pattern");
@@ -445,13 +456,18 @@ Implementation by Jane Doe - Example University - Example Department.
             {
                 // Plain junctions are listed before consumer junctions. Both use the node's Z as
                 // elevation.
-                junctionText += string.Format("{0,-6}\t{1,-20}\t{2,-20}\t{3,-20}\t;\n", jId, nodes[jId].Z.ToString(), 0, " ");
+                junctionText += string.Format("{0,-6}\t{1,-20}\t{2,-20}\t{3,-20}\t;\n", jId, nodes[jId].Z.ToString(CultureInfo.InvariantCulture), 0, " ");
             }
 
             for (int i = 0; i < closestNID.Count; i++ )
             {
                 int nId = closestNID[i];
-                junctionText += string.Format("{0,-6}\t{1,-20}\t{2,-20}\t{3,-20}\t;\n", nId, nodes[nId].Z.ToString(), consumerDemand[i], " ");
+                if (nId < 0)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Some consumers could not be assigned to a free node and were left out.");
+                    continue;
+                }
+                junctionText += string.Format(CultureInfo.InvariantCulture, "{0,-6}\t{1,-20}\t{2,-20}\t{3,-20}\t;\n", nId, nodes[nId].Z, consumerDemand[i], " ");
             }
 
             string linkText = string.Format("{0,-6}\t{1,-6}\t{2,-6}\t{3,-20}\t{4,-12}\t{5,-12}\t{6,-12}\t{7,-10}\n", ";ID", "Node1", "Node2", "Length", "Diameter", "Roughness", "MinorLoss", "Status");
@@ -462,7 +478,7 @@ Implementation by Jane Doe - Example University - Example Department.
                 if (!pumpIds.Contains(i))
                 {
                     // Diameter is multiplied by 1000 for the file, so the default 0.2 becomes 200.
-                    linkText += string.Format("{0,-6}\t{1,-6}\t{2,-6}\t{3,-20}\t{4,-12}\t{5,-12}\t{6,-12}\t{7,-10}\t;\n", i, lineConnections[i].Item1, lineConnections[i].Item2, lines[i].Length, pipeDiameter[i] * 1000, pipeRoughness[i], 0, "Open");
+                    linkText += string.Format(CultureInfo.InvariantCulture, "{0,-6}\t{1,-6}\t{2,-6}\t{3,-20}\t{4,-12}\t{5,-12}\t{6,-12}\t{7,-10}\t;\n", i, lineConnections[i].Item1, lineConnections[i].Item2, lines[i].Length, pipeDiameter[i] * 1000, pipeRoughness[i], 0, "Open");
                 }
             }
 
@@ -474,7 +490,7 @@ Implementation by Jane Doe - Example University - Example Department.
                 // consumed by position.
                 if (pumpIds[i] >= 0 && pumpIds[i] < lines.Count)
                 {
-                    pumpText += string.Format("{0,-6}\t{1,-6}\t{2,-6}\t{3,-20}\t;\n", pumpIds[i], lineConnections[pumpIds[i]].Item1, lineConnections[pumpIds[i]].Item2, "POWER " + pumpHead[i]);
+                    pumpText += string.Format("{0,-6}\t{1,-6}\t{2,-6}\t{3,-20}\t;\n", pumpIds[i], lineConnections[pumpIds[i]].Item1, lineConnections[pumpIds[i]].Item2, "POWER " + pumpHead[i].ToString(CultureInfo.InvariantCulture));
                 }
             }
 
@@ -482,7 +498,7 @@ Implementation by Jane Doe - Example University - Example Department.
             // Coordinates are written for every node, including reservoirs, tanks and consumers.
             for(int i = 0; i < nodes.Count; i++)
             {
-                nodeText += string.Format("{0,-6}\t{1,-20}\t{2,-20}\t;\n", i, nodes[i].X.ToString(), nodes[i].Y.ToString());
+                nodeText += string.Format("{0,-6}\t{1,-20}\t{2,-20}\t;\n", i, nodes[i].X.ToString(CultureInfo.InvariantCulture), nodes[i].Y.ToString(CultureInfo.InvariantCulture));
             }
 
             string total = string.Format(inputText, junctionText, ReservoirText, tankText, linkText, pumpText, nodeText);
