@@ -57,9 +57,9 @@ namespace Octopus.Explicit
             }
 
             List<List<OctoSolution>> P = HLP.PartitionIntoRanks(pool.ToArray());
-            // The tree is built from the target path of parameter index 1, although only output 0
-            // is registered.
-            GH_Path finalPath = DA.ParameterTargetPath(1);
+            // The tree is built from the target path of parameter index 0, the only output
+            // registered.
+            GH_Path finalPath = DA.ParameterTargetPath(0);
             DA.SetDataTree(0, HLP.convert2dimListToGH_Structure(P, finalPath));
         }
 
