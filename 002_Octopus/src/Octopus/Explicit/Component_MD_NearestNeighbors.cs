@@ -52,7 +52,7 @@ namespace Octopus.Explicit
             c_coordinates = hp.convertFromGH_Structure(c);
 
             List<List<int>> r = hp.MD_NN(s_coordinates, c_coordinates, nn);
-            GH_Path path = DA.ParameterTargetPath(1);
+            GH_Path path = DA.ParameterTargetPath(0);
             DA.SetDataTree(0,hp.convert2dimListToGH_Structure(r,path));
         }
         
