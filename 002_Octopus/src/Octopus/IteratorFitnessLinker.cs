@@ -214,7 +214,7 @@ namespace Octopus
                 Grasshopper.Instances.CursorServer.ResetCursor(sender);
                 if (m_active)
                 {
-                    if (m_target == null)
+                    if (m_target == null || m_source == null)
                     {
                         return GH_ObjectResponse.Release;
                     }
