@@ -103,7 +103,7 @@ namespace Octopus.Loop
 
         public override void onKeyUp(IteratorCanvas c, KeyEventArgs e)
         {
-            if (e.Control)
+            if (!e.Control)
             {
                 this.ctrl_down = false;
             }
