@@ -696,6 +696,10 @@ namespace Octopus.Loop
                     {
                         rec_sub.addPlug(src_dict[rec.Plugs[j].Id]);
                     }
+                    else if (ctrl_dict.ContainsKey(rec.Plugs[j].Id))
+                    {
+                        rec_sub.addPlug(ctrl_dict[rec.Plugs[j].Id]);
+                    }
                 }
 
                 // Receivers are cut against all chosen inputs together, propagates and controllers
