@@ -41,16 +41,15 @@ namespace Octopus.Loop
         /// <param name="objectId">GH_object's instance guid</param>
         public void RemoveObjectDependency(Guid objectId, int side)
         {
-            // Removes at most one target per parameter, the first whose top-level document object
+            // Removes every target of each parameter whose top-level document object
             // has this instance guid. The side argument is not read.
             for(int i = parameters.Count - 1; i >= 0; i--)
             {
-                for(int j = 0; j < parameters[i].Targets.Count; j++)
+                for(int j = parameters[i].Targets.Count - 1; j >= 0; j--)
                 {
                     if(parameters[i].Targets[j].Attributes.GetTopLevel.DocObject.InstanceGuid.Equals(objectId))
                     {
                         parameters[i].Targets.RemoveAt(j);
-                        break;
                     }
                 }
             }
