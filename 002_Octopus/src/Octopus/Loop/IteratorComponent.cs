@@ -707,8 +707,8 @@ namespace Octopus.Loop
 
 
         /// <summary>
-        /// Each controller chunk is named "controller" here, but ReadControllers looks for
-        /// "receiver", so saved controllers are not found on reading.
+        /// Each controller chunk is named "controller" here, and ReadControllers looks for the
+        /// same name.
         /// </summary>
         private bool WriteControllers(GH_IO.Serialization.GH_IWriter writer)
         {
@@ -907,7 +907,7 @@ namespace Octopus.Loop
             int count = reader.GetInt32("count");
             for (int i = 0; i < count; i++)
             {
-                GH_IO.Serialization.GH_IReader receiverChunk = reader.FindChunk("receiver", i);
+                GH_IO.Serialization.GH_IReader receiverChunk = reader.FindChunk("controller", i);
                 if (receiverChunk != null)
                 {
                     string id = receiverChunk.GetString("id");
