@@ -316,8 +316,8 @@ namespace Octopus.Loop
         ***************************************/
         private List<ExternalParameter> propagateParams;
         /// <summary>
-        /// Lookup maps by id. They are filled only in SetData, so parameters added later through
-        /// addPropagate or addReceiver cannot be found by id.
+        /// Lookup maps by id. They are filled in SetData and kept up to date by addPropagate and
+        /// addReceiver.
         /// </summary>
         private Dictionary<string, ExternalParameter> propagateParamMap;
         private List<IterSurrogate> surrogate_propagates;
@@ -347,7 +347,7 @@ namespace Octopus.Loop
 
         /// <summary>
         /// Creates an empty document. The graph has no registered parameters, surrogate_propagates
-        /// stays null and no evaluation context exists until SetData is called.
+        /// starts empty and no evaluation context exists until SetData is called.
         /// </summary>
         public IteratorDocument()
         {
@@ -358,6 +358,7 @@ namespace Octopus.Loop
             propagateParamMap = new Dictionary<string, ExternalParameter>();
             receiverParamMap = new Dictionary<string, ExternalParameter>();
             controllerMap = new Dictionary<string, IterController>();
+            surrogate_propagates = new List<IterSurrogate>();
         }
 
         public IteratorDocument(Graph<IterNode, IterEdge, double> gr, GH_Document internalDocument, List<ExternalParameter> props, List<ExternalParameter> recs, List<IterController> contrs)
@@ -571,19 +572,20 @@ namespace Octopus.Loop
 
 
         /// <summary>
-        /// Only the list is updated, not the id map, so GetPropagate will not find this parameter.
+        /// Both the list and the id map are updated, so GetPropagate finds this parameter.
         /// </summary>
         public bool addPropagate(ExternalParameter prop)
         {
             if (propagateParams.Contains(prop))
                 return false;
             propagateParams.Add(prop);
+            propagateParamMap[prop.Id] = prop;
             onChanged(EventArgs.Empty);
             return true;
         }
 
         /// <summary>
-        /// Throws if SetData has never run, since the list is null until then.
+        /// Returns false if the surrogate is already in the list.
         /// </summary>
         public bool addSurrogate(IterSurrogate sg)
         {
@@ -600,6 +602,7 @@ namespace Octopus.Loop
                 return false;
 
             receiverParams.Add(rec);
+            receiverParamMap[rec.Id] = rec;
             onChanged(EventArgs.Empty);
             return true;
         }
