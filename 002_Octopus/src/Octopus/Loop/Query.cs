@@ -115,8 +115,9 @@ namespace Octopus.Loop
             Object o = list[0];
             if (typeof(T).Equals(o.GetType()))
             {
-                // An exact type match sets item, yet the method still ends by returning false.
+                // An exact type match sets item directly.
                 item = (T)o;
+                return true;
             }
             else
             {
@@ -197,7 +198,7 @@ namespace Octopus.Loop
 
             Type type = typeof(T);
             // When the receiver's declared type equals T, the branch is cast straight to List<T>;
-            // if that cast throws, the catch prints it and the method still returns true.
+            // if that cast throws, the catch prints it and the method returns false.
             if (results[index].type.Equals(type))
             {
                 list.AddRange((List<T>)rlist);
@@ -231,6 +232,7 @@ namespace Octopus.Loop
             catch(Exception e)
             {
                 RhinoApp.WriteLine(e.ToString());
+                return false;
             }
             return true;
         }
