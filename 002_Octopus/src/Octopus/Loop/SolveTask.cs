@@ -49,7 +49,15 @@ namespace Octopus.Loop
         /// </summary>
         public void evaluateHandle(object threadContext)
         {
-            this.evaluate();
+            try
+            {
+                this.evaluate();
+            }
+            catch (Exception e)
+            {
+                RhinoApp.WriteLine("error executing query. " + e.Message);
+                solved = 1;
+            }
         }
 
         public void evaluate()
