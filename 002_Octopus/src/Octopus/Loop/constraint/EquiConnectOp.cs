@@ -13,10 +13,10 @@ namespace Octopus.Loop.constraint
             ParameterVar p1 = (ParameterVar)operand1;
             ParameterVar p2 = (ParameterVar)operand2;
             // Two outputs or two inputs give null; otherwise swap so p1 is the operand whose
-            // output flag is false.
+            // output flag is true.
             if (p1.output == p2.output)
                 return null;
-            else if (p1.output)
+            else if (!p1.output)
             {
                 ParameterVar tmp = p1;
                 p1 = p2;
