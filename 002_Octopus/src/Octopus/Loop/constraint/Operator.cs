@@ -109,7 +109,7 @@ namespace Octopus.Loop.constraint
             else
             {
                 // par2 -> par1
-                ExternalSourceData propagate = ctx.EvalContext.GetPropagate(par1.paramId);
+                ExternalSourceData propagate = ctx.EvalContext.GetReceiver(par1.paramId);
                 if (exclusive && propagate.Plugs.Count != 1)
                 {
                     // only one plug
