@@ -66,12 +66,12 @@ namespace Octopus.Loop.graph
         public bool addNode(TNODE n)
         {
             // A duplicate id returns false; a new id with data already present makes
-            // Dictionary.Add throw after the node is already stored.
+            // Dictionary.Add throw before the node is stored.
             if (nodes.ContainsKey(n.Id))
                 return false;
-            nodes.Add(n.Id, n);
             if (n.Data != null)
                 node_assoc_mapping.Add(n.Data, n);
+            nodes.Add(n.Id, n);
             return true;
         }
         
@@ -328,13 +328,15 @@ namespace Octopus.Loop.graph
         }
 
         /// <summary>
-        /// Equals the node count, so after a removal it can repeat an id still in use, and addNode
-        /// would then refuse it.
+        /// Starts at the node count and moves up to the first id that no node uses yet.
         /// </summary>
         public int getNextUID()
         {
             // the id space is not conserved atm
-            return nodes.Count;
+            int id = nodes.Count;
+            while (nodes.ContainsKey(id))
+                ++id;
+            return id;
         }
 
         /// <summary>
