@@ -140,7 +140,7 @@ namespace Octopus.Loop.graph
                             IGH_DocumentObject obj = GrasshopperGraphUtils.getParameterParent(sources[k]);
 
                             //now we determine if the source param parent object is also in our link list
-                            if (duplicated.ContainsKey(obj.InstanceGuid))
+                            if (obj != null && duplicated.ContainsKey(obj.InstanceGuid))
                             {
                                 list.Add(sources[k]);
                             }
@@ -170,7 +170,7 @@ namespace Octopus.Loop.graph
                             IGH_DocumentObject obj = GrasshopperGraphUtils.getParameterParent(tars[k]);
 
                             //now we determine if the target param parent object is also in our link list
-                            if (!duplicated.ContainsKey(obj.InstanceGuid))
+                            if (obj == null || !duplicated.ContainsKey(obj.InstanceGuid))
                             {
                                 RhinoApp.WriteLine("invalid out edge found.");
                             }
