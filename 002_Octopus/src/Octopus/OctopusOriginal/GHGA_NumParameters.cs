@@ -18,7 +18,7 @@ namespace Octopus.OctopusOriginal
     /// they raise PropertyChanged and ask the GA or its view model to redraw.
     /// </summary>
     [Serializable]
-    public class GHGA_NumParameters
+    public class GHGA_NumParameters : INotifyPropertyChanged
     {
         
         /// <summary>
@@ -303,6 +303,7 @@ namespace Octopus.OctopusOriginal
             objType = ObjectiveType.GH;
         }
 
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected void RaisePropertyChanged(string property)
