@@ -191,7 +191,7 @@ namespace Octopus.OctopusOriginal
             // links.
             if (m_active)
             {
-                if (m_target == null)
+                if (m_target == null || m_source == null)
                 {
                     return GH_ObjectResponse.Release;
                 }
