@@ -2286,11 +2286,11 @@ namespace Octopus.OctopusOriginal
                 // A zero range would divide by zero above. Instead the axis starts at 0 and the
                 // shared value lands at the full length. Example: all axis-1 values equal to 4
                 // give cc1 = 25 and a coordinate of 100.
-                if (maxo1 == mino1) { cc1 = maximumSize / (maxo1); mino1 = 0; }
-                if (maxo2 == mino2) { cc2 = maximumSize / (maxo2); mino2 = 0; }
-                if (maxo3 == mino3) { cc3 = maximumSize / (maxo3); mino3 = 0; }
-                if (maxo4 == mino4) { cc4 = 250 / (maxo4); mino4 = 0; }
-                if (maxo5 == mino5) { cc5 = (1 / (maxo5)); mino5 = 0; }
+                if (maxo1 == mino1) { cc1 = maximumSize / (maxo1 != 0 ? maxo1 : 1); mino1 = 0; }
+                if (maxo2 == mino2) { cc2 = maximumSize / (maxo2 != 0 ? maxo2 : 1); mino2 = 0; }
+                if (maxo3 == mino3) { cc3 = maximumSize / (maxo3 != 0 ? maxo3 : 1); mino3 = 0; }
+                if (maxo4 == mino4) { cc4 = 250 / (maxo4 != 0 ? maxo4 : 1); mino4 = 0; }
+                if (maxo5 == mino5) { cc5 = (1 / (maxo5 != 0 ? maxo5 : 1)); mino5 = 0; }
 
 
 
@@ -3856,6 +3856,12 @@ namespace Octopus.OctopusOriginal
 
                                         }
 
+                                        foreach (Point3f p3f in gg.solutionMesh.Vertices)
+                                        {
+                                            Point3d p3d = (Point3d)p3f;
+                                            pts2.Add(new Point3D(p3d.X + pts[0].X, p3d.Y + pts[0].Y, p3d.Z + pts[0].Z));
+                                        }
+
                                         MeshGeometry3D meshGeometry = new MeshGeometry3D
                                         {
                                             Positions = pts2,
@@ -3928,6 +3934,12 @@ namespace Octopus.OctopusOriginal
                                             intcoll.Add(Face.B);
                                             intcoll.Add(Face.C);
 
+                                        }
+
+                                        foreach (Point3f p3f in gg.solutionMesh.Vertices)
+                                        {
+                                            Point3d p3d = (Point3d)p3f;
+                                            pts2.Add(new Point3D(p3d.X + pts[0].X, p3d.Y + pts[0].Y, p3d.Z + pts[0].Z));
                                         }
 
                                         MeshGeometry3D meshGeometry = new MeshGeometry3D
@@ -4040,6 +4052,12 @@ namespace Octopus.OctopusOriginal
 
                                             }
 
+                                            foreach (Point3f p3f in gg.solutionMesh.Vertices)
+                                            {
+                                                Point3d p3d = (Point3d)p3f;
+                                                pts2.Add(new Point3D(p3d.X + pts[0].X, p3d.Y + pts[0].Y, p3d.Z + pts[0].Z));
+                                            }
+
                                             MeshGeometry3D meshGeometry = new MeshGeometry3D
                                             {
                                                 Positions = pts2,
@@ -4148,6 +4166,12 @@ namespace Octopus.OctopusOriginal
                                                 intcoll.Add(Face.C);
                                             }
 
+                                            foreach (Point3f p3f in gg.solutionMesh.Vertices)
+                                            {
+                                                Point3d p3d = (Point3d)p3f;
+                                                pts2.Add(new Point3D(p3d.X + pts[0].X, p3d.Y + pts[0].Y, p3d.Z + pts[0].Z));
+                                            }
+
                                             MeshGeometry3D meshGeometry = new MeshGeometry3D
                                             {
                                                 Positions = pts2,
@@ -4251,6 +4275,12 @@ namespace Octopus.OctopusOriginal
                                                 intcoll.Add(Face.C);
                                             }
 
+                                            foreach (Point3f p3f in gg.solutionMesh.Vertices)
+                                            {
+                                                Point3d p3d = (Point3d)p3f;
+                                                pts2.Add(new Point3D(p3d.X + pts[0].X, p3d.Y + pts[0].Y, p3d.Z + pts[0].Z));
+                                            }
+
                                             MeshGeometry3D meshGeometry = new MeshGeometry3D
                                             {
                                                 Positions = pts2,
@@ -4315,7 +4345,7 @@ namespace Octopus.OctopusOriginal
                                 containerAncestorsText.Children.Add(new BillboardTextVisual3D()
                                 {
                                     Text = gg.rank.ToString(),
-                                    Position = new Point3D(gg.displayPos[0] + 4, gg.displayPos[1] + 4, gg.displayPos[2] + 4),
+                                    Position = new Point3D(pts[0].X + 4, pts[0].Y + 4, pts[0].Z + 4),
                                     DepthOffset = 0.0001
                                 });
                             }
