@@ -452,7 +452,7 @@ namespace Octopus.OctopusOriginal
                 }
                 else
                 {
-                    if (ga.mainInteractionForm.stateInconsistent == false)
+                    if (ga.mainInteractionForm != null && ga.mainInteractionForm.stateInconsistent == false)
                     {
                         ga.mainInteractionForm.stateInconsistent = true;
                         System.Windows.Forms.MessageBox.Show("Solution flag is not valid. To initialize octopus, please setup a valid configuration.");
