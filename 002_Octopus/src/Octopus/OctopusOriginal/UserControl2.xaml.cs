@@ -1142,10 +1142,10 @@ namespace Octopus.OctopusOriginal
             {
                 ga.m_failedToEvaluate.RemoveAt(mainViewModel_.FailedIndexRestore);
                 // FailedIndexMax becomes -1 when the last entry is removed, and FailedIndexRestore
-                // is clamped to it. The Count > index check above then blocks further restores and
-                // deletes.
+                // is clamped to it, but never below 0. The Count > index check above then blocks
+                // further restores and deletes.
                 mainViewModel_.FailedIndexMax = ga.m_failedToEvaluate.Count - 1;
-                mainViewModel_.FailedIndexRestore = Math.Min(mainViewModel_.FailedIndexMax, mainViewModel_.FailedIndexRestore);
+                mainViewModel_.FailedIndexRestore = Math.Max(0, Math.Min(mainViewModel_.FailedIndexMax, mainViewModel_.FailedIndexRestore));
                 mainViewModel_.UpdateUIfields();
             }
         }
