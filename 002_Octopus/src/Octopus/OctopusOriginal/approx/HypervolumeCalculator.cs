@@ -350,6 +350,8 @@ namespace Octopus.OctopusOriginal.approx
 
                 do
                 {
+                    rightBoundCounter = 0;
+                    leftBoundCounter = 0;
                     for (int i = 0; i < end; ++i)
                     {
                         int result = containsBoundary( points[i], regionLow, split );
