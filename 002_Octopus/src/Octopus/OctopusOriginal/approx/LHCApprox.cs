@@ -119,7 +119,7 @@ namespace Octopus.OctopusOriginal.approx
                 // log(22000), about 10.
                 logFactor = System.Math.Log( 2.0 * points.Count * (1.0 + gamma) / (delta * gamma) );
                 double VHkMax = double.MaxValue;
-                Point worstContributor = null;
+                Point worstContributor = removedPoints.Count == 1 ? removedPoints[0] : null;
                 int R = 0;
                 // Each round keeps only points whose contribution cannot be proven larger than the
                 // current minimum.
@@ -296,12 +296,8 @@ namespace Octopus.OctopusOriginal.approx
             {
                 public int Compare( Point o1, Point o2 )
                 {
-                    // Never returns 0, so equal volumes are not treated as equal; List.Sort can
-                    // behave badly with that.
-                    if (o1.overlappingVolume > o2.overlappingVolume)
-                        return -1;
-                    else
-                        return 1;
+                    // Orders by descending overlapping volume; equal volumes compare as equal.
+                    return o2.overlappingVolume.CompareTo( o1.overlappingVolume );
                 }
             }
         }
