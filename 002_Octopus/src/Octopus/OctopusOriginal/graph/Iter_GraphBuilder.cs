@@ -194,7 +194,7 @@ namespace Octopus.OctopusOriginal.graph
                         {
                             nodes.Enqueue(tmp);
                         }
-                        if (!s_ex.ContainsKey(tmp.grasshopper_object.InstanceGuid))
+                        if (tmp != null && !s_ex.ContainsKey(tmp.grasshopper_object.InstanceGuid))
                         {
                             s_ex.Add(tmp.grasshopper_object.InstanceGuid, 0);
                         }
