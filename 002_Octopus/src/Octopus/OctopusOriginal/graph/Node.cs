@@ -84,6 +84,8 @@ namespace Octopus.OctopusOriginal.graph
             // AddSource's own duplicate handling.
             if (grasshopper_object is GH_Component)
             { ((GH_Component)grasshopper_object).Params.Input[p_id].AddSource(p); }
+            else if (grasshopper_object is IGH_Param)
+            { ((IGH_Param)grasshopper_object).AddSource(p); }
         }
 
         
