@@ -52,7 +52,7 @@ namespace Octopus.OctopusOriginal.graph
                     _llink[n] = _llink[n] <= _llink[sn.id] ? _llink[n] : _llink[sn.id];
                 }
                 else if (_s.Contains( sn.id ))
-                    _llink[n] = _llink[n] <= _llink[sn.id] ? _llink[n] : _inds[sn.id];
+                    _llink[n] = _llink[n] <= _inds[sn.id] ? _llink[n] : _inds[sn.id];
             }
 
             // A node whose lowlink still equals its own index is a root; everything above it on
