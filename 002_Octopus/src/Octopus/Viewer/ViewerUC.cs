@@ -35,7 +35,7 @@ namespace Octopus.Viewer
 
         /// <summary>
         /// These hold the solution objects, not viewports, so they outlast a rebuild.
-        /// InsertSolutions redraws the plain-selection border from selection.
+        /// InsertSolutions redraws the final-pick and plain-selection borders from them.
         /// </summary>
         public List<object> selection;
         public List<object> selectionFinal;
@@ -270,6 +270,7 @@ namespace Octopus.Viewer
                     if (selection.Contains(o))
                     {
                         selection.Remove(o);
+                        viewport.BorderThickness = new Thickness(0);
                     }
                     else
                     {
@@ -303,13 +304,19 @@ namespace Octopus.Viewer
             if(selection.Contains(o))
             {
                 selection.Remove(o);
-                viewport.BorderThickness = new Thickness(0);
+                if (!selectionFinal.Contains(o))
+                {
+                    viewport.BorderThickness = new Thickness(0);
+                }
                 return;
             }
 
             selection.Add(o);
 
-            selectVP(viewport);
+            if (!selectionFinal.Contains(o))
+            {
+                selectVP(viewport);
+            }
         }
 
         private void OnVpDblClick(object sender, MouseButtonEventArgs e)
@@ -397,7 +404,11 @@ namespace Octopus.Viewer
 
                     vpMatrix[rowIndex][colIndex].ZoomExtents(0); // needs to be called after viewport is part of scene
 
-                    if(selection.Contains(currentListOfObjects[objectIndex]))
+                    if(selectionFinal.Contains(currentListOfObjects[objectIndex]))
+                    {
+                        selectVPforFinal(vpMatrix[rowIndex][colIndex]);
+                    }
+                    else if(selection.Contains(currentListOfObjects[objectIndex]))
                     {
                         selectVP(vpMatrix[rowIndex][colIndex]);
                     }
@@ -734,7 +745,7 @@ namespace Octopus.Viewer
         /// </summary>
         private void colCountDown_Click(object sender, RoutedEventArgs e)
         {
-            columnCount--;
+            columnCount = Math.Max(1, columnCount - 1);
             RaisePropertyChanged("ColumnCount");
             updateMatrix();
         }
@@ -748,7 +759,7 @@ namespace Octopus.Viewer
 
         private void rowHeightDown_Click(object sender, RoutedEventArgs e)
         {
-            rowHeight -= 10;
+            rowHeight = Math.Max(10, rowHeight - 10);
             RaisePropertyChanged("RowHeight");
             updateMatrix();
         }
