@@ -74,6 +74,7 @@ namespace Octopus.ghEncog
                     byte[] rawBytes = reader.GetByteArray("GH_EncogANN_binaryCompressed");
                     var ms = new MemoryStream(Decompress(rawBytes));
                     var f = new BinaryFormatter();
+                    f.Binder = new NetworkBinder();
                     this.Value = (BasicNetwork)f.Deserialize(ms);
                     ms.Close();
                     return base.Read(reader);
@@ -91,6 +92,7 @@ namespace Octopus.ghEncog
             if (reader.TryGetString("GH_EncogANN_binary", ref ttt))
             {
                 IFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new NetworkBinder();
                 System.IO.MemoryStream stream = new System.IO.MemoryStream(Convert.FromBase64String(ttt));
 
 
@@ -136,6 +138,29 @@ namespace Octopus.ghEncog
 
 
             return base.Write(writer);
+        }
+
+        private sealed class NetworkBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                string simple = new System.Reflection.AssemblyName(assemblyName).Name;
+                System.Reflection.Assembly encog = typeof(BasicNetwork).Assembly;
+                Type t = null;
+                if (simple == encog.GetName().Name) t = encog.GetType(typeName);
+                else if (simple == typeof(object).Assembly.GetName().Name) t = typeof(object).Assembly.GetType(typeName);
+                if (t == null || !IsAllowed(t, encog))
+                    throw new SerializationException("Type not permitted in network data: " + typeName);
+                return t;
+            }
+
+            private static bool IsAllowed(Type t, System.Reflection.Assembly encog)
+            {
+                if (t.IsArray) return IsAllowed(t.GetElementType(), encog);
+                if (t.IsGenericType && !t.GetGenericArguments().All(a => IsAllowed(a, encog))) return false;
+                if (t.Assembly == encog) return true;
+                return t.IsPrimitive || t == typeof(string) || t == typeof(object) || t == typeof(decimal) || t == typeof(DateTime) || t.Namespace == "System.Collections.Generic";
+            }
         }
 
         private byte[] Compress(byte[] raw)
