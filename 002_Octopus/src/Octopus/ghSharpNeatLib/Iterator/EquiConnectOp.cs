@@ -38,9 +38,9 @@ namespace Octopus.ghSharpNeatLib.Iterator
                 {
                     return null;
                 }
-                // After the swap, first has output false and second has output true, so argument
+                // After the swap, first has output true and second has output false, so argument
                 // order does not matter.
-                if (first.output)
+                if (!first.output)
                 {
                     ParameterVar tmp = first;
                     first = second;
