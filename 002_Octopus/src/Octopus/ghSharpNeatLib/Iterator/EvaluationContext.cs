@@ -541,6 +541,9 @@ namespace Octopus.ghSharpNeatLib.Iterator {
                     if (new_props_data.ContainsKey(current.Plugs[j].Id)) {
                         current_data.addPlug(new_props_data[current.Plugs[j].Id]);
                     }
+                    else if (new_ctrls_data.ContainsKey(current.Plugs[j].Id)) {
+                        current_data.addPlug(new_ctrls_data[current.Plugs[j].Id]);
+                    }
                 }
 
                 // Receivers intersect their nodes with both the chosen propagates and the chosen
