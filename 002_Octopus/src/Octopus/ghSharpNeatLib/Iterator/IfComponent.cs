@@ -197,12 +197,13 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
             {
                 // If input
                 int pindex = (index - 1) * 2;
-                // The ids take Propagate.ParamCount at the moment of creation, so they stay
-                // distinct only while that count grows with each added input.
-                if_inParamId = "II" + Propagate.ParamCount;
-                if_outParamId = "IO" + Propagate.ParamCount;
-                else_inParamId = "EI" + Propagate.ParamCount;
-                else_outParamId = "EO" + Propagate.ParamCount;
+                // The ids take the first number from Propagate.ParamCount upwards that no existing
+                // propagate id uses, so they stay distinct after inputs are removed.
+                int idNumber = NextFreeParamNumber();
+                if_inParamId = "II" + idNumber;
+                if_outParamId = "IO" + idNumber;
+                else_inParamId = "EI" + idNumber;
+                else_outParamId = "EO" + idNumber;
                 // The registrations run later through the managers, so the lambdas capture the ids
                 // and pindex computed here.
                 RegisterPropagate((ExternalParameterManager mngr) => 
@@ -219,9 +220,9 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
                 // Propagate parameters take position index - 1 in each unit, matching the query
                 // slot that CreateBehavior fills from input index.
                 AddPrameterToUnit(if_inParamId, ParamSide.Propagate, UNIT_NAME_IF, index - 1);
-                AddPrameterToUnit(if_outParamId, ParamSide.Receiver, UNIT_NAME_IF, index - PROPAGATE_OFFSET);
+                AddPrameterToUnit(if_outParamId, ParamSide.Receiver, UNIT_NAME_IF, index - 1 + PROPAGATE_OFFSET);
                 AddPrameterToUnit(else_inParamId, ParamSide.Propagate, UNIT_NAME_ELSE, index - 1);
-                AddPrameterToUnit(else_outParamId, ParamSide.Receiver, UNIT_NAME_ELSE, index - PROPAGATE_OFFSET);
+                AddPrameterToUnit(else_outParamId, ParamSide.Receiver, UNIT_NAME_ELSE, index - 1 + PROPAGATE_OFFSET);
             }
             else if (side == GH_ParameterSide.Output)
             {
@@ -291,6 +292,29 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
             success = false;
         }
         return success;
+    }
+
+    private int NextFreeParamNumber()
+    {
+        int n = Propagate.ParamCount;
+        while (true)
+        {
+            bool used = false;
+            for (int i = 0; i < Propagate.ParamCount; ++i)
+            {
+                var id = Propagate.Params[i].Id;
+                if (Equals(id, "II" + n) || Equals(id, "EI" + n))
+                {
+                    used = true;
+                    break;
+                }
+            }
+            if (!used)
+            {
+                return n;
+            }
+            ++n;
+        }
     }
 
     public void VariableParameterMaintenance()
