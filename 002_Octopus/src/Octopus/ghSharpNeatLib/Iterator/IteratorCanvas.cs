@@ -390,7 +390,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
             // we render the wire updates
             this.areas.render(new IterCanvasRenderArgs(this, null, g, IteratorCanvas.Render_Channel.WIRES));
             // Panel and surrogate wires go first so the nodes are drawn over them.
-            for (int i = 0; i < this.active_document.Surrogates.Count; i++) this.active_document.Surrogates[i].Layout.render(new IterCanvasRenderArgs(this, null, g, IteratorCanvas.Render_Channel.WIRES));
+            for (int i = 0; this.active_document != null && i < this.active_document.Surrogates.Count; i++) this.active_document.Surrogates[i].Layout.render(new IterCanvasRenderArgs(this, null, g, IteratorCanvas.Render_Channel.WIRES));
 
             // event report
             if (this.PreRenderObject != null) this.PreRenderObject(this, EventArgs.Empty);
@@ -408,7 +408,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
             }
 
             // Surrogate bodies are drawn after all nodes so they sit on top.
-            for (int i = 0; i < this.active_document.Surrogates.Count; i++) this.active_document.Surrogates[i].Layout.render(new IterCanvasRenderArgs(this, null, g, IteratorCanvas.Render_Channel.OBJECTS));
+            for (int i = 0; this.active_document != null && i < this.active_document.Surrogates.Count; i++) this.active_document.Surrogates[i].Layout.render(new IterCanvasRenderArgs(this, null, g, IteratorCanvas.Render_Channel.OBJECTS));
 
             // event report
             if (this.PostRenderObject != null) this.PostRenderObject(this, EventArgs.Empty);
@@ -672,7 +672,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
 
                 // Wires are not highlighted while the pointer is over a parameter, so highlighting
                 // agrees with the press priority in OnMouseDown.
-                if (this.active_document.FindParameter(pos, 10, IteratorDocument.PARAM_SIDE.INOUT) == null)
+                if (this.active_document != null && this.active_document.FindParameter(pos, 10, IteratorDocument.PARAM_SIDE.INOUT) == null)
                 {
                     IterEdge wire = this.active_document.FindWireAtPoint(pos, 10.0f);
                     if (wire != null)
