@@ -976,6 +976,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
             if (reader.TryGetString("NeatGenome_binary", ref serStr_binData))
             {
                 IFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new NeatGenomeBinder();
                 MemoryStream ms = new MemoryStream(Convert.FromBase64String(serStr_binData));
                 try
                 {
@@ -988,6 +989,33 @@ namespace Octopus.ghSharpNeatLib.Iterator
             }
             #endregion
             return super;
+        }
+
+        /// <summary>
+        /// Restricts embedded genome data to genome types, primitives and plain collections of them
+        /// </summary>
+        private sealed class NeatGenomeBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAllowed(type))
+                    throw new SerializationException("Type not permitted: " + typeName);
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsPrimitive || type == typeof(string) || type == typeof(System.Collections.ArrayList))
+                    return true;
+                if (type.Assembly == typeof(SharpNeatLib.NeatGenome.NeatGenome).Assembly)
+                    return !typeof(Delegate).IsAssignableFrom(type);
+                if (type.IsGenericType && type.Namespace == "System.Collections.Generic")
+                    return type.GetGenericArguments().All(IsAllowed);
+                return false;
+            }
         }
 
         #endregion
