@@ -29,8 +29,8 @@ namespace Octopus.ghSharpNeatLib.Iterator
         private Graph<IterNode,IterEdge,double> graph;
         private List<ExternalParameter> propagateParams;
         /// <summary>
-        /// Keyed by ExternalParameter.Id. It is filled only in SetData, so addPropagate and the
-        /// Propagate setter do not update it, and GetPropagate throws KeyNotFoundException for ids
+        /// Keyed by ExternalParameter.Id. It is filled in SetData and addPropagate, so the
+        /// Propagate setter does not update it, and GetPropagate throws KeyNotFoundException for ids
         /// that are not in it.
         /// </summary>
         private Dictionary<string, ExternalParameter> propagateParamMap;
@@ -454,6 +454,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
             if (!propagateParams.Contains(prop))
             {
                 propagateParams.Add(prop);
+                propagateParamMap[prop.Id] = prop;
                 onChanged(EventArgs.Empty);
                 return true;
             }
@@ -1167,7 +1168,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
             {
                 IterNode n = (IterNode)this.graph.getNode(kvp.Key);
 
-                if (kvp.Value == EvaluationContext.NodeEvalState.NoEval || kvp.Value == EvaluationContext.NodeEvalState.DataProvider)
+                if (kvp.Value != EvaluationContext.NodeEvalState.NoEval && kvp.Value != EvaluationContext.NodeEvalState.DataProvider)
                 {
                     docObj.Add(n.GHObject);
                     // Maps a Grasshopper guid back to the graph node id. Add throws if two nodes
@@ -1282,7 +1283,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
             {
                 IterNode n = (IterNode)this.graph.getNode(kvp.Key);
 
-                // Selects the nodes opposite to the ones PrepareThreadData copies.
+                // Selects the same nodes that PrepareThreadData copies.
                 if (kvp.Value != EvaluationContext.NodeEvalState.NoEval && kvp.Value != EvaluationContext.NodeEvalState.DataProvider)
                 {
                     nodeIds.Add(n.GHObject.InstanceGuid);
