@@ -88,6 +88,8 @@ namespace Octopus.ghSharpNeatLib.Iterator
             }
 
             Object obj = branch[0];
+            if (obj == null)
+                return false;
             if (typeof(T).Equals(obj.GetType()))
             {
                 item = (T)obj;
@@ -241,7 +243,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
             catch (Exception exc)
             {
                 RhinoApp.WriteLine(exc.ToString());
-
+                return false;
             }
             return true;
         }
