@@ -240,7 +240,10 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph
         // Gets the next unused unique id
         public int getNextUID()
         {
-            return nodes.Count;
+            int id = nodes.Count;
+            while (nodes.ContainsKey(id))
+                ++id;
+            return id;
         }
 
         public override int nodeCount()
