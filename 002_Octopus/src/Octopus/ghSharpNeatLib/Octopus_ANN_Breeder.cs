@@ -562,12 +562,14 @@ namespace Octopus.ghSharpNeatLib
                             try
                             {
                                 // The dialog lives on its own STA thread with its own Dispatcher,
-                                // so it is updated only through BeginInvoke. The lambda captures
-                                // the history lists by reference and reads them later on the UI
-                                // thread, while this loop may keep adding to them.
-                                interfaceWindow_par.BeginInvoke(new Action(() => {
-
-                                    interfaceWindow_par.Controls["parWindowStatusTextBox"].Text =
+                                // so it is updated only through BeginInvoke. The status text and
+                                // copies of the history lists are taken here, so the UI thread
+                                // never reads data this loop keeps changing.
+                                var fitnessHistorySnapshot = new List<double>(fitnessHistory);
+                                var fitnessHistoryLowerBoundSnapshot = new List<double>(fitnessHistoryLowerBound);
+                                var moFitnessHistorySnapshot = new List<List<double>>(moFitnessHistory);
+                                var moFitnessHistoryLowerBoundSnapshot = new List<List<double>>(moFitnessHistoryLowerBound);
+                                string statusText =
                                         "Evolutionary Learning" +
                                         "\r\n" +
                                         "\r\nFile: " + filename + "" +
@@ -591,26 +593,29 @@ namespace Octopus.ghSharpNeatLib
                                         "\r\nof which with low fitness: " + lowfits + "" +
                                         "\r\nMemory available: " + freePercent + ""
                                         ;
+                                interfaceWindow_par.BeginInvoke(new Action(() => {
+
+                                    interfaceWindow_par.Controls["parWindowStatusTextBox"].Text = statusText;
 
 
                                     if (neatPar.multiobjective)
                                     { //multiple fitnesses in population
 
-                                        if (moFitnessHistory.Count > 0)//save fitness over time for each fitness in the population at given time
+                                        if (moFitnessHistorySnapshot.Count > 0)//save fitness over time for each fitness in the population at given time
                                         {
                                             // For multi-objective runs, each objective's history
                                             // is pulled out by column. The first objective
                                             // replaces the graph and each further objective is
                                             // added as another series.
-                                            for (int multiFitnessID = 0; multiFitnessID < moFitnessHistory[0].Count; multiFitnessID++)
+                                            for (int multiFitnessID = 0; multiFitnessID < moFitnessHistorySnapshot[0].Count; multiFitnessID++)
                                             {
                                                 //save fitness selection
                                                 List<double> hiNfitnessInSituation = new List<double>();
                                                 List<double> loNfitnessInSituation = new List<double>();
-                                                for (int situation = 0; situation < moFitnessHistory.Count; situation++)
+                                                for (int situation = 0; situation < moFitnessHistorySnapshot.Count; situation++)
                                                 {
-                                                    hiNfitnessInSituation.Add(moFitnessHistory[situation][multiFitnessID]);
-                                                    loNfitnessInSituation.Add(moFitnessHistoryLowerBound[situation][multiFitnessID]);
+                                                    hiNfitnessInSituation.Add(moFitnessHistorySnapshot[situation][multiFitnessID]);
+                                                    loNfitnessInSituation.Add(moFitnessHistoryLowerBoundSnapshot[situation][multiFitnessID]);
                                                 }
                                                 if (multiFitnessID == 0)
                                                 {
@@ -627,11 +632,11 @@ namespace Octopus.ghSharpNeatLib
                                     {
                                         if (neatPar.noveltySearch)
                                         {
-                                            interfaceWindow_par.setGraph(fitnessHistory,fitnessHistoryLowerBound);
+                                            interfaceWindow_par.setGraph(fitnessHistorySnapshot,fitnessHistoryLowerBoundSnapshot);
                                         }
                                         else
                                         { //save fitness as history
-                                            interfaceWindow_par.setGraph(fitnessHistory, fitnessHistoryLowerBound);
+                                            interfaceWindow_par.setGraph(fitnessHistorySnapshot, fitnessHistoryLowerBoundSnapshot);
                                         }
 
                                     }
