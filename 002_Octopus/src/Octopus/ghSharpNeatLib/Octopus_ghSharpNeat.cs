@@ -317,6 +317,7 @@ namespace Octopus.ghSharpNeatLib
             if (reader.TryGetString("NeatGenome_binary", ref neatGenomeContent))
             {
                 IFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new NetworkBinder();
                 
                 MemoryStream stream = new MemoryStream(Convert.FromBase64String(neatGenomeContent));
                 try
@@ -341,6 +342,7 @@ namespace Octopus.ghSharpNeatLib
             if (reader.TryGetString("NeatGenomePhenoMeshes_binary", ref neatGenomeContent_pheno))
             {
                 IFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new NetworkBinder();
 
                 MemoryStream stream = new MemoryStream(Convert.FromBase64String(neatGenomeContent_pheno));
                 try
@@ -365,6 +367,47 @@ namespace Octopus.ghSharpNeatLib
             }
 
             return base.Read(reader);
+        }
+
+
+        private sealed class NetworkBinder : SerializationBinder
+        {
+            private static readonly System.Reflection.Assembly[] allowed = new System.Reflection.Assembly[]
+            {
+                typeof(object).Assembly, typeof(NeatGenome).Assembly, typeof(GH_Network).Assembly, typeof(Mesh).Assembly
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type t = null;
+                string simpleName = new System.Reflection.AssemblyName(assemblyName).Name;
+                foreach (System.Reflection.Assembly asm in allowed)
+                {
+                    if (t == null && asm.GetName().Name == simpleName)
+                        t = asm.GetType(typeName, false);
+                }
+                if (t == null)
+                    t = Type.GetType(typeName + ", " + assemblyName, false);
+                if (t == null || !IsAllowed(t))
+                    throw new SerializationException("Type not allowed: " + typeName);
+                return t;
+            }
+
+            private static bool IsAllowed(Type t)
+            {
+                if (t.IsArray)
+                    return IsAllowed(t.GetElementType());
+                if (t.IsGenericType)
+                {
+                    foreach (Type a in t.GetGenericArguments())
+                        if (!IsAllowed(a))
+                            return false;
+                }
+                if (typeof(Delegate).IsAssignableFrom(t) || t.FullName == "System.DelegateSerializationHolder"
+                    || (t.Namespace != null && t.Namespace.StartsWith("System.Security")))
+                    return false;
+                return Array.IndexOf(allowed, t.Assembly) >= 0;
+            }
         }
 
 
