@@ -98,9 +98,9 @@ namespace Octopus.ghSharpNeatLib
             if (ceL.Count != weights.Count) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Number of connection end indices does not match the number of connection weights"); ;
             if (csL.Count != ceL.Count) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Number of connection start indices does not match the number of connection end indices"); ;
 
-            if (iNodes.Count != iNodesTypes.Count) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Number of input neurons does not match the number of input neuron types");
-            if (oNodes.Count != oNodesTypes.Count) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Number of output neurons does not match the number of output neuron types");
-            if (hNodes.Count != hNodesTypes.Count) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Number of hidden neurons does not match the number of hidden neuron types");
+            if (iNodes.Count != iNodesTypes.Count) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Number of input neurons does not match the number of input neuron types"); return; }
+            if (oNodes.Count != oNodesTypes.Count) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Number of output neurons does not match the number of output neuron types"); return; }
+            if (hNodes.Count != hNodesTypes.Count) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Number of hidden neurons does not match the number of hidden neuron types"); return; }
 
             //combine neurons and types lists
             allNeurons.AddRange(iNodes);
