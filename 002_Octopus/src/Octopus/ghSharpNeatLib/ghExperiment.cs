@@ -207,6 +207,7 @@ namespace Octopus.ghSharpNeatLib
             {
                 // When no behaviour list is supplied, the objectives are copied in, so the
                 // behaviour characterisation is never left empty after valid fitness.
+                if (behavior.objectives != null)
                 foreach(var v in behavior.objectives)
                 {
                     behavior.behaviorList.Add(v);
