@@ -413,6 +413,8 @@ namespace approx {
         // Searches for a split plane starting at dimension split and moves to the next dimension
         // when neither list has enough values.
         do {
+          j = 0;
+          j2 = 0;
           for (int k = 0; k < i; k++) {
             int res2 = containsBoundary(points[k], regionLow, split);
             if (res2 == 1) {
