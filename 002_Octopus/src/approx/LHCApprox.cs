@@ -80,7 +80,7 @@ namespace approx
             // that is 20.
             double sampleBoundary = 0.5 * (((1 + gamma) * Math.Log(r)) + logFactor) * (point.boundingBoxVolume / delta) * (point.boundingBoxVolume / delta);
             // At least one sample is always taken, so the ratio below never divides by zero.
-            while (point.m_noSamples == 0 || point.m_noSamples < sampleBoundary)
+            while ((point.m_noSamples == 0 || point.m_noSamples < sampleBoundary) && point.m_noSamples < maxNumSamples)
             {
                 if (samplePoint(point))
                     point.m_noSuccessfulSamples++;
@@ -129,7 +129,7 @@ namespace approx
             logFactor = Math.Log(2 * points.Count * (1 + gamma) / (delta * gamma));
 
             double minAC = Double.MaxValue;
-            Point bestPoint = null;
+            Point bestPoint = candidates.Count == 1 ? candidates[0] : null;
             int j_int = 0;
             int index = 0;
             Stopwatch watch = new Stopwatch();
@@ -302,11 +302,8 @@ namespace approx
             {
                 public int Compare(Point o1, Point o2)
                 {
-                    // Sorts descending by overlappingVolume. Never returns 0, even for equal
-                    // volumes.
-                    if (o1.overlappingVolume > o2.overlappingVolume)
-                        return -1;
-                    return 1;
+                    // Sorts descending by overlappingVolume; equal volumes compare as equal.
+                    return o2.overlappingVolume.CompareTo(o1.overlappingVolume);
                 }
             }
 
