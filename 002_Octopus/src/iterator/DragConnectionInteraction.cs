@@ -116,7 +116,7 @@ namespace iterator
 
         public override void onKeyUp(IteratorCanvas c, KeyEventArgs e)
         {
-            if (e.Control)
+            if (e.KeyCode == Keys.ControlKey)
             {
                 ctrl_down = false;
             }
