@@ -74,11 +74,26 @@ namespace iterator
                 int nr = data_values.Length;
                 int idx = 0;
 
-                // Gene pools take values first, in the order they were added, and each pool
+                // Sliders take values first, in the order they were added.
+                foreach (GH_NumberSlider s in numSlider_objects)
+                {
+                    if (idx >= nr)
+                    {
+                        return;
+                    }
+                    else
+                    {
+                        // The slider receives the raw value with no clamping; the decimal cast
+                        // throws OverflowException for NaN, infinity or huge values.
+                        s.Slider.Value = (decimal)data_values[idx++];
+                    }
+                }
+
+                // Gene pools follow the sliders, in the order they were added, and each pool
                 // consumes as many values as it has genes.
                 foreach (GalapagosGeneListObject g in gene_objects)
                 {
-                    // If the array runs out, the remaining pools and sliders keep their current
+                    // If the array runs out, the remaining pools keep their current
                     // values.
                     if (idx >= nr) break;
 
@@ -105,21 +120,6 @@ namespace iterator
                             curValue = (curValue - minValue) / range;
 
                         g.set_NormalisedValue(i, curValue);
-                    }
-                }
-
-                // Sliders follow the genes, using the values that remain after all pools.
-                foreach (GH_NumberSlider s in numSlider_objects)
-                {
-                    if (idx >= nr)
-                    {
-                        return;
-                    }
-                    else
-                    {
-                        // The slider receives the raw value with no clamping; the decimal cast
-                        // throws OverflowException for NaN, infinity or huge values.
-                        s.Slider.Value = (decimal)data_values[idx++];
                     }
                 }
             }
