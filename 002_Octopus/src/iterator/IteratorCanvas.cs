@@ -234,7 +234,7 @@ namespace iterator
 
             areas.render(new IterCanvasRenderArgs(this, null, g, Render_Channel.WIRES));
             
-            for (int i = 0; i < active_document.Surrogates.Count; i++)
+            for (int i = 0; active_document != null && i < active_document.Surrogates.Count; i++)
             {
                 active_document.Surrogates[i].Layout.render(new IterCanvasRenderArgs(this, null, g, Render_Channel.WIRES));
             }
@@ -254,7 +254,7 @@ namespace iterator
             {
                 RhinoApp.WriteLine(e.Message);
             }
-            for (int i = 0; i < active_document.Surrogates.Count; i++)
+            for (int i = 0; active_document != null && i < active_document.Surrogates.Count; i++)
             {
                 active_document.Surrogates[i].Layout.render(new IterCanvasRenderArgs(this, null, g, Render_Channel.OBJECTS));
             }
@@ -512,7 +512,7 @@ namespace iterator
                 ctx_timer.stop();
                 active_interaction.onMouseMove(this, e);
             }
-            else
+            else if (active_document != null)
             {
                 var pt = active_camera.getPointOnCanvas(e.Location);
                 if (active_highlight != null)
