@@ -995,7 +995,7 @@ namespace iterator
 
 			for (int i = 0; i < count; i++)
 			{
-				GH_IReader chunk_param = reader.FindChunk("receiver", i);
+				GH_IReader chunk_param = reader.FindChunk("controller", i);
 				if (chunk_param != null)
 				{
 					string id = chunk_param.GetString("id");
