@@ -54,6 +54,10 @@ namespace iterator
             propagateParamMap = new Dictionary<string, ExternalParameter>();
             receiverParamMap = new Dictionary<string, ExternalParameter>();
             controllerMap = new Dictionary<string, IterController>();
+
+            surrogate_propagates = new List<IterSurrogate>();
+            in_parameter_id_map = new Dictionary<Guid, NodeParameter>();
+            out_parameter_id_map = new Dictionary<Guid, NodeParameter>();
             
         }
 
@@ -403,11 +407,12 @@ namespace iterator
 
         public bool addPropagate(ExternalParameter prop)
         {
-            // Contains uses the parameter's equality. The id map is not updated, so GetPropagate
-            // misses parameters added this way until SetData runs again.
+            // Contains uses the parameter's equality. The id map is updated as well, so
+            // GetPropagate finds parameters added this way.
             if(!this.propagateParams.Contains(prop))
             {
                 this.propagateParams.Add(prop);
+                this.propagateParamMap[prop.Id] = prop;
                 this.onChanged(new EventArgs());
                 return true;;
             }
