@@ -216,9 +216,9 @@ namespace iterator
                                     }
                                     else
                                     {
-                                        // A warning is raised whenever this branch runs, even if
-                                        // the cast works.
-                                        goo.CastTo<GH_Number>(out val);
+                                        // A warning is raised whenever the cast in this branch
+                                        // works.
+                                        if (!goo.CastTo<GH_Number>(out val) || val == null) throw new InvalidCastException();
                                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Type conversion of collected objective-objects to a number was performed in solution number " + i + ". Please check for correctness!");
                                     }
                                 }
