@@ -66,7 +66,7 @@ namespace iterator{
         /// <exception cref="System.ArgumentException"></exception>
         public bool getDataItem<T>(int index, ref T item) {
             // Reads only the first item of the first branch. An empty branch returns true while
-            // leaving item untouched, and so does a failed cast.
+            // leaving item untouched; a failed cast returns false.
             if (index >= results.Length || index < 0)
                 throw new System.ArgumentException("getDataList: Index out of bounds[" + index + "].");
 
@@ -88,6 +88,7 @@ namespace iterator{
                     item = output;
                     return true;
                 }
+                return false;
             }
 
             return true;
@@ -140,7 +141,7 @@ namespace iterator{
             Type wanted_type = typeof(T);
             if (results[index].type.Equals(wanted_type)) {
                 // The branch is assumed to be a List<T>; if it is not, the cast throws, the error
-                // is logged, and the method still returns true.
+                // is logged, and the method returns false.
                 list.AddRange((List<T>)li);
                 return true;
             }
@@ -161,6 +162,7 @@ namespace iterator{
             }
             } catch (Exception e) {
                 Rhino.RhinoApp.WriteLine(e.ToString());
+                return false;
             }
             return true;
         }
