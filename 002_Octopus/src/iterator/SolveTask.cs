@@ -110,9 +110,8 @@ namespace iterator
                 }
                 catch (Exception e)
                 {
-                    // Rethrowing on a worker thread ends the thread with an unhandled exception,
-                    // and solved is never set.
-                    throw e;
+                    // The error is logged so the remaining queries still run and solved is set.
+                    Rhino.RhinoApp.WriteLine("error executing query: " + e.Message);
                 }
             }
 
