@@ -247,13 +247,14 @@ namespace iterator.cil
                     if (!blocks_checked.Contains(block.Index))
                     {
                         blocks_checked.Add(block.Index);
+                        block_stack_entry_height[block.Index] = block_stack_exit_height[current_block.Index];
                         queue.Enqueue(block);
                     }
                     else
                     {
                         // For a successor that is already queued or processed, the new edge is
                         // checked against the entry height stored for it. A successor that is
-                        // queued but not yet processed still holds the default 0 at this point.
+                        // queued but not yet processed holds the exit height of the edge that queued it.
                         if (block_stack_entry_height[block.Index] != block_stack_exit_height[current_block.Index])
                             throw new System.ArgumentException("Stack size of predecessors not equal");
                     }
@@ -281,15 +282,20 @@ namespace iterator.cil
             variables = new Dictionary<int, Variable>();
             arguments = new Dictionary<int, Argument>();
 
-            // Slot 0 is filled with the declaring type before the declared parameters are added.
-            arguments.Add(0, new Argument(0, md.Method.DeclaringType));
+            // For an instance method, slot 0 is filled with the declaring type before the declared parameters are added.
+            int arg_offset = 0;
+            if (!md.Method.IsStatic)
+            {
+                arguments.Add(0, new Argument(0, md.Method.DeclaringType));
+                arg_offset = 1;
+            }
             ParameterInfo[] method_args = md.Method.GetParameters();
             if (method_args != null && method_args.Length != 0)
             {
                 for (int i = 0; i < method_args.Length; i++)
                 {
                     ParameterInfo p = method_args[i];
-                    Argument arg = new Argument(p.Position, p.ParameterType);
+                    Argument arg = new Argument(p.Position + arg_offset, p.ParameterType);
                     // Arguments are keyed by index, and Dictionary.Add throws if a key is already
                     // present.
                     arguments.Add(arg.Index, arg);
@@ -1257,9 +1263,9 @@ namespace iterator.cil
             }
             else if (instr.Code == OpCodes.Starg || instr.Code == OpCodes.Starg_S)
             {
-                // The operand is unboxed as int for both starg forms. An unknown index returns
+                // The operand is converted to int for both starg forms. An unknown index returns
                 // without popping, which leaves the stack one entry higher.
-                int index = (int)instr.Operand;
+                int index = Convert.ToInt32(instr.Operand);
                 Argument argo = null;
                 arguments.TryGetValue(index, out argo);
                 if (argo == null)
@@ -1480,14 +1486,19 @@ namespace iterator.cil
             Dictionary<int, Variable> variables = new Dictionary<int, Variable>();
             Dictionary<int, Argument> args = new Dictionary<int, Argument>();
 
-            args.Add(0, new Argument(0, md.Method.DeclaringType));
+            int arg_offset = 0;
+            if (!md.Method.IsStatic)
+            {
+                args.Add(0, new Argument(0, md.Method.DeclaringType));
+                arg_offset = 1;
+            }
             ParameterInfo[] method_args = md.Method.GetParameters();
             if (method_args != null && method_args.Length != 0)
             {
                 for (int i = 0; i < method_args.Length; i++)
                 {
                     ParameterInfo p = method_args[i];
-                    Argument arg = new Argument(p.Position, p.ParameterType);
+                    Argument arg = new Argument(p.Position + arg_offset, p.ParameterType);
                     args.Add(arg.Index, arg);
                 }
             }
