@@ -91,18 +91,19 @@ namespace iterator.cil
           // and mark next instruciton as start of block.
           case FlowControl.Branch:
           case FlowControl.Cond_Branch:
-            // The operand is read as an absolute target offset; a branch whose operand is not a
-            // boxed int fails this cast.
-            var operand = (int) ci.Operand;
-            ILInstruction target=null;
-            instruction_map.TryGetValue( operand, out target);
-            if( target==null) {
-              RhinoApp.WriteLine("instruction at offset "+operand+" invalid.");
-              // A target offset that matches no instruction aborts the whole build, so callers
-              // receive null instead of a partial list.
-              return null;
+            // The operand is read as an absolute target offset, or as an array of them for switch.
+            var operands = ci.Operand as int[] ?? new int[] { (int) ci.Operand };
+            foreach( var operand in operands) {
+              ILInstruction target=null;
+              instruction_map.TryGetValue( operand, out target);
+              if( target==null) {
+                RhinoApp.WriteLine("instruction at offset "+operand+" invalid.");
+                // A target offset that matches no instruction aborts the whole build, so callers
+                // receive null instead of a partial list.
+                return null;
+              }
+              target.Leader=true;
             }
-            target.Leader=true;
             ci.End=true;
             if( i+1 < instructions.Count)
               instructions[i+1].Leader=true;
@@ -115,7 +116,7 @@ namespace iterator.cil
               if( i+1 < instructions.Count)
                 targets_of_ins.Add(instructions[i+1].Offset);
             }
-            targets_of_ins.Add(operand);
+            targets_of_ins.AddRange(operands);
             break;
           case FlowControl.Throw:
           case FlowControl.Return:
