@@ -112,13 +112,13 @@ namespace iterator.constraint
                     return new Constant(true);
                 }
             } else {
-                // Here p1 is the input and p2 the output, so the propagate is looked up by p1's id
-                // and checked against p2.
-                ExternalSourceData propagate = ctx.EvalContext.GetPropagate(p1.paramId);
+                // Here p1 is the input and p2 the output, so the propagate is looked up by p2's id
+                // and checked against p1.
+                ExternalSourceData propagate = ctx.EvalContext.GetPropagate(p2.paramId);
                 if (exclusive && propagate.Plugs.Count != 1) {
                     return new Constant(false);
                 }
-                if (propagate.isConnectedTo(p2.paramId)) {
+                if (propagate.isConnectedTo(p1.paramId)) {
                     return new Constant(true);
                 }
             }
