@@ -415,12 +415,14 @@ namespace iterator.graph
         }
 
         /// <summary>
-        /// Equal to the node count, so this is unique only while no node has been removed and ids
-        /// were assigned from 0.
+        /// Starts at the node count and returns the first id not used by any node in the graph.
         /// </summary>
         public int getNextUID()
         {
-            return nodes.Count;
+            int id = nodes.Count;
+            while (nodes.ContainsKey(id))
+                id++;
+            return id;
         }
 
         /// <summary>
