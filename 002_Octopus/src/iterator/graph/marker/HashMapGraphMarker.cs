@@ -46,9 +46,9 @@ namespace iterator.graph.marker
 
         public override bool isMarked(INode n)
         {
-            // Uses Equals on the sentinel, so a null NOT_MARKED makes this throw for unmarked
-            // nodes.
-            return !(getMark(n).Equals(NOT_MARKED)); 
+            // Compares with the default equality comparer, so a null NOT_MARKED or tag is
+            // handled.
+            return !EqualityComparer<TAGTYPE>.Default.Equals(getMark(n), NOT_MARKED); 
         }
 
     }
