@@ -42,22 +42,20 @@ namespace Octopus.ghSharpNeatLib.Iterator
             return this.parameterMap.ContainsKey(id);
         }
         /// <summary>
-        /// Walks every parameter and drops at most one target per parameter whose top-level canvas
-        /// object has the given instance id. The side argument is not read.
+        /// Walks every parameter and drops every target whose top-level canvas object has the
+        /// given instance id. The side argument is not read.
         /// </summary>
         public void RemoveObjectDependency(Guid objectId, int side)
         {
             for (var i = this.parameters.Count - 1; i >= 0; i--)
             {
                 var param = this.parameters[i];
-                // The break after RemoveAt keeps j from skipping the element that shifts into slot
-                // j; a second matching target on the same parameter stays.
-                for (var j = 0; j < param.Targets.Count; j++)
+                // Walking backwards, RemoveAt does not shift a target that is still to be checked.
+                for (var j = param.Targets.Count - 1; j >= 0; j--)
                 {
                     if (param.Targets[j].Attributes.GetTopLevel.DocObject.InstanceGuid.Equals(objectId))
                     {
                         param.Targets.RemoveAt(j);
-                        break;
                     }
                 }
             }
