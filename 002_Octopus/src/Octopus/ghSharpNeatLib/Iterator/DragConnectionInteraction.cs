@@ -103,7 +103,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
 
         public override void onKeyUp(IteratorCanvas c, KeyEventArgs e)
         {
-            if (e.Control)
+            if (e.KeyCode == Keys.ControlKey)
             {
                 ctrl_down = false;
             }
