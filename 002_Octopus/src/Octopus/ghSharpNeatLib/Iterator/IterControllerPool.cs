@@ -83,12 +83,24 @@ namespace Octopus.ghSharpNeatLib.Iterator
 
             int num_filled = 0;
 
-            // The vector is consumed gene pools first, in the order they were added, then sliders.
-            // GetValueData lists sliders first, so its order differs from the order SetData reads.
+            // The vector is consumed sliders first, then gene pools, each in the order they were
+            // added, the order GetValueData lists them in.
+            foreach (GH_NumberSlider numSlider_obj in numSlider_objects)
+            {
+                if (num_filled >= num_data_vals)
+                {
+                    // shouldn't get here if there are checks to confirm
+                    // the solution vector is the right length
+                    return;
+                }
+                // Sliders get the raw value, not normalised.
+                numSlider_obj.Slider.Value = (decimal)data_vals[num_filled++];
+
+            }
+
             foreach (GalapagosGeneListObject gene_obj in gene_objects)
             {
-                // A short vector leaves the remaining genes and sliders unchanged. Surplus values
-                // are ignored.
+                // A short vector leaves the remaining genes unchanged. Surplus values are ignored.
                 if (num_filled >= num_data_vals)
                 {
                     break;
@@ -127,19 +139,6 @@ namespace Octopus.ghSharpNeatLib.Iterator
                     }
                     gene_obj.set_NormalisedValue(j,val);
                 }
-
-            }
-
-            foreach (GH_NumberSlider numSlider_obj in numSlider_objects)
-            {
-                if (num_filled >= num_data_vals)
-                {
-                    // shouldn't get here if there are checks to confirm
-                    // the solution vector is the right length
-                    return;
-                }
-                // Sliders get the raw value, not normalised.
-                numSlider_obj.Slider.Value = (decimal)data_vals[num_filled++];
 
             }
 
