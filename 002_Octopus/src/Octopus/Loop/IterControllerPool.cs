@@ -63,8 +63,15 @@ namespace Octopus.Loop {
                 int c = values.Length;
                 int valCount = 0;
 
-                // Once the array is used up, the remaining genes and sliders keep their current
-                // values. Extra values beyond GetNumberOfValues are ignored.
+                // Sliders take values first, then genes, the order GetValueData lists them in. Once
+                // the array is used up, the remaining sliders and genes keep their current values.
+                // Extra values beyond GetNumberOfValues are ignored.
+                foreach (var nslider in this.numSlider_objects) {
+                    if (valCount >= c) { return; }
+                    // The raw value is assigned without normalising it to the slider's range.
+                    nslider.Slider.Value = (decimal)values[valCount++];
+                }
+
                 foreach (var gene in this.gene_objects) {
                     if (valCount >= c) { break; }
 
@@ -96,11 +103,6 @@ namespace Octopus.Loop {
                     }
                 }
 
-                foreach (var nslider in this.numSlider_objects) {
-                    if (valCount >= c) { return; }
-                    // The raw value is assigned without normalising it to the slider's range.
-                    nslider.Slider.Value = (decimal)values[valCount++];
-                }
             } else {
                 throw new ArgumentException("Invalid controller data provided");
             }
