@@ -69,9 +69,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
         private GH_Document internalDocument;
 
         /// <summary>
-        /// Starts empty. surrogate_propagates and the parameter id maps are only created by
-        /// SetData, so addSurrogate, FindParameter and removeNode fail until SetData or Read has
-        /// run.
+        /// Starts empty, with empty lists and id maps.
         /// </summary>
         public IteratorDocument()
         {
@@ -83,6 +81,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
             propagateParamMap = new Dictionary<string, ExternalParameter>();
             receiverParamMap = new Dictionary<string, ExternalParameter>();
             controllerMap = new Dictionary<string, IterController>();
+            surrogate_propagates = new List<IterSurrogate>();
         }
 
 
@@ -464,8 +463,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
         }
 
         /// <summary>
-        /// Throws NullReferenceException before SetData has run, because the list is only created
-        /// there.
+        /// Returns false if the surrogate is already in the list.
         /// </summary>
         public bool addSurrogate(IterSurrogate sg)
         {
@@ -489,6 +487,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
             if (!receiverParams.Contains(rec))
             {
                 receiverParams.Add(rec);
+                receiverParamMap[rec.Id] = rec;
                 onChanged(EventArgs.Empty);
                 return true;
             }
