@@ -128,9 +128,8 @@ namespace Octopus.ghSharpNeatLib.Iterator
                 }
                 catch (Exception e)
                 {
-                    // Rethrows, which stops the remaining queries in the slice and leaves solved
-                    // at 0.
-                    throw (e);
+                    // The error is logged so the remaining queries still run and solved is set.
+                    RhinoApp.WriteLine("error executing query: " + e.Message);
                 }
             } // end of the NEAT::Query loop
             
