@@ -506,14 +506,14 @@ public class ConnectOp : BinaryOperator
         }
         else
         {
-            var prop_data = ctx.EvalContext.GetPropagate(o1.paramId);
+            var rec_data = ctx.EvalContext.GetReceiver(o1.paramId);
             if (exclusive)
             {
-                if (prop_data.Plugs.Count != 1) {
+                if (rec_data.Plugs.Count != 1) {
                     return new Constant(false);
                 }
             }
-            bool connected = prop_data.isConnectedTo(o2.paramId);
+            bool connected = rec_data.isConnectedTo(o2.paramId);
             return new Constant(connected);
         }
     }
