@@ -115,12 +115,12 @@ namespace iterator.graph
             if (nodes.ContainsKey(n.Id))
                 return false; // node ids must be unique.
 
-            nodes.Add(n.Id, n);
-
             // Dictionary.Add throws if another node already uses this data, even though the id
-            // check above passed.
+            // check above passed; the node is then not stored.
             if(n.Data != null)
                 node_assoc_mapping.Add(n.Data, n);
+
+            nodes.Add(n.Id, n);
 
             return true;
         }

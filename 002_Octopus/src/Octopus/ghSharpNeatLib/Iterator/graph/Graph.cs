@@ -41,12 +41,12 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph
 
         public bool addNode(TNODE n) {
             // A duplicate id is rejected; a duplicate non-null Data throws ArgumentException from
-            // the Dictionary instead, after the id was already stored.
+            // the Dictionary instead, before the id is stored.
             if (nodes.ContainsKey(n.Id))
                 return false;
-            nodes.Add(n.Id, n);
             if (n.Data != null)
                 node_assoc_mapping.Add(n.Data, n);
+            nodes.Add(n.Id, n);
             return true;
         }
 
