@@ -93,7 +93,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph
                         {
                             IGH_DocumentObject par_owner = GrasshopperGraphUtils.getParameterParent(edges[j]);
                             // Only wires whose owner is among the duplicated objects are kept.
-                            if (objs_ref_map.ContainsKey(par_owner.InstanceGuid))
+                            if (par_owner != null && objs_ref_map.ContainsKey(par_owner.InstanceGuid))
                             {
                                 valid_edges.Add(edges[j]);
                             }
@@ -121,7 +121,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph
                         for (int k = 0; k < edges.Count; k++)
                         {
                             IGH_DocumentObject par_owner = GrasshopperGraphUtils.getParameterParent(edges[k]);
-                            if (!objs_ref_map.ContainsKey(par_owner.InstanceGuid))
+                            if (par_owner == null || !objs_ref_map.ContainsKey(par_owner.InstanceGuid))
                             {
                                 // Outgoing wires to objects outside the set are only reported,
                                 // never removed.
