@@ -116,7 +116,7 @@ namespace iterator.graph
                             // Wires from objects outside the copied set are dropped so the copy
                             // does not point into the source document.
                             IGH_DocumentObject par_i = GrasshopperGraphUtils.getParameterParent(param_sources[k]);
-                            if (geom_map.ContainsKey(par_i.InstanceGuid))
+                            if (par_i != null && geom_map.ContainsKey(par_i.InstanceGuid))
                             {
                                 sources.Add(param_sources[k]);
                             }
@@ -139,7 +139,7 @@ namespace iterator.graph
                         for (int k = 0; k < param_recipients.Count; k++)
                         {
                             IGH_DocumentObject par_i = GrasshopperGraphUtils.getParameterParent(param_recipients[k]);
-                            if (geom_map.ContainsKey(par_i.InstanceGuid) == false)
+                            if (par_i == null || geom_map.ContainsKey(par_i.InstanceGuid) == false)
                             {
                                 Rhino.RhinoApp.WriteLine("invalid out edge found.");
                             }
