@@ -40,8 +40,8 @@ namespace Octopus.Loop.graph.marker
         public override bool isMarked(INode n)
         {
             TAGTYPE tag = this.getMark(n);
-            // Throws NullReferenceException when TAGTYPE is a reference type and the tag is null.
-            return !tag.Equals(this.NOT_MARKED);
+            // Compares with the default equality comparer, so a null tag is handled.
+            return !EqualityComparer<TAGTYPE>.Default.Equals(tag, this.NOT_MARKED);
         }
     }
 }

@@ -33,8 +33,8 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph.marker
 
         public override bool isMarked(INode n)
         {
-            // Calls Equals on the tag, so a null tag throws for reference tag types.
-            return !getMark(n).Equals(NOT_MARKED);
+            // Compares with the default equality comparer, so a null tag is handled.
+            return !EqualityComparer<TAGTYPE>.Default.Equals(getMark(n), NOT_MARKED);
         }
     }
 }
