@@ -68,8 +68,8 @@ namespace CreateHydrologyNet
             string path = "";
             DA.GetData(0, ref path);
             if (path == null || path.Length == 0) return;
-            // Only reports an error and then carries on, the same as in the analysis component.
-            if (!File.Exists(path) || !path.Substring(path.LastIndexOf(".")).Equals(".inp")) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Please insert a valid path refering to an .inp File."); 
+            // Reports an error and returns, the same as in the analysis component.
+            if (!File.Exists(path) || !path.EndsWith(".inp", StringComparison.Ordinal)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Please insert a valid path refering to an .inp File."); return; }
 
 
 
