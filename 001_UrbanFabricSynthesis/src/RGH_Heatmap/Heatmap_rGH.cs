@@ -312,7 +312,7 @@ namespace RGH_Heatmap
                 {
                     // The file name is the save path with the title appended and ".png" added. A
                     // folder path therefore needs a trailing separator.
-                    engine.Evaluate("png(filename = \"" + EscapeR(path + title) + ".png\", width = " + file_size.T0 + ", height =" + file_size.T1 + ")");
+                    engine.Evaluate("png(filename = \"" + EscapeR(path + title) + ".png\", width = " + file_size.T0.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", height =" + file_size.T1.ToString(System.Globalization.CultureInfo.InvariantCulture) + ")");
                 }
                 
                 // The correlation heatmap is drawn only when no colour range is given, using a
@@ -325,12 +325,12 @@ namespace RGH_Heatmap
                 }
                 else if (bar && !inverse)
                 {
-                    engine.Evaluate("htmp <- heatmap.2(xd, keysize = 1, key.ylab = NA, key.title = NULL, key.ytickfun = NULL, density.info=\"none\", cellnote =  xd,  notecol = \"black\", main = \"" + EscapeR(title) + "\",xlab = \"" + EscapeR(xLabel) + "\",ylab = \"" + EscapeR(yLabel) + "\", labRow = xn, labCol = yn, dendrogram = \"none\",Rowv = F, Colv = F, trace = \"none\",  key = T, col = ColPal, margins = c(5,5),breaks=seq(" + fixedColorBar.T0 + "," + fixedColorBar.T1 + ",length.out=101))");
+                    engine.Evaluate("htmp <- heatmap.2(xd, keysize = 1, key.ylab = NA, key.title = NULL, key.ytickfun = NULL, density.info=\"none\", cellnote =  xd,  notecol = \"black\", main = \"" + EscapeR(title) + "\",xlab = \"" + EscapeR(xLabel) + "\",ylab = \"" + EscapeR(yLabel) + "\", labRow = xn, labCol = yn, dendrogram = \"none\",Rowv = F, Colv = F, trace = \"none\",  key = T, col = ColPal, margins = c(5,5),breaks=seq(" + fixedColorBar.T0.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + fixedColorBar.T1.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",length.out=101))");
                     
                 }
                 else if (bar && inverse != false)
                 {
-                    engine.Evaluate("htmp <- heatmap.2(xd, keysize = 1, key.ylab = NA, key.title = NULL, key.ytickfun = NULL, density.info=\"none\", cellnote =  xd,  notecol = \"black\", main = \"" + EscapeR(title) + "\",xlab = \"" + EscapeR(xLabel) + "\",ylab = \"" + EscapeR(yLabel) + "\", labRow = xn, labCol = yn, dendrogram = \"none\",Rowv = F, Colv = F, trace = \"none\",  key = T, col = ColPal, margins = c(5,5),breaks=seq(" + fixedColorBar.T1 + "," + fixedColorBar.T0 + ",length.out=101))");
+                    engine.Evaluate("htmp <- heatmap.2(xd, keysize = 1, key.ylab = NA, key.title = NULL, key.ytickfun = NULL, density.info=\"none\", cellnote =  xd,  notecol = \"black\", main = \"" + EscapeR(title) + "\",xlab = \"" + EscapeR(xLabel) + "\",ylab = \"" + EscapeR(yLabel) + "\", labRow = xn, labCol = yn, dendrogram = \"none\",Rowv = F, Colv = F, trace = \"none\",  key = T, col = ColPal, margins = c(5,5),breaks=seq(" + fixedColorBar.T1.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + fixedColorBar.T0.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",length.out=101))");
 
                 }
                 else

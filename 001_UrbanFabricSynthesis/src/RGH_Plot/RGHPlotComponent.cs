@@ -257,10 +257,10 @@ namespace RGH_Plot
                         if (tIt == tree.Branches.Count -1)
                     {
                         engine.Evaluate(" plot(0" +
-                            ", ylim = c("+yaxis.T0 +", " +
-                            yaxis.T1 + "),xlim = c(" +
-                            xaxis.T0 + ", " +
-                            xaxis.T1 + "),"+
+                            ", ylim = c("+yaxis.T0.ToString(System.Globalization.CultureInfo.InvariantCulture) +", " +
+                            yaxis.T1.ToString(System.Globalization.CultureInfo.InvariantCulture) + "),xlim = c(" +
+                            xaxis.T0.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " +
+                            xaxis.T1.ToString(System.Globalization.CultureInfo.InvariantCulture) + "),"+
                             "   main = mTitle)");
                     }
 
