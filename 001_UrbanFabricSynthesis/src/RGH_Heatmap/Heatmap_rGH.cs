@@ -296,7 +296,7 @@ namespace RGH_Heatmap
                 }
                 //CREATE A COLOR BARAND OPEN A PNG FILE
                 engine.Evaluate("if(!require(\"gplots\")) install.packages(\"gplots\", repos = getOption(\"repos\"), method = \"wget\")");
-                engine.Evaluate("if(!require(\"png\")) install.packages(\"png \", repos = NULL, method = \"wget\")");
+                engine.Evaluate("if(!require(\"png\")) install.packages(\"png\", repos = getOption(\"repos\"), method = \"wget\")");
                 engine.Evaluate("library(gplots)");
                 engine.Evaluate("library(png)");
                 if (inverse)

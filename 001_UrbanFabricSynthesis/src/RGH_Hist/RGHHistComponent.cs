@@ -283,7 +283,7 @@ namespace RGH_Hist
 
             // The moments package provides skewness() and kurtosis(). It is installed only when
             // require() fails to load it.
-            engine.Evaluate("if(!require(\"moments\")) install.packages(\"moments\", repos = NULL, method = \"libcurl\")");
+            engine.Evaluate("if(!require(\"moments\")) install.packages(\"moments\", repos = getOption(\"repos\"), method = \"libcurl\")");
             engine.Evaluate("skw <- skewness(xN)");
             engine.Evaluate("kts <-  kurtosis(xN)");
 
