@@ -91,6 +91,15 @@ namespace Octopus.Tests
     }
 
     [Fact]
+    public void AControllerOnASliderAndAGenePoolFillsTheSliderFirst()
+    {
+      var d = Host.Run("Ctl = ControllerComponent", "M = Merge", "S = Number Slider", "G = Gene Pool", "M.D2 <- S.N", "Ctl.R = 3",
+        "drag Ctl.Propagate1 -> M.D1", "drag Ctl.Receiver1 -> M.R", "drag Ctl.@34,86 -> S.N", "drag Ctl.@34,86 -> G.Genome", "solve");
+      Assert.Equal(1m, ((Grasshopper.Kernel.Special.GH_NumberSlider)d.Objects["S"]).Slider.Value);
+      Assert.Equal(new[] { "1", "1", "0.5" }, ((IGH_Param)d.Objects["G"]).VolatileData.AllGoo.Select(g => g.ToString()).Take(3));
+    }
+
+    [Fact]
     public void TheReceiverListensOnItsPortOnThisMachine()
     {
       Host.Run("Recv = Iterator Receiver", "menu Recv \"Listen\"");

@@ -113,5 +113,14 @@ namespace UrbanFabricSynthesis.Tests
       Assert.All(parcels, p => Assert.Contains(blocks, b => p.All(v => Inside(v, b))));
       Assert.All(parcels, p => Assert.Equal(40 * 150, Area(p), 6));
     }
+
+    [Fact]
+    public void ABlockUnderTheLeastAreaIsKeptWholeAtTheDefaultScale()
+    {
+      var d = Host.Run("p = Parcels", "p.B = {0,0,0}>{30,0,0}>{30,30,0}>{0,30,0}>{0,0,0}", "solve");
+      var parcels = Curves(d, "p", "P");
+      Assert.Single(parcels);
+      Assert.Equal(900, Area(parcels[0]), 6);
+    }
   }
 }

@@ -39,6 +39,28 @@ namespace UrbanFabricSynthesis.Tests
     }
 
     [Fact]
+    public void UnderADecimalCommaTheFileStillWritesPoints()
+    {
+      var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+      System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+      try
+      {
+        string text = File.ReadAllText(Host.Out(Run(Name(), "solve"), "write", "P").Single());
+        Assert.Contains("1.5", text);   // the demand at D
+        Assert.DoesNotContain("1,5", text);
+      }
+      finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+    }
+
+    [Fact]
+    public void ConsumersWithNoLinesAreLeftOutAndTheFileIsWritten()
+    {
+      var d = Host.Run("write = WriteHN", "write.F = \"" + Name() + "\"", "write.C = {200,0,40}; {300,0,40}", "write.Dem = 2; 3", "solve");
+      Assert.True(File.Exists(Host.Out(d, "write", "P").Single()));
+      Assert.Contains(((IGH_Component)d.Objects["write"]).RuntimeMessages(GH_RuntimeMessageLevel.Warning), m => m.Contains("left out"));
+    }
+
+    [Fact]
     public void ReadGivesTheLinksNodesAndSolidsThatWereDrawn()
     {
       var d = Run(Name(), "read = ReadHN", "read.P <- write.P", "solve");
