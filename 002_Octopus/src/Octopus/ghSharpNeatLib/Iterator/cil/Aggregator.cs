@@ -946,7 +946,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.cil
             }
             else if (instr.Code == OpCodes.Starg || instr.Code == OpCodes.Starg_S)
             {
-                int index = (int)instr.Operand;
+                int index = Convert.ToInt32(instr.Operand);
                 Argument arg = null;
                 // An index that is not registered as an argument skips the store without popping,
                 // which leaves the stack one value taller than the IL expects.

@@ -150,20 +150,23 @@ namespace Octopus.ghSharpNeatLib.Iterator.cil
                 {
                     case FlowControl.Branch:
                     case FlowControl.Cond_Branch:
-                        // The disassembler must store branch targets as absolute int offsets for
-                        // this cast and lookup to work.
-                        int branch_dest = (int)instr.Operand;
-                        ILInstruction dest = null;
-                        instruction_map.TryGetValue(branch_dest, out dest);
-                        if (dest == null)
+                        // The disassembler stores branch targets as absolute int offsets, an
+                        // array of them for switch.
+                        int[] branch_dests = instr.Operand as int[] ?? new int[] { (int)instr.Operand };
+                        foreach (int branch_dest in branch_dests)
                         {
-                            RhinoApp.WriteLine("instruction at offset " + branch_dest + " invalid.");
-                            return null;
-                        }
+                            ILInstruction dest = null;
+                            instruction_map.TryGetValue(branch_dest, out dest);
+                            if (dest == null)
+                            {
+                                RhinoApp.WriteLine("instruction at offset " + branch_dest + " invalid.");
+                                return null;
+                            }
 
-                        // A branch target and the instruction after any branch both begin new
-                        // blocks.
-                        dest.Leader = true;
+                            // A branch target and the instruction after any branch both begin new
+                            // blocks.
+                            dest.Leader = true;
+                        }
                         instr.End = true;
                         if (i + 1 < instructions.Count)
                         {
@@ -178,7 +181,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.cil
                             // the taken target second; unconditional branches get only the target.
                             branch_succ.Add(instructions[i + 1].Offset);
                         }
-                        branch_succ.Add(branch_dest);
+                        branch_succ.AddRange(branch_dests);
                         break;
 
                     case FlowControl.Return:
