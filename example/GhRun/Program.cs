@@ -1,6 +1,6 @@
 // GhRun: the host's part, nothing more. It loads the plug-in parts the way the host does (each part's
 // GH_AssemblyInfo and every component with a public parameterless constructor), and reads, solves and prints a
-// plain definition: one statement a line (see PLAN.md and README.md).
+// plain definition: one statement a line (see README.md).
 using System;
 using System.Collections.Generic;
 using System.Drawing;

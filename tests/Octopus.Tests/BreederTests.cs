@@ -6,7 +6,7 @@ using PluginTests;
 
 namespace Octopus.Tests
 {
-  /// <summary>The NEAT Breeder (J19): networks evolved against a fitness the definition computes through the Breeder's
+  /// <summary>The NEAT Breeder: networks evolved against a fitness the definition computes through the Breeder's
   /// slots.</summary>
   public class BreederTests
   {

@@ -4,7 +4,7 @@ using PluginTests;
 
 namespace Octopus.Tests
 {
-  /// <summary>Octopus Evaluator and Octopus Generic Evaluator (J21) on the Iterator machinery.</summary>
+  /// <summary>Octopus Evaluator and Octopus Generic Evaluator on the Iterator machinery.</summary>
   public class EvaluatorTests
   {
     [Fact]

@@ -7,7 +7,7 @@ using PluginTests;
 
 namespace Octopus.Tests
 {
-  /// <summary>Hypervolume, contributions, remapping, diversity and nearest neighbours (J14).</summary>
+  /// <summary>Hypervolume, contributions, remapping, diversity and nearest neighbours.</summary>
   public class HypervolumeTests
   {
     // A staircase (1,3), (2,2), (3,1) and one dominated solution (3,3).

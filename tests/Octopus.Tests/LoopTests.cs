@@ -8,7 +8,7 @@ using PluginTests;
 
 namespace Octopus.Tests
 {
-  /// <summary>The Iterator machinery (J20): Octopus Loop, the Iterator Receiver and the If and Controller rigs, each linked
+  /// <summary>The Iterator machinery: Octopus Loop, the Iterator Receiver and the If and Controller rigs, each linked
   /// to its body by dragging from its slots.</summary>
   public class LoopTests
   {

@@ -7,7 +7,7 @@ using PluginTests;
 
 namespace Octopus.Tests
 {
-  /// <summary>The NEAT network components (J18) with the SharpNeatLib replacement.</summary>
+  /// <summary>The NEAT network components with the SharpNeatLib replacement.</summary>
   public class NeatNetworkTests
   {
     static readonly string[] Random342 = { "rn = RN (octEvoLearn)", "rn.I = 3", "rn.O = 2", "rn.H = 4" };

@@ -6,7 +6,7 @@ using PluginTests;
 
 namespace Octopus.Tests
 {
-  /// <summary>Network Training Settings, Network Learning and Network Evaluate (J15), with the Encog replacement.</summary>
+  /// <summary>Network Training Settings, Network Learning and Network Evaluate, with the Encog replacement.</summary>
   public class NetworkTests
   {
     static readonly string[] Product;   // y = x1 * x2 on 20 points, one hidden layer of 6 nodes

@@ -10,7 +10,7 @@ using PluginTests;
 
 namespace Octopus.Tests
 {
-  /// <summary>The optimiser component "Octopus" (J22): its sockets linked by dragging, the Delaunay mesh of its front and
+  /// <summary>The optimiser component "Octopus": its sockets linked by dragging, the Delaunay mesh of its front and
   /// the server its window opens.</summary>
   public class OptimiserTests
   {

@@ -8,7 +8,7 @@ using PluginTests;
 
 namespace Octopus.Tests
 {
-  /// <summary>Solutions, Pareto fronts and selection, crossover and mutation (J11-J13), each through GhRun's host part.</summary>
+  /// <summary>Solutions, Pareto fronts and selection, crossover and mutation, each through GhRun's host part.</summary>
   public class SolutionTests
   {
     // Six solutions, two objectives (minimised): S0 (1,5), S1 (2,3), S2 (4,1), S3 (3,4), S4 (5,5), S5 = S1.

@@ -7,7 +7,7 @@ using PluginTests;
 
 namespace Octopus.Tests
 {
-  /// <summary>SVM Learning, SVM Evaluate and the SVM param (J16), with the libsvm core of Octopus.libSVM.</summary>
+  /// <summary>SVM Learning, SVM Evaluate and the SVM param, with the libsvm core of Octopus.libSVM.</summary>
   public class SvmTests
   {
     static readonly double[] Xs = Enumerable.Range(0, 30).Select(i => -1 + 2.0 * i / 29).ToArray();

@@ -6,7 +6,7 @@ using PluginTests;
 
 namespace Octopus.Tests
 {
-  /// <summary>Select Solutions (J17): the part of the component that runs without WPF, its window settings.</summary>
+  /// <summary>Select Solutions: the part of the component that runs without WPF, its window settings.</summary>
   public class ViewerTests
   {
     [Fact]

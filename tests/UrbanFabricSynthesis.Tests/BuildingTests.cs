@@ -10,7 +10,7 @@ using PluginTests;
 
 namespace UrbanFabricSynthesis.Tests
 {
-  /// <summary>Buildable areas (J6) and buildings (J7) on a block of four plots along its street edge (y = 0).</summary>
+  /// <summary>Buildable areas and buildings on a block of four plots along its street edge (y = 0).</summary>
   public class BuildingTests
   {
     const string Block = "{0,0,0}>{80,0,0}>{80,60,0}>{0,60,0}>{0,0,0}";

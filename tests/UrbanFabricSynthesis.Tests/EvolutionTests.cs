@@ -11,7 +11,7 @@ using PluginTests;
 
 namespace UrbanFabricSynthesis.Tests
 {
-  /// <summary>Street-network evolution: chromosome, factory, mapper, info, offspring and selection (J9).</summary>
+  /// <summary>Street-network evolution: chromosome, factory, mapper, info, offspring and selection.</summary>
   public class EvolutionTests
   {
     static readonly string[] Chromosome = {

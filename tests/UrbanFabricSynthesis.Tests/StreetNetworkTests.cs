@@ -11,7 +11,7 @@ using PluginTests;
 
 namespace UrbanFabricSynthesis.Tests
 {
-  /// <summary>Street networks, slicing trees, blocks and parcels (J8).</summary>
+  /// <summary>Street networks, slicing trees, blocks and parcels.</summary>
   public class StreetNetworkTests
   {
     const string Site = "{0,0,0}>{1000,0,0}>{1000,800,0}>{0,800,0}>{0,0,0}";

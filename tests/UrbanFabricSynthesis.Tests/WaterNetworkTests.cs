@@ -9,7 +9,7 @@ using PluginTests;
 
 namespace UrbanFabricSynthesis.Tests
 {
-  /// <summary>WriteHydroNet, ReadHydroNet and AnalyseHydroNet (J10) through the Epanet replacement and epanet-js.</summary>
+  /// <summary>WriteHydroNet, ReadHydroNet and AnalyseHydroNet through the Epanet replacement and epanet-js.</summary>
   public class WaterNetworkTests
   {
     // A reservoir feeds a pump to A; pipes A-B, B-C, B-D, C-T, D-T, A-D; a tank T; consumers at B, C, D.
