@@ -73,12 +73,12 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
 
             // Input 0 is the condition, so variable input i feeds query slot i - 1; an input whose
             // tree cannot be read leaves that slot unset rather than stopping the branch.
-            for (int i = 1; i < Params.Input.Count; ++i)
+            for (int i = NUM_STATIC_INPUT_PARMS; i < Params.Input.Count; ++i)
             {
                 GH_Structure<IGH_Goo> input;
                 if (DA.GetDataTree(i, out input))
                 {
-                    query.setDataTree(i - 1, input);
+                    query.setDataTree(i - NUM_STATIC_INPUT_PARMS, input);
                 }
             }
 
@@ -92,7 +92,7 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
                     // Outputs are all variable (NUM_STATIC_OUTPUT_PARMS is 0), so branch result i
                     // maps straight onto component output i; a result that cannot be read leaves
                     // that output unset.
-                    DA.SetDataTree(i + 0, output);
+                    DA.SetDataTree(i + NUM_STATIC_OUTPUT_PARMS, output);
                 }
             }
         };
@@ -196,7 +196,7 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
             if (side == GH_ParameterSide.Input)
             {
                 // If input
-                int pindex = (index - 1) * 2;
+                int pindex = (index - NUM_STATIC_INPUT_PARMS) * 2;
                 // The ids take the first number from Propagate.ParamCount upwards that no existing
                 // propagate id uses, so they stay distinct after inputs are removed.
                 int idNumber = NextFreeParamNumber();
@@ -219,10 +219,10 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
 
                 // Propagate parameters take position index - 1 in each unit, matching the query
                 // slot that CreateBehavior fills from input index.
-                AddPrameterToUnit(if_inParamId, ParamSide.Propagate, UNIT_NAME_IF, index - 1);
-                AddPrameterToUnit(if_outParamId, ParamSide.Receiver, UNIT_NAME_IF, index - 1 + PROPAGATE_OFFSET);
-                AddPrameterToUnit(else_inParamId, ParamSide.Propagate, UNIT_NAME_ELSE, index - 1);
-                AddPrameterToUnit(else_outParamId, ParamSide.Receiver, UNIT_NAME_ELSE, index - 1 + PROPAGATE_OFFSET);
+                AddPrameterToUnit(if_inParamId, ParamSide.Propagate, UNIT_NAME_IF, index - NUM_STATIC_INPUT_PARMS);
+                AddPrameterToUnit(if_outParamId, ParamSide.Receiver, UNIT_NAME_IF, index - NUM_STATIC_INPUT_PARMS + PROPAGATE_OFFSET);
+                AddPrameterToUnit(else_inParamId, ParamSide.Propagate, UNIT_NAME_ELSE, index - NUM_STATIC_INPUT_PARMS);
+                AddPrameterToUnit(else_outParamId, ParamSide.Receiver, UNIT_NAME_ELSE, index - NUM_STATIC_INPUT_PARMS + PROPAGATE_OFFSET);
             }
             else if (side == GH_ParameterSide.Output)
             {
@@ -254,7 +254,7 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
             receiver.Access = GH_ParamAccess.list;
 
             // register output using appropriate propagate and receive offsets
-            Params.RegisterOutputParam(receiver, index - 1 + PROPAGATE_OFFSET);
+            Params.RegisterOutputParam(receiver, index - NUM_STATIC_INPUT_PARMS + PROPAGATE_OFFSET);
         }
 
         return param_generic_object;
@@ -267,7 +267,7 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
             if (side == GH_ParameterSide.Input)
             {
                 // If input
-                int pindex = (index - 1) * 2;
+                int pindex = (index - NUM_STATIC_INPUT_PARMS) * 2;
                 var if_prop_param = Propagate.Params[pindex];
                 var else_prop_param = Propagate.Params[pindex + 1];
                 var if_rec_param = receiver.Params[pindex];
@@ -279,7 +279,7 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
                 UnregisterParameter(else_rec_param.Id, ParamSide.Receiver);
                 // The paired output at index - 1 is removed as well, so outputs still line up with
                 // the remaining inputs.
-                Params.UnregisterOutputParameter(Params.Output[index - 1 + PROPAGATE_OFFSET]);
+                Params.UnregisterOutputParameter(Params.Output[index - NUM_STATIC_INPUT_PARMS + PROPAGATE_OFFSET]);
             }
             else if (side == GH_ParameterSide.Output)
             {
