@@ -79,24 +79,23 @@ namespace Octopus.Loop {
                     // pools of 3 and 4 genes, the first pool gets 3 values and the second gets 2.
                     int nVals = gene.Count <= (c - valCount) ? gene.Count : (c - valCount);
 
-                    // hv holds the minimum and lv the maximum despite the names. Values are mapped
-                    // linearly to 0..1 and clamped; with min 10 and max 20, 15 becomes 0.5 and 25
-                    // becomes 1.
-                    var hv = gene.Minimum;
-                    var lv = gene.Maximum;
-                    var df = lv - hv;
+                    // Values are mapped linearly to 0..1 and clamped; with min 10 and max 20, 15
+                    // becomes 0.5 and 25 becomes 1.
+                    var min = gene.Minimum;
+                    var max = gene.Maximum;
+                    var df = max - min;
 
                     for(int i = 0; i < nVals; i++) {
                         decimal ivalue = (decimal)values[valCount++];
 
                         // The clamping branches are tested first, so when min equals max the
                         // division by df is never reached.
-                        if (ivalue <= hv) {
+                        if (ivalue <= min) {
                             ivalue = 0.0m;
-                        } else if(ivalue >= lv) {
+                        } else if(ivalue >= max) {
                             ivalue = 1.0m;
                         } else {
-                            ivalue = (ivalue - hv) / df;
+                            ivalue = (ivalue - min) / df;
                         }
 
                         gene.set_NormalisedValue(i, ivalue);

@@ -109,14 +109,14 @@ namespace Octopus.Loop.constraint
             else
             {
                 // par2 -> par1
-                ExternalSourceData propagate = ctx.EvalContext.GetReceiver(par1.paramId);
-                if (exclusive && propagate.Plugs.Count != 1)
+                ExternalSourceData receiver = ctx.EvalContext.GetReceiver(par1.paramId);
+                if (exclusive && receiver.Plugs.Count != 1)
                 {
                     // only one plug
                     return new Constant(false);
                 }
                 // check if connected
-                else if (propagate.isConnectedTo(par2.paramId))
+                else if (receiver.isConnectedTo(par2.paramId))
                 {
                     return new Constant(true);
                 }
