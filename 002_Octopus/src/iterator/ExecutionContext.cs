@@ -180,7 +180,7 @@ namespace iterator
                 // provider found, apart from the main order.
                 List<iterator.graph.IterNode> independent_data_nodes = data_providers.Values.ToList();
                 iterator.graph.Traversal traversal = new iterator.graph.Traversal();
-                this.data_providers_execution = traversal.bfs_recurse(independent_data_nodes, g, false);
+                this.data_providers_execution = traversal.dfs_recurse(independent_data_nodes, g, false);
             }
 
         }

@@ -1488,9 +1488,9 @@ namespace Octopus.Explicit
                         if (i == j) continue;
                         // Once i has been marked as a duplicate, it is not used to mark others.
                         if (indcies.Contains(i)) continue;
-                        // Despite its name, alreadyEqual becomes true when some component differs
-                        // by more than tolerance. It stays false for a duplicate.
-                        bool alreadyEqual = false;
+                        // differs becomes true when some component differs by more than tolerance.
+                        // It stays false for a duplicate.
+                        bool differs = false;
                         if (
                             ObjectiveInsteadParameterSearch
                             == false)
@@ -1509,7 +1509,7 @@ namespace Octopus.Explicit
                                    - pool[j].Parameters[k].value)
                                    > tolerance)
                                 {
-                                    alreadyEqual = true;
+                                    differs = true;
                                 }
                             }
                         }
@@ -1529,14 +1529,14 @@ namespace Octopus.Explicit
                                        - pool[j].Objectives[k].value)
                                        > tolerance)
                                     {
-                                        alreadyEqual = true;
+                                        differs = true;
                                     }
                                 }
                             }
                         }
 
                         // if false, we have discovered a duplicate
-                        if (alreadyEqual == false)
+                        if (differs == false)
                         {
                             indcies.Add(j);
                         }

@@ -210,7 +210,7 @@ namespace Octopus.Loop
             // Perform BFS traversal.
             List<IterNode> dp = data_providers.Values.ToList();
             Traversal bfs = new Traversal();
-            data_providers_execution = bfs.bfs_recurse<IterNode>(dp, g, false);
+            data_providers_execution = bfs.dfs_recurse<IterNode>(dp, g, false);
         }
 
         /// <summary>

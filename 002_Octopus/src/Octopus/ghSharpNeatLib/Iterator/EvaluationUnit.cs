@@ -474,7 +474,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
             Traversal tx = new Traversal();
             // Data providers found while counting dependencies are ordered by a separate traversal
             // of the graph, kept apart from the active execution order.
-            data_providers_execution = tx.bfs_recurse<IterNode>(datap, graph, false);
+            data_providers_execution = tx.dfs_recurse<IterNode>(datap, graph, false);
         }
 
         public override string ToString()

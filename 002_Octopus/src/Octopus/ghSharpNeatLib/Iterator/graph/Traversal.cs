@@ -13,10 +13,10 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph
         }
 
         /// <summary>
-        /// Despite the name this is a depth-first post-order walk: each node is added after
-        /// everything reachable from it. Start nodes already reached are skipped.
+        /// A depth-first post-order walk: each node is added after everything reachable from
+        /// it. Start nodes already reached are skipped.
         /// </summary>
-        public List<TNODE> bfs_recurse<TNODE>(List<TNODE> start_nodes, IGraph g, bool down_stream) where TNODE : INode
+        public List<TNODE> dfs_recurse<TNODE>(List<TNODE> start_nodes, IGraph g, bool down_stream) where TNODE : INode
         {
             List<TNODE> order = new List<TNODE>();
             HashSet<long> visited = new HashSet<long>();
@@ -25,7 +25,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph
                 if (!visited.Contains(start_nodes[i].Id))
                 {
                     visited.Add(start_nodes[i].Id);
-                    bfs_recurse_rec(start_nodes[i], visited, order, down_stream);
+                    dfs_recurse_rec(start_nodes[i], visited, order, down_stream);
                     order.Add(start_nodes[i]);
                 }
 
@@ -37,7 +37,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph
         /// Uses the node's own successor and predecessor lists, not the graph's; recursion depth
         /// grows with path length.
         /// </summary>
-        private void bfs_recurse_rec<TNODE>(TNODE node, HashSet<long> visit_set, List<TNODE> order, bool down_stream) where TNODE : INode
+        private void dfs_recurse_rec<TNODE>(TNODE node, HashSet<long> visit_set, List<TNODE> order, bool down_stream) where TNODE : INode
         {
             List<INode> suc_nodes = null;
             if (down_stream) suc_nodes = node.getSuccessors();
@@ -51,7 +51,7 @@ namespace Octopus.ghSharpNeatLib.Iterator.graph
                 {
                     visit_set.Add(suc_node.Id);
                     // The cast to TNODE throws if a neighbour is a different INode type.
-                    bfs_recurse_rec((TNODE)suc_node, visit_set, order, down_stream);
+                    dfs_recurse_rec((TNODE)suc_node, visit_set, order, down_stream);
                     order.Add((TNODE)suc_node);
                 }
             }
