@@ -297,24 +297,9 @@ public class IfComponent : IteratorComponent, IGH_VariableParameterComponent
     private int NextFreeParamNumber()
     {
         int n = Propagate.ParamCount;
-        while (true)
-        {
-            bool used = false;
-            for (int i = 0; i < Propagate.ParamCount; ++i)
-            {
-                var id = Propagate.Params[i].Id;
-                if (Equals(id, "II" + n) || Equals(id, "EI" + n))
-                {
-                    used = true;
-                    break;
-                }
-            }
-            if (!used)
-            {
-                return n;
-            }
+        while (Propagate.Params.Exists(p => p.Id == "II" + n || p.Id == "EI" + n))
             ++n;
-        }
+        return n;
     }
 
     public void VariableParameterMaintenance()
