@@ -35,6 +35,14 @@ namespace Octopus.Tests
       d.Run(new[] { "menu keep \"Internalise data\"", "save " + file, "load " + file, "solve" });
       Assert.Equal(12, Host.Out(d, "kept", "O").Length);
       Assert.Equal(new[] { "5", "5" }, Host.Out(d, "kept", "O").Skip(8).Take(2));
+      // stored data that holds a type a solution is not made of is not read
+      var odd = new OctoSolution { serializePhenotype = true };
+      odd.Phenotype.Add(new System.Version(1, 2));
+      var chunk = new GH_IO.Serialization.GH_Chunk("solution");
+      new GH_OctoSolution(odd).Write(chunk);
+      var read = new GH_OctoSolution();
+      read.Read(chunk);
+      Assert.Null(read.Value);
     }
 
     [Fact]

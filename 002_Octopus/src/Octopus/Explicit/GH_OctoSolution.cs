@@ -76,6 +76,7 @@ namespace Octopus.Explicit
 			{
 				// read the BINARY CONTENT
 				IFormatter formatter = new BinaryFormatter();
+				formatter.Binder = new Octopus.Utilities.NamespaceBinder("Octopus.Explicit");
 				Stream stream = new MemoryStream(System.Convert.FromBase64String(archive3));
 				try
 				{

@@ -679,6 +679,7 @@ namespace Octopus.OctopusOriginal
                 {
                     MemoryStream memStream = new MemoryStream(Decompress(gaByteArr[index]));
                     BinaryFormatter binFormatter = new BinaryFormatter();
+                    binFormatter.Binder = new Octopus.Utilities.NamespaceBinder("Octopus.OctopusOriginal");
                     ga = (GA)binFormatter.Deserialize(memStream);
                     memStream.Close();
                 }
@@ -686,6 +687,7 @@ namespace Octopus.OctopusOriginal
                 {
                     MemoryStream memStream = new MemoryStream((gaByteArr[index]));
                     BinaryFormatter binFormatter = new BinaryFormatter();
+                    binFormatter.Binder = new Octopus.Utilities.NamespaceBinder("Octopus.OctopusOriginal");
                     ga = (GA)binFormatter.Deserialize(memStream);
                     memStream.Close();
                 }
