@@ -100,7 +100,7 @@ namespace BuildableArea
             // With no blocks or no plots, an empty tree is written.
             if (_blocks.DataCount != 0 && _plots.DataCount != 0)
             {
-                _buildableAreasList = BuildTreeStructure(_plots, _blocks, _roadBuffer, _sideSetbackRule, _backSetbackRule, out _roadBufferList, out _sideSetbackList, out _backSetbackList, out _buildableAreasListFlat);
+                _buildableAreasList = BuildTreeStructure(_blocks, _plots, _roadBuffer, _sideSetbackRule, _backSetbackRule, out _roadBufferList, out _sideSetbackList, out _backSetbackList, out _buildableAreasListFlat);
                 _buildableAreas = CalculateBuildableArea(_buildableAreasListFlat, _buildableAreasList, _roadBufferList, _sideSetbackList, _backSetbackList, _tolerance, out _buildableAreasDIndices);
             }
             DA.SetDataTree(0, _buildableAreas);
