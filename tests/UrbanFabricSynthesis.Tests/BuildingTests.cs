@@ -77,6 +77,17 @@ namespace UrbanFabricSynthesis.Tests
     }
 
     [Fact]
+    public void ABlockThatIsNotAPolygonIsLeftOutAndTheNextBlockGoesOn()
+    {
+      const string Blocks = "{0,100,0}>{80,100,0}; " + Block, Plot = "{20,0,0}>{40,0,0}>{40,30,0}>{20,30,0}>{20,0,0}";
+      var d = Host.Run("ba = BA", "ba.Pl = " + Plot, "ba.Bl = " + Blocks, "ba.RS = 5", "ba.SS = 2", "ba.BS = 4",
+        "bg = BG", "bg.BA <- ba.BA", "bg.Pl = " + Plot, "bg.Bl = " + Blocks, "bg.D = 8", "bg.Len = 12", "solve");
+      AssertBox(Curves(d, "ba", "BA").Single(), 22, 38, 5, 26);
+      AssertBox(Curves(d, "bg", "B").Single(), 24, 36, 5, 13);
+      Assert.Contains(((IGH_Component)d.Objects["bg"]).RuntimeMessages(GH_RuntimeMessageLevel.Warning), m => m.Contains("not a polyline"));
+    }
+
+    [Fact]
     public void SingleBuildingsStandAtTheRoadEdgeWithFloorsFromTheTargetRatio()
     {
       var d = Buildings(0);

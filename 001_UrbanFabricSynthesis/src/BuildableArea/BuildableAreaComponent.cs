@@ -773,11 +773,15 @@ namespace BuildableArea
                     {
                         string _msg_plot0 = "Block curve in path " + @"{" + y + @"}" + " could not be computed.";
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, _msg_plot0);
+                        // A block that is not a polyline with at least 3 segments gets the same
+                        // placeholder entry as an invalid block, and the later blocks go on.
                         _newBlocks.Add(new GH_Curve());
-                        // A block that is not a polyline with at least 3 segments stops processing
-                        // of all remaining blocks. Plots of that block and of later blocks are not
-                        // collected.
-                        break;
+                        _plotsListTmp.Add(new List<GH_Curve>() { new GH_Curve() });
+                        _roadB.Add(new List<GH_Number>() { new GH_Number(0) });
+                        _sideS.Add(new List<GH_Number>() { new GH_Number(0) });
+                        _backS.Add(new List<GH_Number>() { new GH_Number(0) });
+                        y++;
+                        continue;
                     }
 
 

@@ -1807,9 +1807,8 @@ namespace BuildingGeneration
 					// Store some base info about the original boundary
 					Polyline b = new Polyline ();
 
-					// A block that is not a polyline with at least three segments ends the loop
-					// over blocks. Later blocks get no entries, so blockListStructure can be
-					// shorter than bFlattened.
+					// A block that is not a polyline with at least three segments is reported and
+					// gets the same placeholder entry as an invalid block; later blocks go on.
 					if (block.Value.TryGetPolyline(out b) && b.IsValid && b.SegmentCount > 2) 
 					{
 						nonBuildableAreas.Add (block);
@@ -1817,8 +1816,12 @@ namespace BuildingGeneration
 					else 
 					{
 						System.Exception x = new System.Exception ("Block is either invalid or not a polyline.");
+						this.AddRuntimeMessage (GH_RuntimeMessageLevel.Warning, "Block curve in path {" + blockCount + "}: " + x.Message);
 						nonBuildableAreas.Add (new GH_Curve ());
-						break;
+						blockListStructure.Add (new List<GH_Curve> () { new GH_Curve () });
+						_indices.Add( new List<int[]>() { new int[0] } );
+						blockCount++;
+						continue;
 					}
 
 					int plotCount = 0;
