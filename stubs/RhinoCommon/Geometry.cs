@@ -391,11 +391,12 @@ namespace Rhino.Geometry
       return part[0].DistanceTo(part[part.Count - 1]) > 0 || part.Count > 2 ? new PolylineCurve(part) : null;
     }
 
-    /// <summary>Joins curves whose ends meet (within a small tolerance) into as few curves as possible.</summary>
+    /// <summary>Joins curves whose ends meet (within a small tolerance) into as few curves as possible; a null curve
+    /// throws, as in the host.</summary>
     public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves)
     {
       const double tolerance = 1e-6;
-      var open = inputCurves.Where(c => c != null).Select(c => c.Points.Duplicate()).ToList();
+      var open = inputCurves.Select(c => c.Points.Duplicate()).ToList();
       var joined = new List<Polyline>();
       while (open.Count > 0)
       {
@@ -492,9 +493,11 @@ namespace Rhino.Geometry
       Point3d c = rows[i][j + 1] * ((1 - fu) * fv), d = rows[i + 1][j + 1] * (fu * fv);
       return a + b + c + d;
     }
-    /// <summary>Resamples the surface on a grid of the given point counts (the degrees stay 1).</summary>
+    /// <summary>Resamples the surface on a grid of the given point counts (the degrees stay 1); null, as the host's, for
+    /// fewer points than degree + 1.</summary>
     public Surface Rebuild(int uDegree, int vDegree, int uPointCount, int vPointCount)
     {
+      if (uPointCount <= uDegree || vPointCount <= vDegree) return null;
       int nu = Math.Max(2, uPointCount), nv = Math.Max(2, vPointCount);
       return new Surface(Enumerable.Range(0, nu).Select(i => Enumerable.Range(0, nv).Select(j =>
         PointAt(domains[0].ParameterAt(i / (nu - 1.0)), domains[1].ParameterAt(j / (nv - 1.0))))));

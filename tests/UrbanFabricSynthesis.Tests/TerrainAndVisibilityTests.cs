@@ -24,6 +24,13 @@ namespace UrbanFabricSynthesis.Tests
       // The second path runs into the first at the valley's middle and is joined to its lower part.
       Assert.Equal("{0,10,9} > {2.5,7.5,7.25} > {5,5,5}", raw[1]);
       Assert.Equal("{0,10,9} > {2.5,7.5,7.25} > {5,5,5} > {7.5,5,3.5} > {10,5,2}", joined[1]);
+      // In a bowl the second path ends at the pit where the first ends: there is nothing to join.
+      d = Host.Run("f = FlowP", "f.S = {0,0,5}>{0,5,5}>{0,10,5} / {5,0,5}>{5,5,0}>{5,10,5} / {10,0,5}>{10,5,5}>{10,10,5}",
+                   "f.H = 5", "f.W = 5", "solve");
+      Assert.Equal("{0,2.5,5} > {2.5,5,2.5} > {5,5,0}", Host.Out(d, "f", "JP")[1]);
+      // A step near zero rebuilds the surface with the fewest points it can have.
+      d = Host.Run("f = FlowP", "f.S = " + Valley, "f.St = 0.1", "f.H = 5", "f.W = 5", "solve");
+      Assert.Equal("Brep on Surface (2 x 2 points)", Host.Out(d, "f", "S").Single());
     }
 
     [Fact]

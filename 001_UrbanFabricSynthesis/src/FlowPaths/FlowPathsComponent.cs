@@ -100,8 +100,9 @@ namespace FlowPaths
             List<int> idxToDownStream = new List<int>();
 
             // Control point count per direction is (spans + 3) * res, rounded; for example 10
-            // spans at res 0.5 gives 7 points.
-            if (res != 1.0) surface = surface.Rebuild(surface.Degree(0), surface.Degree(1), (int)Math.Round((surface.SpanCount(0) + 3)*res), (int)Math.Round((surface.SpanCount(1) + 3)*res));
+            // spans at res 0.5 gives 7 points. It is never below degree + 1, the fewest a surface
+            // can be rebuilt with.
+            if (res != 1.0) surface = surface.Rebuild(surface.Degree(0), surface.Degree(1), Math.Max(surface.Degree(0) + 1, (int)Math.Round((surface.SpanCount(0) + 3)*res)), Math.Max(surface.Degree(1) + 1, (int)Math.Round((surface.SpanCount(1) + 3)*res)));
             // A unit domain lets the grid loops use normalised parameters i/(h-1) and j/(w-1)
             // directly.
             surface.SetDomain(0, new Interval(0.0, 1.0));
@@ -220,8 +221,9 @@ namespace FlowPaths
                             curve.ClosestPoint(pts[lastPointMain], out double t);
                             curve = curve.Trim(t, 1.0);
                             // JoinCurves can return more than one curve, which would shift the
-                            // index alignment for later paths.
-                            trimmedCrvs.AddRange(Curve.JoinCurves(new[] { crvs[crvs.Count - 1] , curve }));
+                            // index alignment for later paths. A path that ends at the end of the
+                            // earlier one leaves nothing to join (the trim is null).
+                            trimmedCrvs.AddRange(curve == null ? new[] { crvs[crvs.Count - 1] } : Curve.JoinCurves(new[] { crvs[crvs.Count - 1] , curve }));
                         }
                         else
                         {
