@@ -102,7 +102,8 @@ namespace iterator
                             rec.ClearData(); //clear data
                             rec.CollectData(); //pulls data from outputs of source components.
 
-                            output.result = rec.VolatileData;
+                            // A copy: the next query of the range clears and refills the receiver.
+                            output.result = (IGH_Structure)Activator.CreateInstance(rec.VolatileData.GetType(), rec.VolatileData, true);
                         }
 
                         #endregion fetch results

@@ -121,7 +121,8 @@ namespace Octopus.Loop
                             param.ClearData();
                             param.CollectData();
 
-                            incoming.result = param.VolatileData;
+                            // A copy: the next query of the range clears and refills the receiver.
+                            incoming.result = (Grasshopper.Kernel.Data.IGH_Structure)Activator.CreateInstance(param.VolatileData.GetType(), param.VolatileData, true);
                         }
                     }
                 }

@@ -121,7 +121,8 @@ namespace Octopus.ghSharpNeatLib.Iterator
                             receiver.ClearData();
                             receiver.CollectData();
 
-                            result.result = receiver.VolatileData;
+                            // A copy: the next query of the range clears and refills the receiver.
+                            result.result = (IGH_Structure)Activator.CreateInstance(receiver.VolatileData.GetType(), receiver.VolatileData, true);
                         }
 
                     } //end of data injection && collection for query
