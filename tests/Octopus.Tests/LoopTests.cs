@@ -2,6 +2,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using Octopus.ghSharpNeatLib.Iterator;
+using Octopus.ghSharpNeatLib.Iterator.graph;
 using Xunit;
 
 using PluginTests;
@@ -108,6 +111,20 @@ namespace Octopus.Tests
         client.Connect(Dns.GetHostEntry("").AddressList[0], 4510);
         Assert.True(client.Connected);
       }
+    }
+
+    [Fact]
+    public void ALinkBetweenASurrogateAndANodeIsRemovedAsItWasAdded()
+    {
+      var document = new IteratorDocument();
+      var surrogate = new SurrogateParameter(new ExternalParameter("D0", new Param_Number(), IterParameter.ParamType.Propagate), false);
+      var number = (Param_Number)Host.Run("N = Number").Objects["N"];
+      var node = new NodeParameter(new IterNode(1, number), 0, number, IterParameter.ParamType.Input);
+      Assert.True(document.addConnection(node, surrogate));
+      Assert.Contains(number, surrogate.GHParam.Sources);
+      Assert.True(document.removeConnection(node, surrogate));
+      Assert.Empty(surrogate.GHParam.Sources);
+      Assert.Empty(surrogate.Targets);
     }
   }
 }

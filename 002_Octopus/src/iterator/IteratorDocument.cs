@@ -343,11 +343,11 @@ namespace iterator
                 }
                 else if (source is NodeParameter)
                 {
-                    result = ((ExternalParameter)target).RemoveTarget((NodeParameter)source, true);
+                    result = target is SurrogateParameter ? ((SurrogateParameter)target).removeTarget((NodeParameter)source) : ((ExternalParameter)target).RemoveTarget((NodeParameter)source, true);
                 }
                 else if (target is NodeParameter)
                 {
-                    result = ((ExternalParameter)source).RemoveTarget((NodeParameter)target, true);
+                    result = source is SurrogateParameter ? ((SurrogateParameter)source).removeTarget((NodeParameter)target) : ((ExternalParameter)source).RemoveTarget((NodeParameter)target, true);
                 }
             }
             catch (Exception e)

@@ -40,11 +40,10 @@ namespace iterator
             if (!targets.Contains(param)) return false;
             targets.Remove(param);
             if (ParameterType == ParamType.Propagate) {
-                // This undoes the opposite link from addTarget: it removes this param from the
-                // node's sources, while addTarget added the node to this param's sources.
-                param.GHParam.Sources.Remove(GHParam);
-            } else if (ParameterType == ParamType.Receiver) {
+                // This undoes addTarget, which added the node to this param's sources.
                 GHParam.Sources.Remove(param.GHParam);
+            } else if (ParameterType == ParamType.Receiver) {
+                param.GHParam.Sources.Remove(GHParam);
             }
             return true;
         }

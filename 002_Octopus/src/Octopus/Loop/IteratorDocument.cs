@@ -486,8 +486,8 @@ namespace Octopus.Loop
         }
 
         /// <summary>
-        /// Unlike addConnection, there is no surrogate branch: a surrogate end fails the cast, and
-        /// the exception is logged.
+        /// As in addConnection, a surrogate end has its target removed; any other non-node end is
+        /// an ExternalParameter.
         /// </summary>
         public bool removeConnection(IterParameter source, IterParameter target)
         {
@@ -507,11 +507,11 @@ namespace Octopus.Loop
                 }
                 else if (source is NodeParameter)
                 {
-                    success = ((ExternalParameter)target).RemoveTarget((NodeParameter)source, true);
+                    success = target is SurrogateParameter ? ((SurrogateParameter)target).removeTarget((NodeParameter)source) : ((ExternalParameter)target).RemoveTarget((NodeParameter)source, true);
                 }
                 else if (target is NodeParameter)
                 {
-                    success = ((ExternalParameter)source).RemoveTarget((NodeParameter)target, true);
+                    success = source is SurrogateParameter ? ((SurrogateParameter)source).removeTarget((NodeParameter)target) : ((ExternalParameter)source).RemoveTarget((NodeParameter)target, true);
                 }
             }
             catch (Exception e)

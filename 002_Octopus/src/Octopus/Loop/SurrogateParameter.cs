@@ -50,8 +50,7 @@ namespace Octopus.Loop
         }
 
         /// <summary>
-        /// Removal from Sources goes the other way to addTarget, so a propagate link added there is
-        /// not undone here.
+        /// Undoes addTarget: the Sources entry it added on either side is removed.
         /// </summary>
         public bool removeTarget(NodeParameter param)
         {
@@ -62,11 +61,11 @@ namespace Octopus.Loop
             targets.Remove(param);
             if (ParameterType == IterParameter.ParamType.Propagate)
             {
-                param.GHParam.Sources.Remove(GHParam);
+                GHParam.Sources.Remove(param.GHParam);
             }
             else if (ParameterType == IterParameter.ParamType.Receiver)
             {
-                GHParam.Sources.Remove(param.GHParam);
+                param.GHParam.Sources.Remove(GHParam);
             }
             return true;
         }

@@ -368,13 +368,12 @@ namespace Octopus.ghSharpNeatLib.Iterator
                 }
                 else if (source is NodeParameter)
                 {
-                    // Unlike addConnection there is no surrogate branch here. A SurrogateParameter
-                    // end fails the cast and is logged as false.
-                    success = ((ExternalParameter)target).RemoveTarget((NodeParameter)source, true);
+                    // As in addConnection, a SurrogateParameter end has its target removed.
+                    success = target is SurrogateParameter ? ((SurrogateParameter)target).removeTarget((NodeParameter)source) : ((ExternalParameter)target).RemoveTarget((NodeParameter)source, true);
                 }
                 else if (target is NodeParameter)
                 {
-                    success = ((ExternalParameter)source).RemoveTarget((NodeParameter)target, true);
+                    success = source is SurrogateParameter ? ((SurrogateParameter)source).removeTarget((NodeParameter)target) : ((ExternalParameter)source).RemoveTarget((NodeParameter)target, true);
                 }
 
 

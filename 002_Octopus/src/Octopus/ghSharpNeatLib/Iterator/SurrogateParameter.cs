@@ -46,8 +46,7 @@ namespace Octopus.ghSharpNeatLib.Iterator
         }
 
         /// <summary>
-        /// Removes the wire on the side opposite to the one addTarget used for each type, so the
-        /// Sources entry addTarget made is not the one removed.
+        /// Undoes addTarget: the Sources entry it made for each type is removed.
         /// </summary>
         public bool removeTarget(NodeParameter param) {
             if ( !targets.Contains(param) ) {
@@ -56,10 +55,10 @@ namespace Octopus.ghSharpNeatLib.Iterator
 
             targets.Remove(param);
             if (ParameterType == ParamType.Propagate) {
-                param.GHParam.Sources.Remove(GHParam);
+                GHParam.Sources.Remove(param.GHParam);
             }
             else if (ParameterType == ParamType.Receiver) {
-                GHParam.Sources.Remove(param.GHParam);
+                param.GHParam.Sources.Remove(GHParam);
             }
             return true;
         }
