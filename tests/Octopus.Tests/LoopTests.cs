@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -5,6 +6,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Octopus.ghSharpNeatLib.Iterator;
 using Octopus.ghSharpNeatLib.Iterator.graph;
+using Octopus.ghSharpNeatLib.Iterator.grasshopper_native;
 using Xunit;
 
 using PluginTests;
@@ -125,6 +127,21 @@ namespace Octopus.Tests
       Assert.True(document.removeConnection(node, surrogate));
       Assert.Empty(surrogate.GHParam.Sources);
       Assert.Empty(surrogate.Targets);
+    }
+
+    [Fact]
+    public void TheIteratorCanvasDrawsAComponentsBodyInTheObjectsPass()
+    {
+      var add = (IGH_Component)Host.Run("Add = Addition").Objects["Add"];
+      using (var canvas = new IteratorCanvas { Width = 400, Height = 300 })
+      using (var bitmap = new Bitmap(400, 300))
+      using (var g = Graphics.FromImage(bitmap))
+      {
+        g.Clear(Color.White);
+        var render = new GHRender();
+        render.renderObject(add, new IterCanvasRenderArgs(canvas, render, g, IteratorCanvas.Render_Channel.OBJECTS));
+        Assert.Contains(Enumerable.Range(0, 400 * 300), i => bitmap.GetPixel(i % 400, i / 400).ToArgb() != Color.White.ToArgb());
+      }
     }
   }
 }

@@ -122,10 +122,10 @@ namespace Octopus.ghSharpNeatLib.Iterator.grasshopper_native
                     channel = GH_CanvasChannel.Background;
                     break;
                 case IteratorCanvas.Render_Channel.WIRES:
-                    channel = GH_CanvasChannel.Groups;
+                    channel = GH_CanvasChannel.Wires;
                     break;
                 case IteratorCanvas.Render_Channel.OBJECTS:
-                    channel = GH_CanvasChannel.Wires;
+                    channel = GH_CanvasChannel.Objects;
                     break;
                 default:
                     return;
@@ -156,10 +156,10 @@ namespace Octopus.ghSharpNeatLib.Iterator.grasshopper_native
                     channel = GH_CanvasChannel.Background;
                     break;
                 case IteratorCanvas.Render_Channel.WIRES:
-                    channel = GH_CanvasChannel.Groups;
+                    channel = GH_CanvasChannel.Wires;
                     break;
                 case IteratorCanvas.Render_Channel.OBJECTS:
-                    channel = GH_CanvasChannel.Wires;
+                    channel = GH_CanvasChannel.Objects;
                     break;
                 default:
 
