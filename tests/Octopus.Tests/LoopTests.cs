@@ -57,6 +57,9 @@ namespace Octopus.Tests
       // Solving on increments, a larger N goes on after the rounds that were run.
       d.Run(new[] { "menu Loop \"Solve On Trigger or Increments only\"", "Loop.N = 12", "solve" });
       Assert.Equal(new[] { "0", "1", "2", "3", "4", "5", "6" }, Host.Out(d, "Loop", "D0"));
+      // a changed trigger starts again from the inputs, also when N grows
+      d.Run(new[] { "Loop.D0 = -10", "Loop.T = 1", "Loop.N = 13", "solve" });
+      Assert.Equal(new[] { "-10", "-9", "-8", "-7", "-6", "-5", "-4", "-3", "-2", "-1", "0", "1", "2", "3" }, Host.Out(d, "Loop", "D0"));
     }
 
     [Fact]

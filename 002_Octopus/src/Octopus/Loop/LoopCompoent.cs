@@ -163,16 +163,17 @@ namespace Octopus.Loop
                     {
                         if (solveIncremental)
                         {
-                            // The history is reset, or the old count kept, only when the count did
-                            // not grow or there is no history. When it grew, the loop resumes from
-                            // lastNoOfIterations over the existing loopData.
-                            if (lastNoOfIterations >= noOfIterations || lastNoOfIterations <= 0 || noOfIterations < loopData.Count)
+                            // The history is reset, or the old count kept, when the count did not
+                            // grow, there is no history or the trigger changed. When the count grew
+                            // alone, the loop resumes from lastNoOfIterations over the existing loopData.
+                            bool restart = lastNoOfIterations <= 0 || isTreeDifferent(input_trigger, lastTriggerData);
+                            if (lastNoOfIterations >= noOfIterations || restart || noOfIterations < loopData.Count)
                             {
                                 // A changed trigger or no earlier run restarts from the inputs.
                                 // Otherwise the old result is reused by running zero new
                                 // iterations; for example N dropping from 10 to 5 keeps all 10
                                 // stored results.
-                                if (lastNoOfIterations <= 0 || isTreeDifferent(input_trigger, lastTriggerData))
+                                if (restart)
                                 {
                                     //restart for changes in the data intree
                                     loopData.Clear();
