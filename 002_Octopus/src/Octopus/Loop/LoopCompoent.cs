@@ -467,7 +467,7 @@ namespace Octopus.Loop
                     });
                     RegisterReceiver(delegate(ExternalParameterManager mngr)
                     {
-                        mngr.RegisterParameter(outParamId, index - 1, outParamId, outParamId, "Runtime receiver parameter", true);
+                        mngr.RegisterParameter(outParamId, index - 3 + 1, outParamId, outParamId, "Runtime receiver parameter", true);
                     });
                     AddPrameterToUnit(inParamId, IteratorComponent.ParamSide.Propagate, UNIT_NAME1, index - 3 + 1);
                     AddPrameterToUnit(outParamId, IteratorComponent.ParamSide.Receiver, UNIT_NAME1, index -3  + 1);
