@@ -1020,10 +1020,11 @@ namespace iterator
 						return false;
 					}
 
-					// The new controller is built and read, but it is not registered with the
-					// manager here; only its targets are queued.
+					// The new controller is built, read and registered with the manager; its
+					// targets are queued.
 					IterController cntr = (IterController)Activator.CreateInstance(t);
 					cntr.Read(chunk_settings);
+					controller.RegisterController(id, cntr.Name, cntr.NickName, cntr.Description, cntr);
           // setup deferred assignment
           List<Guid> target_guids = new List<Guid>();
           for (int j = 0; j < num_targets; j++)

@@ -929,10 +929,11 @@ namespace Octopus.Loop
                     {
                         return false;
                     }
-                    // The controller that is read here is never registered with the manager, so
-                    // only its pending targets are kept.
+                    // The controller read here is registered with the manager; its targets are
+                    // resolved later.
                     IterController ctr = (IterController)Activator.CreateInstance(paramType);
                     ctr.Read(propagateData);
+                    controller.RegisterController(id, ctr.Name, ctr.NickName, ctr.Description, ctr);
                     List<Guid> targets = new List<Guid>();
                     for (int j = 0; j < numTargets; j++)
                     {
