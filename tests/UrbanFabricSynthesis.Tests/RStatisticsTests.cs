@@ -37,6 +37,10 @@ namespace UrbanFabricSynthesis.Tests
                        "p.Path = \"" + folder + "\"", "solve");
       Assert.Single(Host.Out(d, "p", "S"));
       Assert.True(new FileInfo(folder + "series.pdf").Length > 1000);
+      // a given y interval is the plot's y axis (R widens it by 4 % each side)
+      d.Run(new[] { "p.Y = 0 To 10", "p.Path = \"\"", "solve" });
+      RDotNet.REngine.GetInstance().Evaluate("usr <- par(\"usr\")");
+      Assert.Equal(10.4, RDotNet.REngine.GetInstance().GetSymbol("usr").AsNumeric()[3], 6);
     }
 
     [Fact]

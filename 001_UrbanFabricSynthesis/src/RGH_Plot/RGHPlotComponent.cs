@@ -101,7 +101,7 @@ namespace RGH_Plot
 
 
             DA.GetDataTree(0, out tree);
-            DA.GetData(1, ref yaxis);
+            bool yaxisGiven = DA.GetData(1, ref yaxis);
 
             List<double> mergevalues = new List<double>();
             //create the branches
@@ -127,9 +127,9 @@ namespace RGH_Plot
             double minx = mergevalues.Min();
             double maxx = mergevalues.Max();
 
-            // The y range always covers the smallest and largest values across all branches,
-            // replacing whatever y interval was supplied. An empty tree makes Min() throw.
-            yaxis = new Interval(minx, maxx);
+            // Without a supplied y interval the y range covers the smallest and largest values
+            // across all branches. An empty tree makes Min() throw.
+            if (!yaxisGiven) yaxis = new Interval(minx, maxx);
             xaxis = new Interval(0, maxvalue);
  
 
