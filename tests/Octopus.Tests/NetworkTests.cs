@@ -52,6 +52,10 @@ namespace Octopus.Tests
       string before = Host.Out(d, "eval", "O").Single();
       d.Run(new[] { "save " + file, "load " + file, "learn.Seed = 7", "solve" });
       Assert.Equal(before, Host.Out(d, "eval", "O").Single());
+      // stored network data that cannot be read fails the read
+      var corrupt = new GH_IO.Serialization.GH_Chunk("network");
+      corrupt.SetString("GH_EncogANN_binary", System.Convert.ToBase64String(new byte[] { 1, 2, 3 }));
+      Assert.False(new Octopus.ghEncog.GH_EncogANN().Read(corrupt));
     }
   }
 }

@@ -82,7 +82,8 @@ namespace Octopus.ghEncog
             }
             catch
             {
-
+                // the stored network cannot be read: the read fails
+                return false;
             }
 
         
@@ -106,6 +107,7 @@ namespace Octopus.ghEncog
                 }
                 catch (Exception)
                 {
+                    return false;
                 }
 
 
