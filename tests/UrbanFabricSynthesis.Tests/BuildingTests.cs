@@ -88,6 +88,17 @@ namespace UrbanFabricSynthesis.Tests
     }
 
     [Fact]
+    public void ABuildableAreaThatIsNotAPolygonIsItsPlotsOnlyEntryAndTheNextPlotKeepsItsOwn()
+    {
+      // a line lies first among the buildable areas, inside the first plot
+      var d = Host.Run("bg = BG", "bg.BA = {2,10,0}>{16,10,0}; {2,5,0}>{2,26,0}>{18,26,0}>{18,5,0}>{2,5,0}; " +
+        "{22,5,0}>{22,26,0}>{38,26,0}>{38,5,0}>{22,5,0}", "bg.Pl = " + Plots.Substring(0, Plots.IndexOf("; {40")),
+        "bg.Bl = " + Block, "bg.D = 8", "bg.Len = 12", "bg.FAR = 1.2", "bg.FH = 3", "solve");
+      AssertBox(Curves(d, "bg", "B").Single(), 24, 36, 5, 13);
+      Assert.Equal("{0;1}", ((IGH_Component)d.Objects["bg"]).Params.Output.First(p => p.NickName == "F").VolatileData.Paths.Single().ToString());
+    }
+
+    [Fact]
     public void SingleBuildingsStandAtTheRoadEdgeWithFloorsFromTheTargetRatio()
     {
       var d = Buildings(0);

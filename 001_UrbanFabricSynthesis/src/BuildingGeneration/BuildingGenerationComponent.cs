@@ -2047,11 +2047,12 @@ namespace BuildingGeneration
 										else 
 										{
 											// A centroid match whose curve is not a polyline adds
-											// a placeholder. The search goes on, so one plot can
-											// add several entries, which moves later entries out
-											// of line.
+											// a placeholder as the plot's one entry, and the
+											// search ends.
 											plotRe.Add (new GH_Curve ());
 											bIndices.Add (new int[0]);
+											dx = true;
+											break;
 										}
 									}
 								}
