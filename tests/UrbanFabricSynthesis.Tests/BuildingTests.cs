@@ -111,6 +111,9 @@ namespace UrbanFabricSynthesis.Tests
       Assert.Equal("24", Host.Out(d, "bg", "H")[1]);
       Assert.Equal("1.28", Host.Out(d, "bg", "FAR")[1]);
       Assert.Equal("768", Host.Out(d, "bg", "GFA")[1]);
+      // a plot away from the block's edge has no road edge: its building stands at its longest side
+      const string Inner = "{30,40,0}>{50,40,0}>{50,55,0}>{30,55,0}>{30,40,0}";
+      AssertBox(Curves(Buildings(0, "ba.Pl = " + Inner, "bg.Pl = " + Inner, "bg.D = 4"), "bg", "B").Single(), 34, 46, 47, 51);
     }
 
     [Fact]

@@ -1437,6 +1437,11 @@ namespace BuildingGeneration
 			{
 				Line[] segments = _poly.GetSegments();
 
+				// A plot without road edges lists no segment, so the longest of all its segments
+				// is taken.
+				if (_idx.Length == 0)
+					_idx = Enumerable.Range (0, segments.Length).ToArray ();
+
 				for (int i = 0; i < _idx.Length; i++) 
 				{
 					// Indices are assumed ascending; the first one past the segment count ends the
