@@ -145,6 +145,11 @@ namespace UrbanFabricSynthesis.Tests
       var two = Buildings(2, "ba.Pl = " + Through, "bg.Pl = " + Through);
       Assert.Equal(new[] { "6", "6" }, Host.Out(two, "bg", "F"));   // ceil(1440 / 256), ceil(720 / 128)
       Assert.Equal(new[] { "1536", "768" }, Host.Out(two, "bg", "GFA"));
+      // the road edge (40,0)-(0,0) runs on, nearly straight, into an inner edge: the block ends where the road edge does
+      const string Bent = "{0,0,0}>{40,0,0}>{80,1.2,0}>{80,30,0}>{0,30,0}>{0,0,0}";
+      var bent = Host.Run("bg = BG", "bg.BA = " + Bent, "bg.Pl = " + Bent, "bg.Bl = {0,0,0}>{40,0,0}>{40,-20,0}>{120,-20,0}>{120,60,0}>{0,60,0}>{0,0,0}",
+        "bg.D = 8", "bg.T = 2", "solve");
+      Assert.Equal(40 * 8 + 8 * 22, Area(Curves(bent, "bg", "B").Single()), 4);
     }
   }
 }

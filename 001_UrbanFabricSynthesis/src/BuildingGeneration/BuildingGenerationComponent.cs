@@ -1607,13 +1607,14 @@ namespace BuildingGeneration
 			double yb2 = k.ToY;
 
 			double threshold = 0.05;
-			// The difference of the two Atan2 results can lie anywhere in (-2π, 2π), so
-			// antiparallel lines can show up near π or near -π; the check below covers -π only
-			// through the exact value -3.14 left after truncation.
+			// The difference of the two Atan2 results can lie anywhere in (-2π, 2π). It is
+			// brought into [-π, π], so parallel lines lie near 0 and antiparallel lines near π
+			// or -π.
 			double angle = Math.Atan2(yb1 - ya1, xb1 - xa1) - Math.Atan2(yb2 - ya2, xb2 - xa2);
+			angle = Math.IEEERemainder(angle, 2 * Math.PI);
 
 			// Truncates toward zero to two decimals. For example, 3.1459 becomes 3.14 and -3.1459
-			// becomes -3.14, which is what the equality test below relies on.
+			// becomes -3.14.
 			angle *= 100;
 			angle = (int)angle;
 			angle /= 100;
@@ -1621,7 +1622,7 @@ namespace BuildingGeneration
 			// Returns false when the lines are treated as parallel or antiparallel within 0.05
 			// radians, so that callers skip the line-line intersection, which has no stable result
 			// for such pairs.
-			if (angle > -threshold && angle < threshold || (angle > Math.PI - threshold && angle < Math.PI + threshold || angle == -3.14))
+			if (angle > -threshold && angle < threshold || (angle > Math.PI - threshold && angle < Math.PI + threshold || angle < threshold - Math.PI))
 			{
 				return false;
 			}
