@@ -1622,7 +1622,7 @@ namespace BuildingGeneration
 			// Returns false when the lines are treated as parallel or antiparallel within 0.05
 			// radians, so that callers skip the line-line intersection, which has no stable result
 			// for such pairs.
-			if (angle > -threshold && angle < threshold || (angle > Math.PI - threshold && angle < Math.PI + threshold || angle < threshold - Math.PI))
+			if (angle > -threshold && angle < threshold || angle > Math.PI - threshold || angle < threshold - Math.PI)
 			{
 				return false;
 			}
